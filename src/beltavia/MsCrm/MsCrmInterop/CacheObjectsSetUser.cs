@@ -19,7 +19,7 @@ namespace beltavia.MsCrm.MsCrmInterop
     /// before the reset call, so later reinitialize requests clear the same fields.
     /// </summary>
     private CacheObjectsSetUser(CacheObjectsSetOrganization orgContext, string appRootPath)
-      : base( orgContext.OrgName, cachingAllowed: false, userToken: "")
+      : base( orgContext.OrgName, false, "")
     {
       ReinitializeRequest += ReInitializeInternal;
       _csAppRootPath = appRootPath;

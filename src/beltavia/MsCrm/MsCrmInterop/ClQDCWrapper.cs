@@ -5,7 +5,6 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Reflection;
 using beltavia.garmebex;
-using beltavia.MsCrm.CrmReflection;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 using beltavia.garmebex.PH;

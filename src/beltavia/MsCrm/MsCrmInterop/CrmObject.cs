@@ -8,7 +8,6 @@ using System.Xml;
 
 #region Usings
 using beltavia.MsCrm.Core;
-using beltavia.MsCrm.Core.Constants;
 using beltavia.MsCrm.Core.Settings;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 using MsCrmMetaData = beltavia.MsCrm.MsCrmInterop.CrmMetadataWeb;

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using beltavia.MsCrm.Core;
-using beltavia.MsCrm.CrmReflection;
 using beltavia.garmebex;
 using beltavia.Common;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;

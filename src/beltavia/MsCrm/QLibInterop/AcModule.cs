@@ -2,8 +2,8 @@ namespace beltavia.MsCrm.QLibInterop
 {
 	using System;
 	using System.Reflection;
-	using qlibraries;
-	using qlibraries.AC;
+	using beltavia.garmebex;
+	using beltavia.garmebex.AC;
 	using MsCrm.Core;
 	using beltavia.Common;
 

@@ -5,13 +5,13 @@ namespace beltavia.MsCrm.QLibInterop
 	using System.Reflection;
 	using Common;
 	using MsCrm.Core;
-	using qlibraries;
+	using beltavia.garmebex;
 
 	/// <summary>
 	/// Base class for Microsoft CRM q.Server modules.
 	/// </summary>
 	/// <remarks>
-	/// This class contains wrappers for methods <see cref="qlibraries.AC.AddressChecker"/>.
+	/// This class contains wrappers for methods <see cref="beltavia.garmebex.AC.AddressChecker"/>.
 	/// </remarks>
 	public abstract class ModuleBase
 	{

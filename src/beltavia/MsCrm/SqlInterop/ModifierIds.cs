@@ -2,7 +2,6 @@ namespace beltavia.MsCrm.SqlInterop
 {
 	using System;
 	using beltavia.Common;
-	using beltavia.Common.Logging;
 	using beltavia.MsCrm.Core;
 
 	/// <summary>
