@@ -214,7 +214,7 @@ namespace beltavia.MsCrm.MsCrmInterop
       {
         return InitializeProperty<ImportTable>("ImportTable" ,ref _oImportTable , 
                       delegate 
-                      { return new ImportTable(new SqlLoginSettings(OrgName.InternalName)); });
+                      { return new ImportTable(SqlSettings); });
       }
     }
 

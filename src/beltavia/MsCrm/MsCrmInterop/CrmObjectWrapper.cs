@@ -1628,7 +1628,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			m_bProcessInactive = v_bProcessInactive;
 
 			// delayed delete
-			_tblDelayedDelete = new DelayedDeleteTable( new SqlLoginSettings( v_svcCrm.CrmAuthenticationTokenValue.OrganizationName ) );
+			_tblDelayedDelete = new DelayedDeleteTable( new SQLLoginSettings( v_svcCrm.CrmAuthenticationTokenValue.OrganizationName, v_oConfigFile ) );
 
 			if ( m_svcCrm == null )
 			{

@@ -234,9 +234,15 @@ namespace beltavia.MsCrm.Sdk {
 				});
 
 				// filter similar objects according to Microsoft Dynamics CRM Security Policy
-				DcSimilarObject[] tmpSimilar = opts.UseCrmSecurityPolicy && !oResult.IsError
-					? MsCrmSecurityPolicyManager.FilterByAccessRights(_coOrgContext, _coOrgContext.User.Id, oResult.SimilarObjects, MsCrmInterop.CrmSdkWeb.AccessRights.ReadAccess)
-					: oResult.SimilarObjects;
+				DcSimilarObject[] tmpSimilar = oResult.SimilarObjects;
+				if (opts.UseCrmSecurityPolicy && !oResult.IsError)
+				{
+					var accepted = new System.Collections.Generic.List<DcSimilarObject>(tmpSimilar.Length);
+					foreach (DcSimilarObject obj in tmpSimilar)
+						if (MsCrmFilters.ByAccessRights(_coOrgContext, _coOrgContext.User.Id, obj, MsCrmInterop.CrmSdkWeb.AccessRights.ReadAccess))
+							accepted.Add(obj);
+					tmpSimilar = accepted.ToArray();
+				}
 
 				// update monikers
 

@@ -5,6 +5,7 @@ namespace beltavia.MsCrm.SqlInterop
 	using System.Collections.Generic;
 	using System.Text;
 	using beltavia.MsCrm.Core;
+	using beltavia.MsCrm.Core.Settings;
 	using beltavia.MsCrm.QLibInterop;
 	using beltavia.Common.Data;
 
@@ -23,7 +24,7 @@ namespace beltavia.MsCrm.SqlInterop
 		/// <summary>
 		/// Initializes a new instance of the <see cref="CrmObjectsView"/> class. 
 		/// </summary>
-		public CrmObjectsView(SqlLoginSettings settings):base(String.Empty, false, settings)
+		public CrmObjectsView(SQLLoginSettings settings):base(String.Empty, false, settings)
 		{}
 
 		/// <summary>

@@ -6,6 +6,7 @@ namespace beltavia.MsCrm.SqlInterop
 	using System.Text;
 	using beltavia.Common.Data;
 	using beltavia.MsCrm.Core;
+	using beltavia.MsCrm.Core.Settings;
 
 	/// <summary>
 	/// Represents a DelayedDelete table of the qat database. This type can not be inherited.
@@ -15,7 +16,7 @@ namespace beltavia.MsCrm.SqlInterop
 		/// <summary>
 		/// Initializes a new instance of the <see cref="DelayedDeleteTable"/> class. 
 		/// </summary>
-		public DelayedDeleteTable(SqlLoginSettings settings):base("DelayedDelete", true, settings){}
+		public DelayedDeleteTable(SQLLoginSettings settings):base("DelayedDelete", true, settings){}
 
 		/// <summary>
 		/// Retrieves objects from the DelayedDelete table.

@@ -3,6 +3,7 @@ namespace beltavia.MsCrm.SqlInterop
 	using System;
 	using System.Data.SqlClient;
 	using beltavia.Common.Data;
+	using beltavia.MsCrm.Core.Settings;
 
 	/// <summary>
 	/// Represents table db table base.
@@ -11,14 +12,14 @@ namespace beltavia.MsCrm.SqlInterop
 	public abstract class SqlTableBase: SqlDbTableBase
 	{
 		private readonly Boolean _cbIsQatDb;
-		private readonly SqlLoginSettings _coLoginSettings;
+		private readonly SQLLoginSettings _coLoginSettings;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SqlTableBase"/> class. Protected constructor.
 		/// </summary>
 		/// <param name="name">Tabel name.</param>
 		/// <param name="qatDb">True if the table is in 'qat' database, False otherwise.</param>
-		protected SqlTableBase(String name, Boolean qatDb, SqlLoginSettings settings) : base(name)
+		protected SqlTableBase(String name, Boolean qatDb, SQLLoginSettings settings) : base(name)
 		{
 			_cbIsQatDb = qatDb;
 			_coLoginSettings = settings;
@@ -31,8 +32,8 @@ namespace beltavia.MsCrm.SqlInterop
 		{
 			// The flag chooses between the two databases; a new connection is created on each
 			// request.
-			return _cbIsQatDb ? new SqlConnection(_coLoginSettings.GetQatConnString()) :
-								new SqlConnection(_coLoginSettings.GetCrmConnString());
+			return _cbIsQatDb ? new SqlConnection(_coLoginSettings.GetQConnString()) :
+								new SqlConnection(_coLoginSettings.GetCRMConnString());
 		}
 	}
 }
