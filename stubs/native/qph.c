@@ -1,0 +1,470 @@
+/* Stand-in for QPH.dll, the phonetic-hash duplicate search engine. Records hold named field
+   values (UTF-16 at the W entry points). Indexed records (id, type, flags) are kept in memory in
+   the default database, the one plain sessions use; DB configurations are kept by name only, as
+   no session can be opened on one (that takes a login). A search returns the indexed records whose
+   key matches the query's: name (company and person names), ZIP and street (StreetAddr.Street),
+   names and street compared by a phonetic key, ZIP as written. Extended field names come from
+   [Database] ExtendedFields (comma-separated) in QPH.ini. Every login is refused (licence). */
+#include "stub.h"
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+
+typedef struct { uint8_t b[16]; } HQPHDBRECORD;
+typedef struct { int n; char **name, **val; } fields;
+
+enum { EXCLUDE_INPUT = 1, CROSSTYPE = 2, UPDATE_STATE = 0x10000000 };
+enum { INSERT = 1, DELETE, UPDATE, BATCH_INSERT, PARTIAL_UPDATE };
+
+static struct record { int used; fields f; } *recs;
+static struct entry { int deleted, indexed, flags, type; HQPHDBRECORD id; fields f; } *ents;
+static char **configs, **ext, err[ERRLEN];
+static int nrecs, nents, nconfigs, next, inited, cache;
+static struct session {
+	int used, tolerance, batch, n, *hit, *sim, nft, *ftlevel;
+	char **ftname, err[ERRLEN];
+} ss[MAXSESSIONS];
+
+#define SESSION(h) \
+	if (h < 1 || h > MAXSESSIONS || !ss[h - 1].used) \
+		return st_err(err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid session handle %d", h); \
+	struct session *s __attribute__((unused)) = &ss[h - 1]
+#define RECORD(r, var) \
+	if (r < 1 || r > nrecs || !recs[r - 1].used) \
+		return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid record handle %d", r); \
+	struct record *var = &recs[r - 1]
+
+static const char *get(fields *f, const char *name)
+{
+	for (int i = 0; i < f->n; i++)
+		if (!strcasecmp(f->name[i], name)) return f->val[i];
+	return NULL;
+}
+
+static void set(fields *f, const char *name, const char *val)
+{
+	int i = 0;
+	while (i < f->n && strcasecmp(f->name[i], name)) i++;
+	if (i == f->n) {
+		f->name = realloc(f->name, sizeof(char *) * (f->n + 1));
+		f->val = realloc(f->val, sizeof(char *) * (f->n + 1));
+		f->name[f->n++] = strdup(name);
+	} else
+		free(f->val[i]);
+	f->val[i] = strdup(val);
+}
+
+static void clearf(fields *f)
+{
+	for (int i = 0; i < f->n; i++) free(f->name[i]), free(f->val[i]);
+	f->n = 0;
+}
+
+static void copyf(fields *dst, fields *src)
+{
+	clearf(dst);
+	for (int i = 0; i < src->n; i++) set(dst, src->name[i], src->val[i]);
+}
+
+/* key components: 0 name, 1 ZIP, 2 street */
+static void comp(fields *f, int c, char *out, size_t n)
+{
+	static const char *names[] = { "CompanyName1", "CompanyName2", "CompanyName3", "FirstName", "LastName" };
+	const char *v;
+	out[0] = 0;
+	if (c) snprintf(out, n, "%s", (v = get(f, c == 1 ? "ZIP" : "StreetAddr.Street")) ? v : "");
+	else
+		for (int i = 0; i < 5; i++)
+			if ((v = get(f, names[i])) && *v) snprintf(out + strlen(out), n - strlen(out), "%s%s", *out ? " " : "", v);
+}
+
+static int comp_of(const char *field)
+{
+	return !strcasecmp(field, "ZIP") ? 1 : strcasestr(field, "Street") ? 2 : 0;
+}
+
+/* 100: equal; 90: same phonetic key, or the street at tolerance HIGH; -1: differs (always at
+   tolerance IDENT) */
+static int cmp(fields *a, fields *b, int c, int level)
+{
+	char x[1024], y[1024], kx[1024], ky[1024];
+	comp(a, c, x, sizeof x), comp(b, c, y, sizeof y);
+	st_norm(kx, sizeof kx, x), st_norm(ky, sizeof ky, y);
+	if (!strcmp(kx, ky)) return 100;
+	if (c == 2 && level >= 3) return 90;
+	if (c == 1 || level <= 0) return -1;
+	st_phon(kx, sizeof kx, x), st_phon(ky, sizeof ky, y);
+	return kx[0] && !strcmp(kx, ky) ? 90 : -1;
+}
+
+uint32_t QPHInitialize(const char *ini)
+{
+	LOCKED;
+	char v[4096];
+	if (st_inipath(v, sizeof v, ini, "Database", "ExtendedFields"))
+		return st_err(err, ERR_FILE_DOES_NOT_EXIST, "QPH: ini file %s not found", ini ? ini : "");
+	GetPrivateProfileString("Database", "ExtendedFields", "", v, sizeof v, ini);
+	for (int i = 0; i < next; i++) free(ext[i]);
+	next = 0;
+	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", ")) {
+		ext = realloc(ext, sizeof(char *) * (next + 1));
+		ext[next++] = strdup(t);
+	}
+	inited = 1;
+	return 0;
+}
+
+uint32_t QPHSetRecordCache(int32_t use)
+{
+	LOCKED;
+	cache = use;
+	return 0;
+}
+
+uint32_t QPHCreateSession(int32_t *h)
+{
+	LOCKED;
+	*h = 0;
+	if (!inited) return st_err(err, ERR_NOT_INITIALIZED, "QPH: not initialised");
+	for (int i = 0; i < MAXSESSIONS; i++)
+		if (!ss[i].used) {
+			memset(&ss[i], 0, sizeof ss[i]);
+			ss[i].used = 1, ss[i].tolerance = 2;
+			*h = i + 1;
+			return 0;
+		}
+	return st_err(err, ERR_RANGE, "QPH: too many sessions");
+}
+
+uint32_t QPHCreateSessionByLogin(const char *login, char *resp, int32_t size, int32_t *h)
+{
+	LOCKED;
+	(void)login;
+	st_copy(resp, size, "");
+	*h = 0;
+	return st_refuse(err, "QPH");
+}
+
+uint32_t QPHCreateSessionByConfigAndLogin(const char *cfg, const char *login, char *resp, int32_t size, int32_t *h)
+{
+	(void)cfg;
+	return QPHCreateSessionByLogin(login, resp, size, h);
+}
+
+uint32_t QPHCloseSession(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	for (int i = 0; i < s->nft; i++) free(s->ftname[i]);
+	free(s->hit), free(s->sim), free(s->ftname), free(s->ftlevel);
+	s->used = 0;
+	return 0;
+}
+
+uint32_t QPHCreateRecords(int32_t h, int32_t *out, int32_t n, int32_t cp)
+{
+	LOCKED;
+	SESSION(h);
+	(void)cp;
+	for (int k = 0, i = 0; k < n; k++) {
+		while (i < nrecs && recs[i].used) i++;
+		if (i == nrecs) {
+			recs = realloc(recs, sizeof *recs * ++nrecs);
+			memset(&recs[i], 0, sizeof *recs);
+		}
+		recs[i].used = 1;
+		out[k] = i + 1;
+	}
+	return 0;
+}
+
+uint32_t QPHCreateRecord(int32_t h, int32_t *rec)
+{
+	return QPHCreateRecords(h, rec, 1, 0);
+}
+
+uint32_t QPHDestroyRecords(int32_t h, int32_t *in, int32_t n)
+{
+	LOCKED;
+	SESSION(h);
+	for (int k = 0; k < n; k++) {
+		RECORD(in[k], r);
+		clearf(&r->f);
+		r->used = 0;
+	}
+	return 0;
+}
+
+uint32_t QPHDestroyRecord(int32_t h, int32_t rec)
+{
+	return QPHDestroyRecords(h, &rec, 1);
+}
+
+uint32_t QPHSetRecordCP(int32_t h, int32_t rec, int32_t cp)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	(void)r, (void)cp; /* values come and go as UTF-16 through the W functions */
+	return 0;
+}
+
+uint32_t QPHSetFieldValueW(int32_t h, int32_t rec, int32_t index, const uint16_t *name, const uint16_t *val)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	(void)index; /* fields are addressed by name */
+	char *n = st_u8(name), *v = st_u8(val);
+	set(&r->f, n, v);
+	free(n), free(v);
+	return 0;
+}
+
+/* an unset field reads empty, an unset count "0" */
+uint32_t QPHGetFieldValueW(int32_t h, int32_t rec, int32_t index, const uint16_t *name, uint16_t *buf, int32_t max)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	(void)index;
+	char *n = st_u8(name);
+	const char *v = get(&r->f, n);
+	size_t len = strlen(n);
+	st_u16(buf, max, v ? v : len >= 6 && !strcasecmp(n + len - 6, ".Count") ? "0" : "");
+	free(n);
+	return 0;
+}
+
+uint32_t QPHGetExtendedFieldCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = next;
+	return 0;
+}
+
+uint32_t QPHGetExtendedFieldName(int32_t h, int32_t i, char *buf, int32_t max)
+{
+	LOCKED;
+	SESSION(h);
+	if (i < 0 || i >= next) return st_err(s->err, ERR_RANGE, "QPH: no extended field %d", i);
+	st_copy(buf, max, ext[i]);
+	return 0;
+}
+
+static struct entry *find(HQPHDBRECORD *id, int type)
+{
+	for (int i = 0; i < nents; i++)
+		if (!ents[i].deleted && ents[i].type == type && !memcmp(&ents[i].id, id, sizeof *id)) return &ents[i];
+	return NULL;
+}
+
+/* a batch insert keeps the record unsearchable until the batch indexing; a partial update with
+   UPDATE_STATE_FLAG changes the flags only */
+uint32_t QPHDBIndexRecord(int32_t h, int32_t indexing, int32_t flags, int32_t type, int32_t rec, HQPHDBRECORD *id)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	struct entry *e = find(id, type);
+	if (indexing < INSERT || indexing > PARTIAL_UPDATE) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid indexing type %d", indexing);
+	if (indexing == BATCH_INSERT && !s->batch) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: no batch insert started");
+	if (indexing == DELETE || (indexing == PARTIAL_UPDATE && (flags & UPDATE_STATE))) {
+		if (!e) return st_err(s->err, ERR_QPH_ADDRESS_DOES_NOT_EXIST, "QPH: the address is not in the database");
+		e->deleted = indexing == DELETE;
+		e->flags = flags & ~UPDATE_STATE;
+		return 0;
+	}
+	if (!e) {
+		ents = realloc(ents, sizeof *ents * ++nents);
+		e = &ents[nents - 1];
+		memset(e, 0, sizeof *e);
+		e->id = *id, e->type = type;
+	}
+	e->flags = flags, e->indexed = indexing != BATCH_INSERT;
+	copyf(&e->f, &r->f);
+	return 0;
+}
+
+uint32_t QPHDBSetToleranceLevel(int32_t h, int32_t level)
+{
+	LOCKED;
+	SESSION(h);
+	if (level < 0 || level > 3) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid tolerance level %d", level);
+	s->tolerance = level;
+	return 0;
+}
+
+/* tolerances per field for the advanced search */
+uint32_t QPHDBSetFieldsTolerances(int32_t h, int32_t rule, const char *name, char **fieldnames, int32_t *levels, int32_t n)
+{
+	LOCKED;
+	SESSION(h);
+	(void)rule;
+	if (!name || strcasecmp(name, "AdvancedSearch")) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	for (int i = 0; i < n; i++) {
+		s->ftname = realloc(s->ftname, sizeof(char *) * (s->nft + 1));
+		s->ftlevel = realloc(s->ftlevel, sizeof(int) * (s->nft + 1));
+		s->ftname[s->nft] = strdup(fieldnames[i]);
+		s->ftlevel[s->nft++] = levels[i];
+	}
+	return 0;
+}
+
+static uint32_t search(int32_t h, int32_t sflags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count, int advanced)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	int level[3] = { s->tolerance, s->tolerance, s->tolerance };
+	for (int i = 0; advanced && i < s->nft; i++) level[comp_of(s->ftname[i])] = s->ftlevel[i];
+	s->n = 0;
+	for (int i = 0; i < nents; i++) {
+		struct entry *e = &ents[i];
+		int sim = 0, c = 0, v;
+		if (e->deleted || !e->indexed || (!(sflags & CROSSTYPE) && e->type != type) ||
+			((sflags & EXCLUDE_INPUT) && !memcmp(&e->id, id, sizeof *id)))
+			continue;
+		for (; c < 3 && (v = cmp(&r->f, &e->f, c, level[c])) >= 0; c++) sim += v;
+		if (c < 3) continue;
+		s->hit = realloc(s->hit, sizeof(int) * (s->n + 1));
+		s->sim = realloc(s->sim, sizeof(int) * (s->n + 1));
+		int k = s->n++;
+		for (; k > 0 && s->sim[k - 1] < sim / 3; k--) s->hit[k] = s->hit[k - 1], s->sim[k] = s->sim[k - 1];
+		s->hit[k] = i, s->sim[k] = sim / 3;
+	}
+	*count = s->n;
+	return 0;
+}
+
+uint32_t QPHDBSearchDuplicates(int32_t h, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count)
+{
+	(void)flags;
+	return search(h, sflags, id, type, rec, count, 0);
+}
+
+uint32_t QPHDBAdvancedSearch(int32_t h, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count)
+{
+	(void)flags;
+	return search(h, sflags, id, type, rec, count, 1);
+}
+
+uint32_t QPHDBGetFoundAddressCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = s->n;
+	return 0;
+}
+
+uint32_t QPHDBGetRecords(int32_t h, int32_t *flags, int32_t *types, int32_t *out, HQPHDBRECORD *ids, int32_t *sims, int32_t start, int32_t max, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = 0;
+	if (start < 0) return st_err(s->err, ERR_RANGE, "QPH: invalid start index %d", start);
+	for (int i = start; i < s->n && *count < max; i++, ++*count) {
+		struct entry *e = &ents[s->hit[i]];
+		RECORD(out[*count], r);
+		copyf(&r->f, &e->f);
+		flags[*count] = e->flags, types[*count] = e->type, ids[*count] = e->id, sims[*count] = s->sim[i];
+	}
+	return 0;
+}
+
+uint32_t QPHDBBeginBatchInsert(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	if (s->batch) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: batch insert already started");
+	s->batch = 1;
+	return 0;
+}
+
+uint32_t QPHDBEndBatchInsert(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	if (!s->batch) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: no batch insert started");
+	s->batch = 0;
+	return 0;
+}
+
+uint32_t QPHDBCancelBatch(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	s->batch = 0;
+	return 0;
+}
+
+/* indexes every batch-inserted record, synchronously */
+uint32_t QPHDBRunBatchIndexing(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	for (int i = 0; i < nents; i++) ents[i].indexed = 1;
+	return 0;
+}
+
+uint32_t QPHDBGetBatchIndexingProgress(int32_t h, int32_t *progress)
+{
+	LOCKED;
+	SESSION(h);
+	int total = 0, done = 0;
+	for (int i = 0; i < nents; i++) total += !ents[i].deleted, done += !ents[i].deleted && ents[i].indexed;
+	*progress = total ? 100 * done / total : 100;
+	return 0;
+}
+
+/* INSERT while any session has a batch insert open */
+uint32_t QPHDBGetBatchStatus(int32_t h, int32_t *status)
+{
+	LOCKED;
+	SESSION(h);
+	*status = 0;
+	for (int i = 0; i < MAXSESSIONS; i++) *status |= ss[i].used && ss[i].batch;
+	return 0;
+}
+
+static int config(const char *name)
+{
+	for (int i = 0; i < nconfigs; i++)
+		if (!strcasecmp(configs[i], name)) return i;
+	return -1;
+}
+
+uint32_t QPHDBCreateDBConfig(const char *name, const char *descr)
+{
+	LOCKED;
+	(void)descr;
+	if (!name || !*name) return st_err(err, ERR_QPH_INVALID_PARAMETERS, "QPH: configuration name missing");
+	if (config(name) >= 0) return st_err(err, ERR_QPH_CONFIG_EXISTS, "QPH: configuration %s already exists", name);
+	configs = realloc(configs, sizeof(char *) * (nconfigs + 1));
+	configs[nconfigs++] = strdup(name);
+	return 0;
+}
+
+uint32_t QPHDBDeleteDBConfig(const char *name, int32_t must_exist)
+{
+	LOCKED;
+	int i = name ? config(name) : -1;
+	if (i < 0) return must_exist ? st_err(err, ERR_QPH_GENERAL, "QPH: configuration %s does not exist", name ? name : "") : 0;
+	free(configs[i]);
+	configs[i] = configs[--nconfigs];
+	return 0;
+}
+
+void QPHGetError(char *buf, int32_t max)
+{
+	LOCKED;
+	st_copy(buf, max, err);
+}
+
+void QPHGetSessionError(int32_t h, char *buf, int32_t max)
+{
+	LOCKED;
+	st_copy(buf, max, h >= 1 && h <= MAXSESSIONS && ss[h - 1].used ? ss[h - 1].err : err);
+}
