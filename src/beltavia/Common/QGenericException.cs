@@ -11,7 +11,7 @@ namespace beltavia.Common
 	/// <summary>
 	/// Base generic exception with internal info keeper
 	/// </summary>
-	public class QGenericException : Exception
+	public partial class QGenericException : Exception
 	{
 		private readonly string _sDetails;
 		private readonly ushort _iErrorCode;
@@ -23,7 +23,7 @@ namespace beltavia.Common
 		{
 			_sDetails = description;
 			// Convert.ToUInt16 throws OverflowException for codes below 0 or above 65535.
-			_iErrorCode = Convert.ToUInt16(error);
+			_iErrorCode = System.Convert.ToUInt16(error);
 
 			_sStackTrace = string.Empty;
 		}

@@ -1,6 +1,6 @@
 namespace beltavia.MsCrm.Core
 {
-    public class QCrmLicenseValidationException : QCrmException
+    public partial class QCrmLicenseValidationException : QCrmException
     {
         public QCrmLicenseValidationException(string target, string current, string limit, ushort error)
             :

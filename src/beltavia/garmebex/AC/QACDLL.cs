@@ -174,7 +174,7 @@ namespace beltavia.garmebex.AC
                 // below.
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -189,7 +189,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -204,7 +204,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -223,7 +223,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
             // The response is read only after success; on failure the out value is never assigned
             // here because the exception leaves the method first.
@@ -237,7 +237,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -252,7 +252,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -263,7 +263,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -278,7 +278,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -294,7 +294,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -309,7 +309,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -320,7 +320,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -331,7 +331,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -351,7 +351,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -367,7 +367,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -385,7 +385,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_hSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -396,7 +396,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_hSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -412,7 +412,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_hSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -427,7 +427,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -438,7 +438,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_hSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -453,7 +453,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -469,7 +469,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -484,7 +484,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -495,7 +495,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -510,7 +510,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetCursorError(v_hCursor, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -525,7 +525,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetCursorError(v_hCursor, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
 
@@ -542,7 +542,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
             // The outputs are converted only after a zero result; before that the buffers are not
             // read.
@@ -562,7 +562,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetError(sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
             v_sIdentcode = sIdentcode.ToString();
             v_sParity = sParity.ToString();
@@ -583,7 +583,7 @@ namespace beltavia.garmebex.AC
             {
                 StringBuilder sError = new StringBuilder(256);
                 QACGetSessionError(v_iSession, sError, sError.Capacity);
-                throw new beltavia.garmebex.AC.QATException(u32Res, sError.ToString());
+                throw new beltavia.garmebex.QATException(u32Res, sError.ToString());
             }
         }
         #endregion
