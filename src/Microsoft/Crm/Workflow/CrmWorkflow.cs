@@ -679,7 +679,7 @@ namespace Microsoft.Crm.Workflow
             // under the loop body. The item is read at index 0 before that index is removed.
             while (transientActivity.Activities.Count > 0)
             {
-                Activity child = transientActivity.EnabledActivities[0];
+                Activity child = transientActivity.Activities[0];
                 transientActivity.Activities.RemoveAt(0);
                 insideActivities.Add(child);
             }

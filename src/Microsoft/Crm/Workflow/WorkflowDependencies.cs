@@ -77,12 +77,13 @@ namespace Microsoft.Crm.Workflow
     [XmlInclude(typeof(PrimaryEntityDependency))]
     [XmlInclude(typeof(EntityCreatedByDependency))]
     [XmlInclude(typeof(RelatedEntityDependency))]
+    [XmlInclude(typeof(PreImageDependency))]
     public abstract class EntityDependencyBase : ParameterDependencyBase
     {
         /// <summary>
-        /// The XmlInclude list names only the primary, created-by and related subclasses. A
-        /// serializer built for this base type recognises only those three derived types. The
-        /// attribute list is kept as one string and is not parsed or checked here.
+        /// The XmlInclude list names every subclass, so a serializer built for this base type
+        /// recognises them all. The attribute list is kept as one string and is not parsed or
+        /// checked here.
         /// </summary>
         private String _entityAttributes;
 

@@ -1,0 +1,4 @@
+namespace Microsoft.Crm.Sdk.Query
+{
+    public enum ConditionOperator { }
+}
