@@ -13,6 +13,7 @@ using beltavia.MsCrm.SqlInterop;
 using System.Collections;
 using System.Data.SqlClient;
 using AccessRights = beltavia.MsCrm.MsCrmInterop.CrmSdkWeb.AccessRights;
+using CrmNumber = beltavia.MsCrm.MsCrmInterop.CrmSdkWeb.CrmNumber;
 
 
 namespace beltavia.MsCrm.MsCrmInterop

@@ -8,6 +8,9 @@ using beltavia.garmebex;
 
 namespace beltavia.MsCrm.MsCrmInterop
 {
+    public delegate TR CrmWebServiceFunc0<TS, TR>(TS service, out object customErrorArg);
+    public delegate void CrmWebServiceFunc1<TS>(TS service, out object customErrorArg);
+
     public abstract class MsCrmWebServiceBase<TS>
         where TS : SoapHttpClientProtocol, new()
     {
@@ -16,6 +19,14 @@ namespace beltavia.MsCrm.MsCrmInterop
         private readonly string _csServicePath;
         private readonly string _csServerUrl;
         #endregion
+
+        protected MsCrmWebServiceBase(string serverUrl, string servicePath, ICredentials credentials, ServiceInit<TS> init)
+        {
+            _csServerUrl = serverUrl;
+            _csServicePath = servicePath;
+            _coService = new TS { Url = GetServiceUrl(serverUrl, servicePath), Credentials = credentials };
+            init(_coService);
+        }
 
         public ICredentials Credentials
         {
