@@ -1,4 +1,5 @@
-// Stand-in for the CRM 4.0 server: answers the SOAP calls of the library's proxies on 127.0.0.1.
+// Stand-in for the CRM 4.0 server (and the address-checker web service): answers the SOAP calls of the
+// library's proxies on 127.0.0.1. Usage: CrmServer.exe <port> [<QAC.ini for the address-checker endpoint>]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Text;
 using System.Web.Services.Protocols;
 using System.Xml;
 using System.Xml.Serialization;
+using beltavia.garmebex.AC;
 using beltavia.MsCrm.MsCrmInterop.CrmMetadataWeb;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 
@@ -30,6 +32,8 @@ namespace CrmServer
                 { "/mscrmservices/2007/crmservice.asmx", new KeyValuePair<Type, object>(typeof(CrmService), new CrmHandler(data, metadata)) },
                 { "/mscrmservices/2007/metadataservice.asmx", new KeyValuePair<Type, object>(typeof(MetadataService), metadata) }
             };
+            if (args.Length > 1)
+                services.Add("/addresschecker.asmx", new KeyValuePair<Type, object>(typeof(WebAddressChecker), new AddressCheckerHandler(args[1])));
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
             listener.Start();
@@ -92,7 +96,9 @@ namespace CrmServer
                     args[i] = Serializer(pars[i].ParameterType, pars[i].Name, ns).Deserialize(reader);
                 }
             }
-            object result = handler.GetType().GetMethod(method.Name, pars.Select(p => p.ParameterType).ToArray()).Invoke(handler, args);
+            MethodInfo target = handler.GetType().GetMethod(method.Name, pars.Select(p => p.ParameterType).ToArray())
+                                ?? throw new NotSupportedException(method.Name);
+            object result = target.Invoke(handler, args);
             var text = new StringWriter();
             text.Write("<{0}Response xmlns=\"{1}\">", method.Name, ns);
             if (method.ReturnType != typeof(void))
