@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using beltavia.MsCrm.Core;
+using beltavia.MsCrm.Core.Settings;
+using beltavia.MsCrm.MsCrmInterop;
+using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
+using beltavia.MsCrm.QLibInterop;
+using beltavia.garmebex.PH;
+using Xunit;
+
+namespace beltavia.Tests.Crm
+{
+    // Starts the CRM 4.0 server stand-in (stubs/CrmServer) on a free port and an organization context on it.
+    public sealed class CrmServerFixture : IDisposable
+    {
+        private readonly Process _server;
+        private readonly string _config;
+        public readonly CacheObjectsSetOrganization Org;
+
+        public CrmServerFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            _server = Process.Start(new ProcessStartInfo("mono", "CrmServer.exe " + port)
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            _server.StandardOutput.ReadLine();
+            _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
+            string url = "http://127.0.0.1:" + port + "/";
+            File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +
+                                      "MSCRMServer='" + url + "' MSCRMServices='" + url + "'/></CRMSettings></org></configuration>");
+            Org = new CacheObjectsSetOrganization(MsCrmOrganizationNameManager.Get("org", new CRMConfigFile(_config)), _config, true, null);
+        }
+
+        public void Dispose()
+        {
+            _server.Kill();
+            File.Delete(_config);
+        }
+    }
+
+    public class CrmServerTests : IClassFixture<CrmServerFixture>
+    {
+        private readonly CacheObjectsSetOrganization _org;
+
+        public CrmServerTests(CrmServerFixture fixture)
+        {
+            _org = fixture.Org;
+        }
+
+        private string CreateAccount(string city)
+        {
+            CrmObject account = _org.GetCrmObjectWrapper("account");
+            CRMFieldsEx fields = account.InitializeACFields();
+            fields["Addr1City"] = city;
+            fields["Addr1Street1"] = "Friedrichstrasse 1";
+            return account.Create(fields);
+        }
+
+        [Fact]
+        public void RecordIsWrittenAndReadByFieldMap()
+        {
+            CrmObject account = _org.GetCrmObjectWrapper("account");
+            account.InitializeACFields();
+            string id = CreateAccount("Berlin");
+            CRMFieldsEx read = account.Retrieve(id);
+            Assert.Equal("Berlin", read["Addr1City"]);
+            Assert.Equal("Friedrichstrasse 1", read["Addr1Street"]);
+            read["Addr1City"] = "Bonn";
+            account.Update(id, read);
+            Assert.Equal("Bonn", account.Retrieve(id)["Addr1City"]);
+            Assert.Equal("0", account.Retrieve(id)["StateCode"]);
+        }
+
+        [Fact]
+        public void UnknownRecordReadsEmptyAndDeleteFails()
+        {
+            Guid id = Guid.NewGuid();
+            CrmObject account = _org.GetCrmObjectWrapper("account");
+            account.InitializeACFields();
+            Assert.Equal("", account.Retrieve(id.ToString())["Addr1City"]);
+            Assert.Throws<QCrmWebServiceException>(() => _org.SdkService.Delete("account", id));
+        }
+
+        [Fact]
+        public void UserVersionAndMetadataComeFromTheServer()
+        {
+            Assert.True(_org.User.IsAdmin);
+            Assert.Equal("CRM Administrator", _org.User.CrmName);
+            Assert.Equal(4.0, _org.CrmVersion.AsNumber);
+            Assert.Equal(2, _org.ObjectsNames["contact"]);
+            Assert.Equal("Contacts", _org.ObjectsMetadata.GetLocDisplayCollectionObjectName(2, 1031));
+            var customization = new CRMObjectCustomization();
+            customization.Initialize(_org.MetadataService, "eng");
+            Assert.Equal("Female", customization.RetrievePicklist("contact", "gendercode")["2"]);
+        }
+
+        [Fact]
+        public void DuplicateHitsAreCheckedAgainstCrmRights()
+        {
+            Guid account = new Guid(CreateAccount("Berlin"));
+            Guid address = _org.SdkService.Create(new DynamicEntity { Name = "customeraddress", Properties = new Property[]
+                { new LookupProperty { Name = "parentid", Value = new Lookup { type = "account", Value = account } } } });
+            Assert.True(MsCrmFilters.ByAccessRights(_org, _org.User.Id, Hit(1071, address), AccessRights.ReadAccess | AccessRights.WriteAccess));
+            Assert.True(MsCrmFilters.ByUser(_org, _org.User.Id, Hit(1, account)));
+            Assert.False(MsCrmFilters.ByUser(_org, Guid.NewGuid(), Hit(1, account)));
+        }
+
+        private static DcSimilarObject Hit(int type, Guid id)
+        {
+            return new DcSimilarObject(new QPHDBADDRESS { AddressType = type, AddressID = id }, 90);
+        }
+    }
+}
