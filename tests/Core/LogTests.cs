@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using beltavia.Common;
+using beltavia.Common.Interop;
+using beltavia.Common.IO;
+using beltavia.Common.Log;
+using beltavia.MsCrm.Core;
+using Microsoft.Win32;
+using Xunit;
+
+namespace beltavia.Tests.Core
+{
+    public class LogTests
+    {
+        [Fact]
+        public void RegistryValuesAreWrittenAndReadBack()
+        {
+            string key = @"SOFTWARE\beltavia-tests\" + TestEnv.Name();
+            var rw = new RegistryManager(key, true);
+            rw.WriteValue("Sub", "N", 7, RegistryValueKind.DWord);
+            rw.WriteValue("Flag", "yes", RegistryValueKind.String);
+
+            var ro = new RegistryManager(key, false);
+            Assert.Equal(7, ro.ReadValue("Sub", "N", 0));
+            Assert.True(ro.ReadBoolValue("Flag", false));
+            Assert.Equal("dflt", ro.ReadValue("Sub", "N", "dflt"));
+        }
+
+        [Fact]
+        public void MissingKeysFailOnlyWithoutWriteAccess()
+        {
+            string key = @"SOFTWARE\beltavia-tests\" + TestEnv.Name();
+            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => new RegistryManager(key, false)).ErrorCode);
+            new RegistryManager(key, true);
+            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => new RegistryManager(key, false).ReadValue("Sub", "N", 0)).ErrorCode);
+        }
+
+        static QCrmFileLoger Logger(int level)
+        {
+            string dir = TestEnv.NewDir();
+            var rm = TestEnv.Qat();
+            rm.WriteValue("LogDir", dir, RegistryValueKind.String);
+            rm.WriteValue("LogLevel", level, RegistryValueKind.DWord);
+            return QCrmFileLoger.Create(TestEnv.Name());
+        }
+
+        static string[][] Rows(QCrmFileLoger log)
+        {
+            using (var r = new CsvReader(new FileStream(log.LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                r.ReadRecords(true);
+                var rows = new string[r.RecordsCount][];
+                for (int i = 0; r.SeekNextRecord(); i++)
+                    rows[i] = new[] { r.GetRecordField("EntryType"), r.GetRecordField("Organization"), r.GetRecordField("Description") };
+                return rows;
+            }
+        }
+
+        [Fact]
+        public void FileLoggerWritesCsvRowsAndLastError()
+        {
+            QCrmFileLoger log = Logger(1);
+            log.WriteInfo("Org", "me", "started; \"ok\"");
+            log.WriteDebug("hidden");
+            log.WriteError(null, "me", "broken");
+
+            Assert.Equal(new[] { new[] { "Information", "Org", "started; \"ok\"" }, new[] { "Error", "<null>", "broken" } }, Rows(log));
+            Assert.EndsWith("broken", File.ReadAllText(Path.Combine(log.LogDir, Path.GetFileNameWithoutExtension(log.LogPath) + "-LastError.txt")));
+        }
+
+        [Theory]
+        [InlineData(0, 0)]
+        [InlineData(2, 2)]
+        public void LogLevelSelectsEntries(int level, int rows)
+        {
+            QCrmFileLoger log = Logger(level);
+            log.WriteDebug("d");
+            log.WriteMethodEnter("Org", "me", "Step", "a|b");
+            Assert.Equal(level == 0, log.IsNull);
+            Assert.Equal(rows, Rows(log).Length);
+        }
+
+        [Fact]
+        public void NoLogDirGivesNullLogger()
+        {
+            TestEnv.Qat().WriteValue("LogDir", "", RegistryValueKind.String);
+            string temp = Environment.GetEnvironmentVariable("temp");
+            Environment.SetEnvironmentVariable("temp", null);
+            try { Assert.True(QCrmFileLoger.Create("none").IsNull); }
+            finally { Environment.SetEnvironmentVariable("temp", temp); }
+        }
+
+        [Fact]
+        public void MethodInfoListsArgumentsByParameter()
+        {
+            var m = typeof(string).GetMethod("Insert");
+            Assert.Equal("Enter System.String.Insert()" + Environment.NewLine + Environment.NewLine
+                + "Int32 startIndex: 3" + Environment.NewLine + "String value: <null>",
+                LogFieldFormatter.FormatMethodInfo("Enter", m, 3, null));
+            Assert.Equal("<unknown>", LogFieldFormatter.FormatMethodInfo("Enter", null));
+        }
+
+        [Fact]
+        public void EventLoggerRegistersSourceAndFiltersEntries()
+        {
+            string source = TestEnv.Name();
+            Assert.False(EventLoger.IsEventSourceRegistered(source));
+            var log = new EventLoger(source, LogFilter.Error | LogFilter.Trace);
+            Assert.True(EventLoger.IsEventSourceRegistered(source));
+
+            log.WriteWarning("dropped");
+            log.WriteError("failed", 70000, 0, null);
+            log.WriteTrace("step");
+
+            var entries = new EventLog("Application").Entries.Cast<EventLogEntry>().Where(e => e.Source == source)
+                .Select(e => e.EntryType + "/" + e.InstanceId + "/" + e.Message.Replace(Environment.NewLine, "|"));
+            Assert.Equal(new[] { "Error/0/failed", "Information/0/Trace.||step" }, entries);
+
+            EventLoger.UnregisterEventSource(source);
+            Assert.False(EventLoger.IsEventSourceRegistered(source));
+            Assert.Throws<InvalidOperationException>(() => EventLoger.Null.Filter = LogFilter.All);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using beltavia.MsCrm.Core;
+using beltavia.MsCrm.Core.Settings;
+using Xunit;
+
+namespace beltavia.Tests.Core
+{
+    public class SettingsTests
+    {
+        static readonly string Pw = Encoder.EncodeStr("pw");
+
+        static string Org(string inner, string sql = "AuthMode='sql' User='sa'", string pooling = "false")
+        {
+            return "<qDefaults><CRMSettings CRMServer='http://127.0.0.1:5555'/></qDefaults>"
+                + "<CRMSettings SQLPooling='" + pooling + "'/>"
+                + "<Org Name='Org Display' License=' lic.txt '>"
+                + "<CRMSettings ProcessDeactivatedRecords='YES' CashingInterval='abc' BulkSizeForSQL='x'>"
+                + "<CRMLogin User='u' Password='" + Pw + "' MSCRMServices='http://127.0.0.1:5555/svc'/>"
+                + "<SQLLogin Server='127.0.0.1' MSCRMDatabase='Org_MSCRM' Password='" + Pw + "' " + sql + "/>"
+                + "</CRMSettings>" + inner + "</Org>";
+        }
+
+        static CRMConfigFile File(string body) => new CRMConfigFile("<configuration>" + body + "</configuration>", false);
+
+        [Fact]
+        public void CrmSettingsAreReadFromWindirConfig()
+        {
+            TestEnv.Config(Org("<GridSettings qResultEntityTypeCode='9999'/>"));
+            CRMSettings s = new SettingsManager(null, "Org").CrmSettings;
+
+            // bad numbers fall back to 5 and 100, a grid code below 10000 is ignored, the services URL gets its '/'
+            Assert.Equal("Org Display|http://127.0.0.1:5555|lic.txt|True|5|100|-1|pw|http://127.0.0.1:5555/svc/", string.Join("|",
+                s.OrganizationDisplayName, s.DiscoveryServerUrl, s.LicensePath, s.ProcessDeactivatedRecords, s.CashingInterval,
+                s.BulkSizeForSQL, s.GridSettings.QResultEntityTypeCode, s.CRMLogin.Password, s.CRMLogin.ServicesServer));
+        }
+
+        [Theory]
+        [InlineData("AuthMode='sql' User='sa'", "false", "User Id=sa;Password=pw;Pooling=False")]
+        [InlineData("AuthMode='Windows' Pooling='yes'", "false", "Integrated Security=SSPI")]
+        public void SqlConnectionStringFollowsAuthModeAndPooling(string sql, string globalPooling, string tail)
+        {
+            SQLLoginSettings s = new CRMSettings("Org", File(Org("", sql, globalPooling))).SQLLogin;
+            Assert.EndsWith("Initial Catalog=Org_MSCRM;Connect Timeout=600;" + tail, s.GetCRMConnString());
+            Assert.Contains("Initial Catalog=Org_beltavia;", s.GetQConnString());
+        }
+
+        [Fact]
+        public void BrokenSqlSectionIsSwallowedAndKeepsPooling()
+        {
+            SQLLoginSettings s = new SQLLoginSettings("Org", File("<Org><CRMSettings><SQLLogin Server='127.0.0.1'/></CRMSettings></Org>"));
+            Assert.True(s.PoolingEnabled);
+            Assert.Equal("Org_beltavia", s.QInitialCatalog);
+        }
+
+        [Theory]
+        [InlineData("<ACSettings/><BPSettings/><PHSettings/>", "AC BP DC")]
+        [InlineData("<ACSettings DisableModule='on'/><TSSettings/><BPSettings DisableModule='on'/><PHSettings DisableModule='on'/>", "TS BP")]
+        public void ModulesAreOnlyEnabledByTheirSection(string sections, string enabled)
+        {
+            QATSettings s = new QATSettings("Org", new CRMSettings("Org", File(Org(sections + "<CountryList>DEU AUT</CountryList>"))));
+            string got = (s.AC.Enabled ? "AC " : "") + (s.TS.Enabled ? "TS " : "") + (s.BP.Enabled ? "BP " : "") + (s.DC.Enabled ? "DC" : "");
+            Assert.Equal(enabled, got.Trim());
+            Assert.Equal(new[] { "DEU", "AUT" }, s.CountryList);
+        }
+
+        [Fact]
+        public void SettingsManagerRefusesEmptyOrganization() =>
+            Assert.Throws<QCrmArgumentException>(() => new SettingsManager(File(""), ""));
+
+        [Fact]
+        public void SettingsFileReadsWritesAndReloads()
+        {
+            TestEnv.Config("<Org Name='N'><LogSettings Level='1'/></Org>");
+            QCrmSettingsFile f = new QCrmSettingsFile(true, false);
+            int reloads = 0;
+            f.Reloaded += (s, e) => reloads++;
+
+            f.SetSingleAttribute("Org/LogSettings", "Folder", "c:\\logs", true);
+            f.Update();
+
+            QCrmSettingsFile r = new QCrmSettingsFile(true);
+            Assert.Equal(1, reloads);
+            Assert.Equal("c:\\logs", r.GetSingleAttribute("Org/LogSettings", "Folder"));
+            Assert.Equal("", r.GetSingleAttribute("Org/Missing", "Folder"));
+            Assert.Equal(2, r.GetAttributes("Org/LogSettings").Count);
+            Assert.Equal(259u, Assert.Throws<QCrmException>(() => r.SetInnerText("Org", "x")).ErrorCode);
+        }
+
+        [Theory]
+        [InlineData("<Org/>", "Org", 258u)]
+        [InlineData(null, "Org", 259u)]
+        public void SettingsFileWriteErrors(string body, string node, uint code)
+        {
+            TestEnv.Config(body ?? "<Org/>");
+            QCrmSettingsFile f = new QCrmSettingsFile(body != null, false);
+            Assert.Equal(code, Assert.Throws<QCrmException>(() => f.SetSingleAttribute(node, "A", "v", false)).ErrorCode);
+        }
+
+        [Theory]
+        [InlineData(null, 513u)]
+        [InlineData("<configuration>", 514u)]
+        public void SettingsFileLoadErrors(string text, uint code)
+        {
+            string path = Path.Combine(TestEnv.NewDir(), "beltavia.config");
+            if (text != null) System.IO.File.WriteAllText(path, text);
+            Assert.Equal(code, Assert.Throws<QCrmException>(() => new QCrmSettingsFile(path, true, true)).ErrorCode);
+        }
+
+        [Theory]
+        [InlineData("Org", "Org Display")]
+        [InlineData("Org Display", "Org Display")]
+        public void OrganizationIsResolvedByElementOrName(string name, string display)
+        {
+            MsCrmOrgName n = MsCrmOrganizationNameManager.Get(name, File("<Org Name='Org Display'/>"));
+            Assert.Equal(display + " (Org)", n.ToString());
+        }
+
+        [Theory]
+        [InlineData("NoName", typeof(QCrmConfigurationException))]
+        [InlineData("O'Org", typeof(QCrmException))]
+        public void OrganizationLookupErrors(string name, Type error)
+        {
+            CRMConfigFile f = File("<NoName/><O2 Name=\"O'Org\"/>");
+            Assert.IsType(error, Record.Exception(() => MsCrmOrganizationNameManager.Get(name, f)));
+        }
+
+        [Fact]
+        public void OrganizationFromRequestQueryString()
+        {
+            TestEnv.Config("<Org Name='Org Display'/>");
+            var request = new System.Web.HttpRequest("", "http://127.0.0.1/x/page.aspx", "OrgName=Org");
+            Assert.Equal("Org", MsCrmOrganizationNameManager.Get(request).InternalName);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The tests change process-wide state (windir, registry and event-log stores): run them one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace beltavia.Tests.Core
+{
+    /// <summary>Temp folders; points Mono's registry and event log into one temp root.</summary>
+    static class TestEnv
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "beltavia-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnv()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Root, "eventlog"));
+            EventHandler clean = (s, e) => { try { Directory.Delete(Root, true); } catch { } };
+            AppDomain.CurrentDomain.DomainUnload += clean;
+            AppDomain.CurrentDomain.ProcessExit += clean;
+        }
+
+        /// <summary>A fresh short name (registry keys, log and event sources).</summary>
+        public static string Name()
+        {
+            return "bt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        /// <summary>The add-on's registry key (HKLM QCrmRegKeys.QAT), writable.</summary>
+        public static beltavia.Common.Interop.RegistryManager Qat()
+        {
+            return new beltavia.Common.Interop.RegistryManager(beltavia.MsCrm.Core.QCrmRegKeys.QAT, true);
+        }
+
+        public static string NewDir()
+        {
+            string dir = Path.Combine(Root, Name());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static string File(string name, string text)
+        {
+            string path = Path.Combine(NewDir(), name);
+            System.IO.File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>Writes %windir%\beltavia.config with the given body and points windir at it.</summary>
+        public static void Config(string body)
+        {
+            string path = File("beltavia.config", "<configuration>" + body + "</configuration>");
+            Environment.SetEnvironmentVariable("windir", Path.GetDirectoryName(path).Replace('/', '\\'));
+        }
+    }
+}
