@@ -92,6 +92,19 @@ namespace beltavia.Tests.Core
             finally { Environment.SetEnvironmentVariable("temp", temp); }
         }
 
+        class TracedException : Exception
+        {
+            readonly string _trace;
+            public TracedException(string trace) { _trace = trace.Replace("|", Environment.NewLine); }
+            public override string StackTrace => _trace;
+        }
+
+        [Theory]
+        [InlineData("   at Ns.Type.Call(Int32 x)|x")]
+        [InlineData("   at Ns.Type.Call(Int32 x)")]
+        public void ErrorSourceIsTheFirstMethodOfTheInnerTrace(string trace) =>
+            Assert.Equal("Ns.Type.Call", new QCrmException("m", "d", 258, new TracedException(trace)).Source);
+
         [Fact]
         public void MethodInfoListsArgumentsByParameter()
         {

@@ -121,12 +121,11 @@ namespace beltavia.Common
 			// looking for the end of the first line
 			int deffPos = trace.IndexOf(Environment.NewLine);
 
-			// Skips the first 6 characters of the first trace line; the second argument to
-			// Substring is a length, so it can run past the end of the string and throw.
+			// Skips the leading "   at " of the first trace line.
 			string source =
-				(deffPos == -1 || trace.Length < 7)
+				(trace.Length < 7)
 				? trace
-				: trace.Substring(6, deffPos);
+				: trace.Substring(6, Math.Max(0, (deffPos == -1 ? trace.Length : deffPos) - 6));
 
 			if (!string.IsNullOrEmpty(source))
 			{
