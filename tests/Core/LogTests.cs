@@ -83,6 +83,16 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void LoggerReadsWhatQCrmUtilsWrites()
+        {
+            string dir = TestEnv.NewDir();
+            QCrmUtils.SetQatRegistryValue("LogDir", dir, RegistryValueKind.String);
+            QCrmUtils.SetQatRegistryValue("LogLevel", 2, RegistryValueKind.DWord);
+            QCrmFileLoger log = QCrmFileLoger.Create(TestEnv.Name());
+            Assert.Equal(new object[] { 2, dir }, new object[] { log.LogLevel, log.LogDir });
+        }
+
+        [Fact]
         public void NoLogDirGivesNullLogger()
         {
             TestEnv.Qat().WriteValue("LogDir", "", RegistryValueKind.String);

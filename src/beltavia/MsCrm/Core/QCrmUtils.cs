@@ -21,8 +21,8 @@ namespace beltavia.MsCrm.Core
         public static RegistryKey GetQatRegistryKey(string v_sKeyName, bool v_bForWritting, bool v_bCreateIfNotExist)
         {
             string sFullKeyName = string.IsNullOrEmpty(v_sKeyName) ?
-                @"SOFTWARE\TelviVio GmbH\q.address for Microsoft CRM" :
-                string.Format(@"SOFTWARE\TelviVio GmbH\q.address for Microsoft CRM\{0}", v_sKeyName);
+                QCrmRegKeys.QAT :
+                string.Format(@"{0}\{1}", QCrmRegKeys.QAT, v_sKeyName);
 
             // Only the open runs under this handler. A missing key that must be created falls
             // through to the second block, so an error while creating reports 1027 and not 1026.
