@@ -25,6 +25,10 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void WithoutBaseNodeValuesAreReadUnderTheRoot() =>
+            Assert.Equal("Titel", new CRMMultiLanguage("deu", LanguageFile("deu")).GetValue("Title"));
+
+        [Fact]
         public void FailedLanguageChangeKeepsThePreviousFile()
         {
             var ml = new CRMMultiLanguage("deu", LanguageFile("deu"), "Form");

@@ -109,7 +109,7 @@ namespace beltavia.MsCrm.Core
         // by inserting it between prefix string ("/root") and suffix string
         // (usually is a node name inside the specified node, see GetValue impl.)
         // Normally base node should NOT be a tag name, it could be empty or contains a complex node path (i.e. "LeadConvert/MappingResult")
-        private string m_sBaseNode = CRMMultiLanguage.m_sRoot;
+        private string m_sBaseNode = "/" + CRMMultiLanguage.m_sRoot;
 
         // inserts or replaces the current base node
         public string SetBaseNode(string sBaseNode)
