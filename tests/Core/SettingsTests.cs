@@ -125,12 +125,16 @@ namespace beltavia.Tests.Core
             Assert.IsType(error, Record.Exception(() => MsCrmOrganizationNameManager.Get(name, f)));
         }
 
-        [Fact]
-        public void OrganizationFromRequestQueryString()
+        [Theory]
+        [InlineData("http://127.0.0.1/x/page.aspx", "OrgName=Org")]
+        [InlineData("http://127.0.0.1/Org/page.aspx", "")]
+        public void OrganizationFromRequest(string url, string query)
         {
             TestEnv.Config("<Org Name='Org Display'/>");
-            var request = new System.Web.HttpRequest("", "http://127.0.0.1/x/page.aspx", "OrgName=Org");
+            var request = new System.Web.HttpRequest("", url, query);
             Assert.Equal("Org", MsCrmOrganizationNameManager.Get(request).InternalName);
+            Assert.True(MsCrmOrganizationNameManager.Get(request, out MsCrmOrgName name));
+            Assert.Equal("Org Display", name.DisplayName);
         }
     }
 }

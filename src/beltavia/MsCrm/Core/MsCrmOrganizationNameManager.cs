@@ -101,7 +101,7 @@ namespace beltavia.MsCrm.Core
 
         /// <summary>
         /// The OrgName query parameter wins over the path. Otherwise the first path segment after
-        /// "/" is used as is, so it may still carry a trailing '/'.
+        /// "/" is used, without its trailing '/'.
         /// </summary>
         public static MsCrmOrgName Get(HttpRequest request)
         {
@@ -116,7 +116,7 @@ namespace beltavia.MsCrm.Core
             // try get it from url segment
             if (request.Url.Segments.Length > 1)
             {
-                orgName = request.Url.Segments[1];
+                orgName = request.Url.Segments[1].TrimEnd('/');
             }
             
             if (string.IsNullOrEmpty(orgName))
@@ -148,7 +148,7 @@ namespace beltavia.MsCrm.Core
 
                 if (request.Url.Segments.Length > 1)
                 {
-                    ort = request.Url.Segments[1];
+                    ort = request.Url.Segments[1].TrimEnd('/');
                 }
 
                 if (string.IsNullOrEmpty(ort))
