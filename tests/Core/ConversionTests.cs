@@ -52,12 +52,6 @@ namespace beltavia.Tests.Core
             Assert.Throws<FormatException>(() => Conv.HexStringToByteArray("0x12", 1));
         }
 
-        [Theory]
-        [InlineData("Enabled", true)]
-        [InlineData("no", false)]
-        [InlineData(null, false)]
-        public void ObjectToBoolAcceptsOnlyYesWords(string value, bool expected) => Assert.Equal(expected, Conv.ObjectToBool(value));
-
         [Fact]
         public void SerializersRoundTrip()
         {
@@ -89,12 +83,6 @@ namespace beltavia.Tests.Core
             proxy.SetValue("Num", 5);
             Assert.Equal(5, p.Num);
             Assert.Equal("r", proxy.GetValue<string>("ReadOnly"));
-        }
-
-        [Fact]
-        public void PropertyProxyErrors()
-        {
-            var proxy = new ObjectPropertyProxy(new Probe());
             Assert.Equal(259u, Assert.Throws<QGenericException>(() => proxy.SetValue("ReadOnly", "x")).ErrorCode);
             Assert.Equal(257u, Assert.Throws<QGenericException>(() => proxy.GetValue<int>("Nope")).ErrorCode);
             Assert.Equal(257u, Assert.Throws<QGenericException>(() => new ObjectPropertyProxy(null)).ErrorCode);

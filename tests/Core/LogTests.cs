@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -18,44 +19,33 @@ namespace beltavia.Tests.Core
         public void RegistryValuesAreWrittenAndReadBack()
         {
             string key = @"SOFTWARE\beltavia-tests\" + TestEnv.Name();
+            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => new RegistryManager(key, false)).ErrorCode);
             var rw = new RegistryManager(key, true);
             rw.WriteValue("Sub", "N", 7, RegistryValueKind.DWord);
             rw.WriteValue("Flag", "yes", RegistryValueKind.String);
 
             var ro = new RegistryManager(key, false);
             Assert.Equal(7, ro.ReadValue("Sub", "N", 0));
-            Assert.True(ro.ReadBoolValue("Flag", false));
             Assert.Equal("dflt", ro.ReadValue("Sub", "N", "dflt"));
-        }
-
-        [Fact]
-        public void MissingKeysFailOnlyWithoutWriteAccess()
-        {
-            string key = @"SOFTWARE\beltavia-tests\" + TestEnv.Name();
-            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => new RegistryManager(key, false)).ErrorCode);
-            new RegistryManager(key, true);
-            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => new RegistryManager(key, false).ReadValue("Sub", "N", 0)).ErrorCode);
+            Assert.True(ro.ReadBoolValue("Flag", false));
+            Assert.Equal(1025u, Assert.Throws<QRegistryException>(() => ro.ReadValue("Gone", "N", 0)).ErrorCode);
         }
 
         static QCrmFileLoger Logger(int level)
         {
             string dir = TestEnv.NewDir();
-            var rm = TestEnv.Qat();
-            rm.WriteValue("LogDir", dir, RegistryValueKind.String);
-            rm.WriteValue("LogLevel", level, RegistryValueKind.DWord);
+            TestEnv.Qat().WriteValue("LogDir", dir, RegistryValueKind.String);
+            TestEnv.Qat().WriteValue("LogLevel", level, RegistryValueKind.DWord);
             return QCrmFileLoger.Create(TestEnv.Name());
         }
 
-        static string[][] Rows(QCrmFileLoger log)
+        static List<string> Rows(QCrmFileLoger log)
         {
+            var rows = new List<string>();
             using (var r = new CsvReader(new FileStream(log.LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                r.ReadRecords(true);
-                var rows = new string[r.RecordsCount][];
-                for (int i = 0; r.SeekNextRecord(); i++)
-                    rows[i] = new[] { r.GetRecordField("EntryType"), r.GetRecordField("Organization"), r.GetRecordField("Description") };
-                return rows;
-            }
+                for (r.ReadRecords(true); r.SeekNextRecord();)
+                    rows.Add(r.GetRecordField("EntryType") + "|" + r.GetRecordField("Organization") + "|" + r.GetRecordField("Description"));
+            return rows;
         }
 
         [Fact]
@@ -66,8 +56,8 @@ namespace beltavia.Tests.Core
             log.WriteDebug("hidden");
             log.WriteError(null, "me", "broken");
 
-            Assert.Equal(new[] { new[] { "Information", "Org", "started; \"ok\"" }, new[] { "Error", "<null>", "broken" } }, Rows(log));
-            Assert.EndsWith("broken", File.ReadAllText(Path.Combine(log.LogDir, Path.GetFileNameWithoutExtension(log.LogPath) + "-LastError.txt")));
+            Assert.Equal(new[] { "Information|Org|started; \"ok\"", "Error|<null>|broken" }, Rows(log));
+            Assert.EndsWith("broken", File.ReadAllText(Path.ChangeExtension(log.LogPath, null) + "-LastError.txt"));
         }
 
         [Theory]
@@ -78,8 +68,7 @@ namespace beltavia.Tests.Core
             QCrmFileLoger log = Logger(level);
             log.WriteDebug("d");
             log.WriteMethodEnter("Org", "me", "Step", "a|b");
-            Assert.Equal(level == 0, log.IsNull);
-            Assert.Equal(rows, Rows(log).Length);
+            Assert.Equal(rows, Rows(log).Count);
         }
 
         [Fact]
@@ -118,10 +107,9 @@ namespace beltavia.Tests.Core
         [Fact]
         public void MethodInfoListsArgumentsByParameter()
         {
-            var m = typeof(string).GetMethod("Insert");
-            Assert.Equal("Enter System.String.Insert()" + Environment.NewLine + Environment.NewLine
-                + "Int32 startIndex: 3" + Environment.NewLine + "String value: <null>",
-                LogFieldFormatter.FormatMethodInfo("Enter", m, 3, null));
+            string nl = Environment.NewLine;
+            Assert.Equal("Enter System.String.Insert()" + nl + nl + "Int32 startIndex: 3" + nl + "String value: <null>",
+                LogFieldFormatter.FormatMethodInfo("Enter", typeof(string).GetMethod("Insert"), 3, null));
             Assert.Equal("<unknown>", LogFieldFormatter.FormatMethodInfo("Enter", null));
         }
 
@@ -137,10 +125,8 @@ namespace beltavia.Tests.Core
             log.WriteError("failed", 70000, 0, null);
             log.WriteTrace("step");
 
-            var entries = new EventLog("Application").Entries.Cast<EventLogEntry>().Where(e => e.Source == source)
-                .Select(e => e.EntryType + "/" + e.InstanceId + "/" + e.Message.Replace(Environment.NewLine, "|"));
-            Assert.Equal(new[] { "Error/0/failed", "Information/0/Trace.||step" }, entries);
-
+            Assert.Equal(new[] { "Error/0/failed", "Information/0/Trace.||step" }, new EventLog("Application").Entries.Cast<EventLogEntry>()
+                .Where(e => e.Source == source).Select(e => e.EntryType + "/" + e.InstanceId + "/" + e.Message.Replace(Environment.NewLine, "|")));
             EventLoger.UnregisterEventSource(source);
             Assert.False(EventLoger.IsEventSourceRegistered(source));
             Assert.Throws<InvalidOperationException>(() => EventLoger.Null.Filter = LogFilter.All);

@@ -88,41 +88,27 @@ namespace beltavia.Tests.Core
         }
 
         [Theory]
-        [InlineData("<Org/>", "Org", 258u)]
-        [InlineData(null, "Org", 259u)]
-        public void SettingsFileWriteErrors(string body, string node, uint code)
+        [InlineData(null, true, 513u)]
+        [InlineData("<configuration>", true, 514u)]
+        [InlineData("<configuration><Org/></configuration>", true, 258u)]
+        [InlineData("<configuration><Org/></configuration>", false, 259u)]
+        public void SettingsFileErrors(string text, bool load, uint code)
         {
-            TestEnv.Config(body ?? "<Org/>");
-            QCrmSettingsFile f = new QCrmSettingsFile(body != null, false);
-            Assert.Equal(code, Assert.Throws<QCrmException>(() => f.SetSingleAttribute(node, "A", "v", false)).ErrorCode);
+            string path = text == null ? Path.Combine(TestEnv.NewDir(), "x.config") : TestEnv.File("x.config", text);
+            Assert.Equal(code, Assert.Throws<QCrmException>(() => new QCrmSettingsFile(path, load, false).SetSingleAttribute("Org", "A", "v", false)).ErrorCode);
         }
 
         [Theory]
-        [InlineData(null, 513u)]
-        [InlineData("<configuration>", 514u)]
-        public void SettingsFileLoadErrors(string text, uint code)
+        [InlineData("Org", "Org Display (Org)")]
+        [InlineData("Org Display", "Org Display (Org)")]
+        [InlineData("NoName", "QCrmConfigurationException")]
+        [InlineData("O'Org", "QCrmException")]
+        public void OrganizationIsResolvedByElementOrName(string name, string expected)
         {
-            string path = Path.Combine(TestEnv.NewDir(), "beltavia.config");
-            if (text != null) System.IO.File.WriteAllText(path, text);
-            Assert.Equal(code, Assert.Throws<QCrmException>(() => new QCrmSettingsFile(path, true, true)).ErrorCode);
-        }
-
-        [Theory]
-        [InlineData("Org", "Org Display")]
-        [InlineData("Org Display", "Org Display")]
-        public void OrganizationIsResolvedByElementOrName(string name, string display)
-        {
-            MsCrmOrgName n = MsCrmOrganizationNameManager.Get(name, File("<Org Name='Org Display'/>"));
-            Assert.Equal(display + " (Org)", n.ToString());
-        }
-
-        [Theory]
-        [InlineData("NoName", typeof(QCrmConfigurationException))]
-        [InlineData("O'Org", typeof(QCrmException))]
-        public void OrganizationLookupErrors(string name, Type error)
-        {
-            CRMConfigFile f = File("<NoName/><O2 Name=\"O'Org\"/>");
-            Assert.IsType(error, Record.Exception(() => MsCrmOrganizationNameManager.Get(name, f)));
+            CRMConfigFile f = File("<Org Name='Org Display'/><NoName/><O2 Name=\"O'Org\"/>");
+            string got;
+            try { got = MsCrmOrganizationNameManager.Get(name, f).ToString(); } catch (Exception e) { got = e.GetType().Name; }
+            Assert.Equal(expected, got);
         }
 
         [Theory]

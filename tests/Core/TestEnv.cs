@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using beltavia.Common.Interop;
 using Xunit;
 
 // The tests change process-wide state (windir, registry and event-log stores): run them one at a time.
@@ -10,7 +11,7 @@ namespace beltavia.Tests.Core
     /// <summary>Temp folders; points Mono's registry and event log into one temp root.</summary>
     static class TestEnv
     {
-        static readonly string Root = Path.Combine(Path.GetTempPath(), "beltavia-tests-" + Guid.NewGuid().ToString("N"));
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "beltavia-tests-" + Name());
 
         static TestEnv()
         {
@@ -21,24 +22,12 @@ namespace beltavia.Tests.Core
             AppDomain.CurrentDomain.ProcessExit += clean;
         }
 
-        /// <summary>A fresh short name (registry keys, log and event sources).</summary>
-        public static string Name()
-        {
-            return "bt" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
+        public static string Name() => "bt" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        /// <summary>The add-on's registry key (HKLM QCrmRegKeys.QAT), writable.</summary>
-        public static beltavia.Common.Interop.RegistryManager Qat()
-        {
-            return new beltavia.Common.Interop.RegistryManager(beltavia.MsCrm.Core.QCrmRegKeys.QAT, true);
-        }
+        /// <summary>The add-on's key HKLM\QCrmRegKeys.QAT, writable.</summary>
+        public static RegistryManager Qat() => new RegistryManager(MsCrm.Core.QCrmRegKeys.QAT, true);
 
-        public static string NewDir()
-        {
-            string dir = Path.Combine(Root, Name());
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        public static string NewDir() => Directory.CreateDirectory(Path.Combine(Root, Name())).FullName;
 
         public static string File(string name, string text)
         {
@@ -47,11 +36,8 @@ namespace beltavia.Tests.Core
             return path;
         }
 
-        /// <summary>Writes %windir%\beltavia.config with the given body and points windir at it.</summary>
-        public static void Config(string body)
-        {
-            string path = File("beltavia.config", "<configuration>" + body + "</configuration>");
-            Environment.SetEnvironmentVariable("windir", Path.GetDirectoryName(path).Replace('/', '\\'));
-        }
+        /// <summary>Writes %windir%\beltavia.config and points windir at it.</summary>
+        public static void Config(string body) => Environment.SetEnvironmentVariable("windir",
+            Path.GetDirectoryName(File("beltavia.config", "<configuration>" + body + "</configuration>")).Replace('/', '\\'));
     }
 }

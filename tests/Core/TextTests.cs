@@ -19,11 +19,7 @@ namespace beltavia.Tests.Core
         {
             string[] got = StreetSplitter.Split(new[] { "Street HouseNo HouseNoExt", " district ", "ignore" }, new[] { "", "", "kept" }, Street);
             Assert.Equal(new[] { "Hauptstr. 12 a", "Mitte", "kept" }, got);
-        }
-
-        [Fact]
-        public void HouseNumberZeroIsDroppedWithItsSpace()
-        {
+            // house number 0 is dropped and the spaces left are collapsed
             var e = new QCrmStreetElements { District = "Mitte", Street = "Ring", HouseNo = "0", HouseNoExt = "" };
             Assert.Equal(new[] { "Ring Mitte" }, StreetSplitter.Split(new[] { "street houseno housenoext district" }, new[] { "" }, e));
         }
@@ -107,10 +103,8 @@ namespace beltavia.Tests.Core
         [Theory]
         [InlineData("a:1|a:2", 259u)]
         [InlineData("", 257u)]
-        public void TextFieldImportErrors(string source, uint code)
-        {
+        public void TextFieldImportErrors(string source, uint code) =>
             Assert.Equal(code, Assert.Throws<QGenericException>(() => TextFieldCollection.ImportFromString(source)).ErrorCode);
-        }
 
         [Theory]
         [InlineData(false, "abcdefghij", "  abcd|  efgh|  ij|")]
