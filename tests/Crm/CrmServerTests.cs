@@ -1,10 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using beltavia.MsCrm.Core;
-using beltavia.MsCrm.Core.Settings;
 using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 using beltavia.MsCrm.QLibInterop;
@@ -13,38 +8,8 @@ using Xunit;
 
 namespace beltavia.Tests.Crm
 {
-    // Starts the CRM 4.0 server stand-in (stubs/CrmServer) on a free port and an organization context on it.
-    public sealed class CrmServerFixture : IDisposable
-    {
-        private readonly Process _server;
-        private readonly string _config;
-        public readonly CacheObjectsSetOrganization Org;
-
-        public CrmServerFixture()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            _server = Process.Start(new ProcessStartInfo("mono", "CrmServer.exe " + port)
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
-            _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
-            string url = "http://127.0.0.1:" + port + "/";
-            File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +
-                                      "MSCRMServer='" + url + "' MSCRMServices='" + url + "'/></CRMSettings></org></configuration>");
-            Org = new CacheObjectsSetOrganization(MsCrmOrganizationNameManager.Get("org", new CRMConfigFile(_config)), _config, true, null);
-        }
-
-        public void Dispose()
-        {
-            _server.Kill();
-            File.Delete(_config);
-        }
-    }
-
-    public class CrmServerTests : IClassFixture<CrmServerFixture>
+    [Collection("CrmServer")]
+    public class CrmServerTests
     {
         private readonly CacheObjectsSetOrganization _org;
 
