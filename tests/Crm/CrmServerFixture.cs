@@ -11,7 +11,8 @@ using Xunit;
 namespace beltavia.Tests.Crm
 {
     // Starts the CRM 4.0 server stand-in (stubs/CrmServer) on a free port and an organization context on it;
-    // one for every test class of the collection "CrmServer".
+    // its address-checker endpoint checks against the sample data (stubs/native/data). Shared by the
+    // collection "CrmServer" (or taken as a class fixture).
     public sealed class CrmServerFixture : IDisposable
     {
         private readonly Process _server;
@@ -26,14 +27,16 @@ namespace beltavia.Tests.Crm
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            _server = Process.Start(new ProcessStartInfo("mono", "CrmServer.exe " + port)
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+            string dir = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "data");
+            var start = new ProcessStartInfo("mono", "CrmServer.exe " + port + " " + Path.Combine(data, "QAC.ini"))
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["windir"] = data;
+            _server = Process.Start(start);
             _server.StandardOutput.ReadLine();
             _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
-            Url = "http://127.0.0.1:" + port + "/";
+            string url = Url = "http://127.0.0.1:" + port + "/";
             File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +
-                                      "MSCRMServer='" + Url + "' MSCRMServices='" + Url + "'/></CRMSettings></org></configuration>");
+                                      "MSCRMServer='" + url + "' MSCRMServices='" + url + "'/></CRMSettings></org></configuration>");
             Org = new CacheObjectsSetOrganization(MsCrmOrganizationNameManager.Get("org", new CRMConfigFile(_config)), _config, true, null);
         }
 
