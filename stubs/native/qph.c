@@ -374,6 +374,25 @@ uint32_t QPHDBGetRecords(int32_t h, int32_t *flags, int32_t *types, int32_t *out
 	return 0;
 }
 
+/* the database's records in order, deleted ones left out, read into the caller's records; the
+   next index is -1 once a read starts past the end */
+uint32_t QPHDBReadAddressesTable(int32_t h, int32_t *flags, int32_t *types, int32_t *out, HQPHDBRECORD *ids, int32_t start, int32_t max, int32_t *count, int32_t *nextidx)
+{
+	LOCKED;
+	SESSION(h);
+	int i = 0, k = 0;
+	*count = 0;
+	for (; i < nents && k < start; i++) k += !ents[i].deleted;
+	for (; i < nents && *count < max; i++) {
+		if (ents[i].deleted) continue;
+		RECORD(out[*count], r);
+		copyf(&r->f, &ents[i].f);
+		flags[*count] = ents[i].flags, types[*count] = ents[i].type, ids[(*count)++] = ents[i].id;
+	}
+	*nextidx = *count ? start + *count : -1;
+	return 0;
+}
+
 uint32_t QPHDBBeginBatchInsert(int32_t h)
 {
 	LOCKED;

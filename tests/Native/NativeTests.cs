@@ -20,7 +20,7 @@ namespace beltavia.Tests.Native
     [Collection("Native")]
     public class NativeTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "beltavia-native-" + Guid.NewGuid().ToString("N"));
+        internal readonly string dir = Path.Combine(Path.GetTempPath(), "beltavia-native-" + Guid.NewGuid().ToString("N"));
 
         public NativeTests()
         {
@@ -87,7 +87,7 @@ namespace beltavia.Tests.Native
             Assert.False(new NativeVesrionInfo(Path.Combine(dir, "QAC.ini")).VersionInfoPresents);
         }
 
-        static QACADDRESS Address(string country, string zip, string city, string street)
+        internal static QACADDRESS Address(string country, string zip, string city, string street)
         {
             var a = new QACADDRESS();
             a.Clear();
@@ -143,7 +143,7 @@ namespace beltavia.Tests.Native
             AddressChecker.CloseSession(session);
         }
 
-        static QPHDBADDRESS Person(Guid id, string first, string last)
+        internal static QPHDBADDRESS Person(Guid id, string first, string last)
         {
             var a = new QPHDBADDRESS { AddressID = id, AddressType = 1, FirstName = first, LastName = last, ZIP = "01234", Street = "Lindenweg" };
             a.ExtendedFields["EMailAddress1"] = last + "@example.org";

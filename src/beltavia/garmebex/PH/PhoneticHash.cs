@@ -3080,9 +3080,7 @@ namespace beltavia.garmebex.PH
 		{
 			int[] m_aFlags = new int[v_iMaxCount];
 			int[] m_aAddressTypes = new int[v_iMaxCount];
-			// m_aRecords is a new array of zeros. The caller's o_ahRecords is not passed to the
-			// engine, and no record handles are filled for the caller.
-			int[] m_aRecords = new int[v_iMaxCount];
+			int[] m_aRecords = o_ahRecords;
 			HQPHDBRECORD[] m_aDBRecords = new HQPHDBRECORD[v_iMaxCount];
 
 			int actualRecordSize = 0;
