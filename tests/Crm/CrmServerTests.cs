@@ -20,16 +20,23 @@ namespace beltavia.Tests.Crm
         private readonly string _config;
         public readonly CacheObjectsSetOrganization Org;
 
-        public CrmServerFixture()
+        // Starts the stand-in on a free port, with a QAC.ini for its address-checker endpoint if given.
+        public static Process Start(string qacIni, out int port)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            _server = Process.Start(new ProcessStartInfo("mono", "CrmServer.exe " + port)
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
+            var server = Process.Start(new ProcessStartInfo("mono", "CrmServer.exe " + port + " " + qacIni)
+                { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true });
+            server.StandardOutput.ReadLine();
+            return server;
+        }
+
+        public CrmServerFixture()
+        {
+            int port;
+            _server = Start("", out port);
             _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
             string url = "http://127.0.0.1:" + port + "/";
             File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +

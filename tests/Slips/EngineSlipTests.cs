@@ -1,7 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
+using System.Diagnostics;
+using beltavia.garmebex.AC;
 using beltavia.garmebex.PH;
+using beltavia.Tests.Crm;
 using beltavia.Tests.Native;
 using Xunit;
 
@@ -38,6 +40,39 @@ namespace beltavia.Tests.Slips
             Assert.Equal(read, next);
             PhoneticHash.DestroyRecords(session, records);
             PhoneticHash.CloseSession(session);
+        }
+
+        [Fact]
+        public void AddressChecker_WebWildcardCheckWritesTheAddressBack()
+        {
+            int port;
+            Process server = CrmServerFixture.Start(Path.Combine(env.dir, "QAC.ini"), out port);
+            string ini = Path.Combine(env.dir, "QACWeb.ini"), config = Path.Combine(env.dir, "QACWebConfig.ini");
+            File.WriteAllText(ini, "[System]\nQACConfig=" + config + "\n");
+            File.WriteAllText(config, "[AddressChecker]\nUseWebServices=True\nWebServicesCount=1\n[WebService1]\nUrl=http://127.0.0.1:" + port + "/addresschecker.asmx\nUser=u\n");
+            try
+            {
+                AddressChecker.Initialize(ini);
+                try
+                {
+                    int session, count;
+                    EQACStatus status;
+                    AddressChecker.CreateSession(out session);
+                    var wildcard = NativeTests.Address("DEU", "*", "Berlin", "Fried*");
+                    AddressChecker.CheckWildcardAddress(session, ref wildcard, out count, out status);
+                    Assert.Equal(EQACStatus.AUTOCORRECTED, status);
+                    Assert.Equal("10117", wildcard.ZIP);
+                    Assert.Equal("Friedrichstrasse", wildcard.Street);
+                }
+                finally
+                {
+                    AddressChecker.Deinitialize();
+                }
+            }
+            finally
+            {
+                server.Kill();
+            }
         }
     }
 }

@@ -451,6 +451,9 @@ namespace beltavia.garmebex.AC
 		{
 			int iWSSession;
 			QACWSAddressCountAndStatus oResult = GetACWS(v_iSession, out iWSSession).CheckWildcardAddress(iWSSession,v_oSourceAddress);
+			// The reply has no address: the one match is what the engine writes back.
+			if (oResult.AddressesCount == 1)
+				v_oSourceAddress = GetACWS(v_iSession, out iWSSession).GetSimilarAddresses(iWSSession, 0, 1)[0].Address;
 			
 			v_oResultAddressesCount = oResult.AddressesCount;
 			v_iResultStatus = (EQACStatus)oResult.Status;
