@@ -22,7 +22,7 @@ namespace beltavia.Tests.Interop
         }
 
         // SessionPool is internal: reached by reflection, driven through its handlers.
-        sealed class Pool
+        internal sealed class Pool
         {
             static readonly Type T = Lib.GetType("beltavia.MsCrm.QLibInterop.SessionPool");
             readonly object _pool;

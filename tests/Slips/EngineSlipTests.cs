@@ -1,9 +1,14 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using beltavia.garmebex;
 using beltavia.garmebex.AC;
 using beltavia.garmebex.PH;
+using beltavia.garmebex.TS;
+using beltavia.MsCrm.Core;
+using beltavia.MsCrm.QLibInterop;
 using beltavia.Tests.Crm;
+using beltavia.Tests.Interop;
 using beltavia.Tests.Native;
 using Xunit;
 
@@ -73,6 +78,23 @@ namespace beltavia.Tests.Slips
             {
                 server.Kill();
             }
+        }
+
+        [Fact]
+        public void TsModule_BatchSearchOnTheGivenSessionReportsErrorsInItsResult()
+        {
+            // Every module is behind the licence: here one disabled by its settings, with a plain session.
+            TelephoneSearch.Initialize(Path.Combine(env.dir, "QTS.ini"));
+            int plain;
+            TelephoneSearch.CreateSession(out plain);
+            var pool = new QLibInteropTests.Pool { Next = plain };
+            SessionHandle session = pool.Lock();
+            var ts = new TsModule();
+            ts.Initialize("QTS.ini", "@product:TS", 4.0, false);
+            var record = new QTSRECORD { TelephoneCount = 1, TelephoneNumber1 = "2345678" };
+            Assert.IsType<QCrmLicenseValidationException>(ts.BatchSearch(session, record, EQTSBatchSearchFlags.SEARCH_RULE_FULL_MATCH, EQTSToleranceLevel.STANDARD, false).InnerException);
+            Assert.IsType<QCrmLicenseValidationException>(ts.BatchSearch(session, record, EQTSBatchSearchFlags.SEARCH_RULE_FULL_MATCH, false).InnerException);
+            TelephoneSearch.CloseSession(plain);
         }
     }
 }

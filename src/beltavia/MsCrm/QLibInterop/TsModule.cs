@@ -215,10 +215,7 @@ namespace beltavia.MsCrm.QLibInterop
 											  EQTSToleranceLevel tolerance,
 											  Boolean getSimilarities)
 		{
-			// The session argument is ignored here; a freshly locked session is used and released
-			// when the call returns.
-			using (var locker = LockSession())
-				return BatchSearch(locker, record, true, tolerance, getSimilarities, flags);
+			return BatchSearch(session, record, true, tolerance, getSimilarities, flags);
 		}
 
 		/// <summary>
@@ -235,8 +232,7 @@ namespace beltavia.MsCrm.QLibInterop
 											  EQTSBatchSearchFlags flags,
 											  Boolean getSimilarities)
 		{
-			using (var locker = LockSession())
-				return BatchSearch(locker, record, false, EQTSToleranceLevel.STANDARD, getSimilarities, flags);
+			return BatchSearch(session, record, false, EQTSToleranceLevel.STANDARD, getSimilarities, flags);
 		}
 		
 		/// <summary>
