@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Reflection;
 using beltavia.garmebex;
 using beltavia.garmebex.AC;
 using beltavia.garmebex.PH;
 using beltavia.garmebex.TS;
 using beltavia.MsCrm.Core;
+using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.QLibInterop;
 using beltavia.Tests.Crm;
 using beltavia.Tests.Interop;
@@ -95,6 +97,18 @@ namespace beltavia.Tests.Slips
             Assert.IsType<QCrmLicenseValidationException>(ts.BatchSearch(session, record, EQTSBatchSearchFlags.SEARCH_RULE_FULL_MATCH, EQTSToleranceLevel.STANDARD, false).InnerException);
             Assert.IsType<QCrmLicenseValidationException>(ts.BatchSearch(session, record, EQTSBatchSearchFlags.SEARCH_RULE_FULL_MATCH, false).InnerException);
             TelephoneSearch.CloseSession(plain);
+        }
+
+        [Fact]
+        public void ClQDCWrapper_ResponseValueOfANameWithoutColonIsEmpty()
+        {
+            // The response comes only from a login, which is always refused: it is set here as one would read.
+#pragma warning disable 618
+            var dc = new ClQDCWrapper("@product:DC", "org");
+#pragma warning restore 618
+            typeof(ClQDCWrapper).GetField("m_sResponse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dc, "Info:no BuildLimit set\nVersionLimit:4\n");
+            Assert.Equal("4", dc.GetResponceValue("VersionLimit"));
+            Assert.Equal("", dc.GetResponceValue("BuildLimit"));
         }
     }
 }

@@ -114,7 +114,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
         public String GetResponceValue(String sValueName)
         {
-            if (m_sResponse.IndexOf(sValueName) < 0)
+            if (m_sResponse.IndexOf(sValueName + ":") < 0)
             {
                 return "";
             }
