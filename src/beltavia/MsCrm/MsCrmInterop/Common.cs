@@ -134,11 +134,11 @@ namespace beltavia.MsCrm.MsCrmInterop
             // than thrown. The version failures above are thrown to the caller instead.
             try
             {
-                beltavia.garmebex.AC.QACADDRESS oQS = new beltavia.garmebex.AC.QACADDRESS();
                 int iNumMatches;
                 beltavia.garmebex.AC.EQACStatus eRetval;
 
                 beltavia.garmebex.AC.AddressChecker.CheckWildcardAddress(iEnumHandle, ref SourceAddress, out iNumMatches, out eRetval);
+                beltavia.garmebex.AC.QACADDRESS oQS = SourceAddress;
 
                 // An exact hit with no alternatives is reported as a single candidate of
                 // similarity 100 built from the input address.
