@@ -16,7 +16,8 @@ using Xunit;
 
 namespace beltavia.Tests.Slips
 {
-    // Slips in the engine wrappers and their callers, each shown through the call a caller makes.
+    // Slips in the engine wrappers and their callers, shown through the call a caller makes or, where
+    // that is behind the licence, through the lowest layer reachable.
     [Collection("Native")]
     public class EngineSlipTests : IDisposable
     {
