@@ -21,18 +21,25 @@ namespace beltavia.Tests.Crm
         /// <summary>Base URL of both services (CRMLogin @MSCRMServer, @MSCRMServices).</summary>
         public readonly string Url;
 
-        public CrmServerFixture()
+        // Starts the stand-in on a free port; its address-checker endpoint uses the given QAC.ini.
+        public static Process Start(string qacIni, out int port)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            string dir = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "data");
-            var start = new ProcessStartInfo("mono", "CrmServer.exe " + port + " " + Path.Combine(data, "QAC.ini"))
-                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
-            start.EnvironmentVariables["windir"] = data;
-            _server = Process.Start(start);
-            _server.StandardOutput.ReadLine();
+            var start = new ProcessStartInfo("mono", "CrmServer.exe " + port + " " + qacIni)
+                { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["windir"] = Path.GetDirectoryName(qacIni);
+            Process server = Process.Start(start);
+            server.StandardOutput.ReadLine();
+            return server;
+        }
+
+        public CrmServerFixture()
+        {
+            int port;
+            _server = Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "QAC.ini"), out port);
             _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
             string url = Url = "http://127.0.0.1:" + port + "/";
             File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +
