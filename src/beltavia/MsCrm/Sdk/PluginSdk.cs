@@ -92,13 +92,12 @@ namespace beltavia.MsCrm.Sdk {
 					CRMFieldsEx outFields = tmpObject.InitializeACFields(1);
 					outFields["Addr1City"] = tmpResult.ResultAddress.City;
 					outFields["Addr1Country"] = tmpResult.ResultAddress.Country;
-					// House extension is joined with a space when present. Example: 12 and "b"
-					// give "12 b".
-					outFields["Addr1House"] = !String.IsNullOrEmpty(tmpResult.ResultAddress.HouseExt) ? String.Format("{0} {1}", tmpResult.ResultAddress.HouseNo, tmpResult.ResultAddress.HouseExt) : tmpResult.ResultAddress.HouseNo.ToString();
+					// The field map has no house field: house number and extension follow the street
+					// in line 1. Example: "Main St", 12 and "b" give "Main St 12 b".
+					string tmpHouse = tmpResult.ResultAddress.HouseNo == 0 ? String.Empty : String.Format("{0} {1}", tmpResult.ResultAddress.HouseNo, tmpResult.ResultAddress.HouseExt).Trim();
 					outFields["Addr1State"] = tmpResult.ResultAddress.Region;
 					outFields["Addr1Street"] = tmpResult.ResultAddress.Street;
-					// Street is written to both street fields.
-					outFields["Addr1Street1"] = tmpResult.ResultAddress.Street;
+					outFields["Addr1Street1"] = String.Format("{0} {1}", tmpResult.ResultAddress.Street, tmpHouse).Trim();
 					outFields["Addr1ZIP"] = tmpResult.ResultAddress.ZIP;
 					
 					// Works on a clone so the caller's entity is left unchanged.
