@@ -27,5 +27,17 @@ namespace beltavia.Tests.Slips
             Sdk.Property[] props = account.GetObjectPropertiesFromFieldsSdk(outFields, false);
             Assert.Equal("address1_line1", Assert.Single(props, p => ((Sdk.StringProperty)p).Value.Contains("12 b")).Name);
         }
+
+        [Fact]
+        public void WillCallOfAnInvoiceIsWrittenAndReadByFieldMap()
+        {
+            CrmObject invoice = _crm.Org.GetCrmObjectWrapper("invoice");
+            CRMFieldsEx fields = invoice.InitializeACFields(2);
+            fields["Addr2City"] = "Bonn";
+            fields["WillCall"] = "true";
+            string id = invoice.Create(fields);
+            Assert.Equal("1", invoice.Retrieve(id)["WillCall"]);
+            Assert.Equal("", invoice.GetAddressName(id, 2));
+        }
     }
 }

@@ -159,10 +159,10 @@ namespace beltavia.MsCrm.MsCrmInterop
                             if (oFields.GetCrmName(j) != "willcall")
                                 empty[i] = false;
                             // For the first address one filled field settles it. For the second
-                            // address the loop goes on, so a willcall value of "true" anywhere in
+                            // address the loop goes on, so a true willcall ("1" in a fetch) anywhere in
                             // it marks that address as empty even when other fields are filled.
                             if (i != 1) break;
-                            if (oFields.GetCrmName(j) == "willcall" && oFields.GetValue(j).ToLower() == "true")
+                            if (oFields.GetCrmName(j) == "willcall" && Common.Convert.ObjectToBool(oFields.GetValue(j)))
                             {
                                 empty[i] = true; break;
                             }

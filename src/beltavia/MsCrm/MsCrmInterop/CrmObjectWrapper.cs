@@ -1770,7 +1770,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			m_oFields.Add( "Addr1Mobile", String.Empty, String.Empty,
 				QModules.Composite | QModules.TS1, String.Empty );
 
-			m_oFields.Add( "willcall", String.Empty, String.Empty,
+			m_oFields.Add( "WillCall", String.Empty, String.Empty,
 				QModules.AC2 | QModules.Composite | QModules.TS2, String.Empty );
 
 			m_oFields.Add( "Addr2Country", String.Empty, String.Empty,
