@@ -46,7 +46,8 @@ namespace CrmServer
         private Record Add(string entity, Guid id)
         {
             var r = new Record { Entity = entity, Id = id };
-            r.Props[entity + "id"] = new KeyProperty { Name = entity + "id", Value = new Key { Value = id } };
+            string key = _metadata.KeyName(entity);
+            r.Props[key] = new KeyProperty { Name = key, Value = new Key { Value = id } };
             _records.Add(entity + id, r);
             return r;
         }
@@ -80,9 +81,9 @@ namespace CrmServer
                     Set(r, p);
         }
 
-        private static Guid KeyOf(DynamicEntity entity)
+        private Guid KeyOf(DynamicEntity entity)
         {
-            KeyProperty key = (entity.Properties ?? new Property[0]).OfType<KeyProperty>().FirstOrDefault(p => p.Name == entity.Name + "id");
+            KeyProperty key = (entity.Properties ?? new Property[0]).OfType<KeyProperty>().FirstOrDefault(p => p.Name == _metadata.KeyName(entity.Name));
             return key != null ? key.Value.Value : Guid.Empty;
         }
 

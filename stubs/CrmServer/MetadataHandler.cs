@@ -50,6 +50,14 @@ namespace CrmServer
             return _entities.Any(e => e.LogicalName == entity && e.Attributes.Any(a => a.LogicalName == attribute));
         }
 
+        // The primary key attribute (activities share "activityid"); entity + "id" for records without metadata.
+        public string KeyName(string entity)
+        {
+            AttributeMetadata key = _entities.Where(e => e.LogicalName == entity).SelectMany(e => e.Attributes)
+                                             .FirstOrDefault(a => a.AttributeType.Value == AttributeType.PrimaryKey);
+            return key != null ? key.LogicalName : entity + "id";
+        }
+
         private EntityMetadata Entity(string name)
         {
             return _entities.FirstOrDefault(e => e.LogicalName == name)

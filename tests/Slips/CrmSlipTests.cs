@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.MsCrmInterop;
+using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 using beltavia.Tests.Crm;
 using Xunit;
 using Sdk = Microsoft.Crm.Sdk;
@@ -15,6 +17,16 @@ namespace beltavia.Tests.Slips
         public CrmSlipTests(CrmServerFixture crm)
         {
             _crm = crm;
+        }
+
+        private Guid Create(string entity, params Property[] properties)
+        {
+            return _crm.Org.SdkService.Create(new DynamicEntity { Name = entity, Properties = properties });
+        }
+
+        private static Guid[] Ids(System.Collections.IEnumerable ids)
+        {
+            return ids.Cast<string>().Select(id => new Guid(id)).ToArray();
         }
 
         [Fact]
@@ -38,6 +50,17 @@ namespace beltavia.Tests.Slips
             string id = invoice.Create(fields);
             Assert.Equal("1", invoice.Retrieve(id)["WillCall"]);
             Assert.Equal("", invoice.GetAddressName(id, 2));
+        }
+
+        [Fact]
+        public void ActivityIdsAreFoundByFetch()
+        {
+            Guid task = Create("task", new StringProperty { Name = "subject", Value = "Call back" });
+            var query = new CRMObjectQuery();
+            query.Initialize(_crm.Org.SdkService, false);
+            Assert.Equal(new[] { task }, Ids(query.GetCRMObjectIds("task")));
+            CrmObject tasks = _crm.Org.GetCrmObjectWrapper("task");
+            Assert.Equal(new[] { task }, Ids(tasks.Find(ref query, tasks.InitializeACFields())));
         }
     }
 }

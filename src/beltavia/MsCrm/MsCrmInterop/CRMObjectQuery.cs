@@ -60,17 +60,18 @@ namespace beltavia.MsCrm.MsCrmInterop
     {
       ArrayList lCRMObjectIds = new ArrayList();
       string sEscapedSchemaName = SecurityElement.Escape(sObjectXMLSchemaName);
+      string sEscapedIdName = SecurityElement.Escape(CrmObject.GetNameOfIdField(sObjectXMLSchemaName));
 
       for (int i = 0; i < 16; i++)
       {
         string strHexNumber = i.ToString("x").ToUpper() + "%";
          
-        // The schema name is XML-escaped once above and reused in the entity name, the attribute
-        // name and the condition.
-        string fetchXML = "<fetch mapping='logical'><entity name='" + sEscapedSchemaName + "'><attribute name = '" + sEscapedSchemaName + "id'/>";
+        // The schema name and the id attribute (activityid for activity types) are XML-escaped
+        // once above.
+        string fetchXML = "<fetch mapping='logical'><entity name='" + sEscapedSchemaName + "'><attribute name = '" + sEscapedIdName + "'/>";
         fetchXML += "<filter type='and'>";
 
-        fetchXML += "<condition attribute='" + sEscapedSchemaName + "id' operator='like' value='" + strHexNumber + "' />";
+        fetchXML += "<condition attribute='" + sEscapedIdName + "' operator='like' value='" + strHexNumber + "' />";
 
         // Only active records (StateCode 0) are fetched unless deactivated records were requested
         // in Initialize.
@@ -86,8 +87,6 @@ namespace beltavia.MsCrm.MsCrmInterop
         XmlDocument xmlDoc = new XmlDocument();
         xmlDoc.LoadXml(result);
 
-        // The result node name comes from CrmObject for the raw schema name, not from the id
-        // attribute built into the query.
         XmlNodeList xmlNodeList = xmlDoc.SelectNodes(String.Format("resultset/result/{0}", CrmObject.GetNameOfIdField(sObjectXMLSchemaName)));
         foreach (XmlNode xmlNode in xmlNodeList)
         {

@@ -704,7 +704,7 @@ namespace beltavia.MsCrm.MsCrmInterop
             // values are XML-escaped, but entity and attribute names are inserted unescaped.
             string sQuery = "<fetch mapping='logical'>";
             sQuery += "<entity name='" + m_sObjectXMLSchemaName + "'>";
-            sQuery += "<attribute name = '" + m_sObjectXMLSchemaName + "id'/>";
+            sQuery += "<attribute name = '" + GetNameOfIdField() + "'/>";
             sQuery += "<filter type='and'>";
             for (int i = 0; i < oCRMFieldsEx.Count; i++)
             {
@@ -723,8 +723,7 @@ namespace beltavia.MsCrm.MsCrmInterop
             XmlDocument oQueryDoc = new System.Xml.XmlDocument();
             oQueryDoc.XmlResolver = null;
             oQueryDoc.LoadXml(sQueryResult);
-            // Ids are read from the result element named by GetNameOfIdField, which for activity
-            // types is activityid, while the fetch asks for an attribute named entity + "id".
+            // The id attribute is named by GetNameOfIdField: activityid for activity types.
             XmlNodeList oResultList = oQueryDoc.SelectNodes(string.Format("resultset/result/{0}", GetNameOfIdField()));
             foreach (XmlNode oNode in oResultList)
                 alFound.Add(oNode.InnerText);
