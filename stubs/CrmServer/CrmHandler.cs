@@ -173,12 +173,28 @@ namespace CrmServer
                 result.Append("<result>");
                 foreach (Property p in r.Props.Values.Where(p => all || attributes.Contains(p.Name, StringComparer.OrdinalIgnoreCase)))
                     result.Append(FetchValue(p));
+                foreach (XmlElement link in entity.SelectNodes("link-entity"))
+                    result.Append(LinkValues(r, link, ""));
                 result.Append("</result>");
             }
             return result.Append("</resultset>").ToString();
         }
 
-        private string FetchValue(Property p)
+        // The attributes of a link-entity (joined as an outer join), named "<link names>.<attribute>" after the
+        // path of link-entity names that leads to them.
+        private string LinkValues(Record r, XmlElement link, string path)
+        {
+            path += link.GetAttribute("name") + ".";
+            Record s = _records.Values.FirstOrDefault(x => x.Entity == link.GetAttribute("name") &&
+                                                           Same(Value(x, link.GetAttribute("from")), Value(r, link.GetAttribute("to"))));
+            if (s == null)
+                return "";
+            List<string> attributes = link.SelectNodes("attribute/@name").Cast<XmlNode>().Select(a => a.Value).ToList();
+            return string.Concat(s.Props.Values.Where(p => attributes.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).Select(p => FetchValue(p, path))
+                .Concat(link.SelectNodes("link-entity").Cast<XmlElement>().Select(l => LinkValues(s, l, path))));
+        }
+
+        private string FetchValue(Property p, string path = "")
         {
             object value = p.GetType().GetProperty("Value").GetValue(p);
             PropertyInfo type = value == null ? null : value.GetType().GetProperty("type");
@@ -187,7 +203,7 @@ namespace CrmServer
             if (type != null && _records.TryGetValue(type.GetValue(value) + new Guid(text).ToString(), out target))
                 name = " name=\"" + SecurityElement.Escape(Value(target, "name") ?? Value(target, "fullname")) + "\"";
             Guid id;
-            return string.Format("<{0}{1}>{2}</{0}>", p.Name, name,
+            return string.Format("<{0}{1}>{2}</{0}>", path + p.Name, name,
                                  SecurityElement.Escape(!(p is StringProperty) && Guid.TryParse(text, out id) ? "{" + text + "}" : text));
         }
 

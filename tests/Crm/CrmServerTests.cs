@@ -19,6 +19,7 @@ namespace beltavia.Tests.Crm
         private readonly Process _server;
         private readonly string _config;
         public readonly CacheObjectsSetOrganization Org;
+        public readonly string Url;
 
         public CrmServerFixture()
         {
@@ -31,9 +32,9 @@ namespace beltavia.Tests.Crm
                 { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
             _server.StandardOutput.ReadLine();
             _config = Path.Combine(Path.GetTempPath(), "crm" + port + ".config");
-            string url = "http://127.0.0.1:" + port + "/";
+            Url = "http://127.0.0.1:" + port + "/";
             File.WriteAllText(_config, "<configuration><org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' " +
-                                      "MSCRMServer='" + url + "' MSCRMServices='" + url + "'/></CRMSettings></org></configuration>");
+                                      "MSCRMServer='" + Url + "' MSCRMServices='" + Url + "'/></CRMSettings></org></configuration>");
             Org = new CacheObjectsSetOrganization(MsCrmOrganizationNameManager.Get("org", new CRMConfigFile(_config)), _config, true, null);
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
+using beltavia.Tests.Core;
 using beltavia.Tests.Crm;
 using Xunit;
 using Sdk = Microsoft.Crm.Sdk;
@@ -17,6 +18,14 @@ namespace beltavia.Tests.Slips
         public CrmSlipTests(CrmServerFixture crm)
         {
             _crm = crm;
+        }
+
+        // An organization on the stand-in read from %windir%\beltavia.config, with the given field customization.
+        private CacheObjectsSetOrganization Org(string customization)
+        {
+            TestEnv.Config("<org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' MSCRMServer='" + _crm.Url +
+                           "' MSCRMServices='" + _crm.Url + "'/></CRMSettings><Customization>" + customization + "</Customization></org>");
+            return new CacheObjectsSetOrganization(MsCrmOrganizationNameManager.Get("org"), "", true, null);
         }
 
         private Guid Create(string entity, params Property[] properties)
@@ -61,6 +70,20 @@ namespace beltavia.Tests.Slips
             Assert.Equal(new[] { task }, Ids(query.GetCRMObjectIds("task")));
             CrmObject tasks = _crm.Org.GetCrmObjectWrapper("task");
             Assert.Equal(new[] { task }, Ids(tasks.Find(ref query, tasks.InitializeACFields())));
+        }
+
+        [Fact]
+        public void FieldIsReadThroughNestedLinkEntities()
+        {
+            CacheObjectsSetOrganization org = Org("<account><Fields><PersonName Type='reference' SchemaName=\"&lt;link-entity name='contact' " +
+                "from='contactid' to='primarycontactid'&gt;&lt;link-entity name='systemuser' from='systemuserid' to='owninguser'&gt;" +
+                "&lt;attribute name='fullname'/&gt;&lt;/link-entity&gt;&lt;/link-entity&gt;\"/></Fields></account>");
+            Guid contact = Create("contact", new StringProperty { Name = "lastname", Value = "Meier" });
+            Guid account = Create("account", new LookupProperty { Name = "primarycontactid", Value = new Lookup { type = "contact", Value = contact } });
+            CrmObject accounts = org.GetCrmObjectWrapper("account");
+            accounts.InitializeTSFields(1);
+            Assert.Equal("CRM Administrator", accounts.Retrieve(account.ToString())["PersonName"]);
+            Assert.Equal("", accounts.Retrieve(Create("account").ToString())["PersonName"]);
         }
     }
 }

@@ -2061,10 +2061,10 @@ namespace beltavia.MsCrm.MsCrmInterop
 					// Each nesting level adds "<entity name>." to the path until the innermost
 					// link-entity is reached. For instance, link names "a" then "b" with attribute
 					// "c" give the node path "a.b.c" inside the result row.
-					while ( xmlLinkEntity.InnerText.IndexOf( "<link-entity" ) >= 0 )
+					while ( xmlLinkEntity.DocumentElement.InnerXml.IndexOf( "<link-entity" ) >= 0 )
 					{
-						sFieldValue += ( xmlLinkEntity.Attributes[ "name" ].InnerText ) + "."; // build schema name
-						xmlLinkEntity.LoadXml( xmlLinkEntity.SelectSingleNode( "link-entity" ).InnerXml ); // goto inner-most node
+						sFieldValue += ( xmlLinkEntity.DocumentElement.Attributes[ "name" ].InnerText ) + "."; // build schema name
+						xmlLinkEntity.LoadXml( xmlLinkEntity.DocumentElement.SelectSingleNode( "link-entity" ).OuterXml ); // goto inner-most node
 					}
 
 					// retrieve name from inner node
@@ -2072,7 +2072,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 					{
 						sFieldValue += xmlLinkEntity.DocumentElement.Attributes[ "name" ].InnerText;
 
-						xmlFieldValue = xmlLinkEntity.SelectSingleNode( "attribute" );
+						xmlFieldValue = xmlLinkEntity.DocumentElement.SelectSingleNode( "attribute" );
 						if ( xmlFieldValue != null )
 						{
 							sFieldValue = sFieldValue + "." + xmlFieldValue.Attributes[ "name" ].InnerText;
@@ -2080,10 +2080,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 						// lookup for value
 						xmlFieldValue = v_xmlFetchResult.SelectSingleNode( sFieldValue );
-						if ( xmlFieldValue != null )
-						{
-							sFieldValue = xmlFieldValue.InnerText;
-						}
+						sFieldValue = ( xmlFieldValue != null ) ? xmlFieldValue.InnerText : string.Empty;
 					}
 				}
 				// A value that cannot be found leaves an empty string, or the partly built path
