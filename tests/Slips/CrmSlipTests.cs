@@ -85,5 +85,15 @@ namespace beltavia.Tests.Slips
             Assert.Equal("CRM Administrator", accounts.Retrieve(account.ToString())["PersonName"]);
             Assert.Equal("", accounts.Retrieve(Create("account").ToString())["PersonName"]);
         }
+
+        [Fact]
+        public void ManagerWithExplicitLoginGivesQueriesAndObjects()
+        {
+            CacheObjectsSetOrganization org = Org("");
+            Guid account = Create("account", new StringProperty { Name = "name", Value = "Acme" });
+            var manager = new CRMObjectManager("org", "admin", "", "crm", _crm.Url, org.ObjectsNames, org.ObjectsMetadata);
+            Assert.Contains(account, Ids(manager.GetCRMQuery().GetCRMObjectIds("account")));
+            Assert.Equal(1, manager.GetCRMObject("account").GetObjectType());
+        }
     }
 }

@@ -78,10 +78,10 @@ namespace beltavia.MsCrm.MsCrmInterop {
 		}
 
 		/// <summary>
-		/// This constructor never assigns m_oCRMSettings, so an empty sCRMServicesDir, GetCRMQuery
-		/// and GetCRMObject all read a null settings object here.
+		/// Settings come from the default config file, as for the metadata service.
 		/// </summary>
 		public CRMObjectManager(string sOrgName, string sCRMUserName, string sCRMUserPwd, string sCRMUserDomain, string sCRMServicesDir, MsCrmObjectsNameManager objNameManager, MsCrmObjectsMetadataManager objMetadataManager) {
+			m_oCRMSettings = new CRMSettings(sOrgName);
 			Initialize(sOrgName, sCRMUserName, sCRMUserPwd, sCRMUserDomain, sCRMServicesDir, objNameManager, objMetadataManager);
 		}
 
