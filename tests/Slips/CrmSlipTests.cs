@@ -38,6 +38,8 @@ namespace beltavia.Tests.Slips
             return ids.Cast<string>().Select(id => new Guid(id)).ToArray();
         }
 
+        // PluginSdk.CheckAddress writes its result through this layer (its success path lies behind the licence check):
+        // a name outside the field map has no CRM attribute, so the house number must go into the street line.
         [Fact]
         public void CheckedAddressKeepsItsHouseNumberOnlyInTheStreetLine()
         {
