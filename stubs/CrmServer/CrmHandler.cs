@@ -46,7 +46,8 @@ namespace CrmServer
         private Record Add(string entity, Guid id)
         {
             var r = new Record { Entity = entity, Id = id };
-            r.Props[entity + "id"] = new KeyProperty { Name = entity + "id", Value = new Key { Value = id } };
+            string key = _metadata.KeyName(entity);
+            r.Props[key] = new KeyProperty { Name = key, Value = new Key { Value = id } };
             _records.Add(entity + id, r);
             return r;
         }
@@ -80,9 +81,9 @@ namespace CrmServer
                     Set(r, p);
         }
 
-        private static Guid KeyOf(DynamicEntity entity)
+        private Guid KeyOf(DynamicEntity entity)
         {
-            KeyProperty key = (entity.Properties ?? new Property[0]).OfType<KeyProperty>().FirstOrDefault(p => p.Name == entity.Name + "id");
+            KeyProperty key = (entity.Properties ?? new Property[0]).OfType<KeyProperty>().FirstOrDefault(p => p.Name == _metadata.KeyName(entity.Name));
             return key != null ? key.Value.Value : Guid.Empty;
         }
 
@@ -172,12 +173,28 @@ namespace CrmServer
                 result.Append("<result>");
                 foreach (Property p in r.Props.Values.Where(p => all || attributes.Contains(p.Name, StringComparer.OrdinalIgnoreCase)))
                     result.Append(FetchValue(p));
+                foreach (XmlElement link in entity.SelectNodes("link-entity"))
+                    result.Append(LinkValues(r, link, ""));
                 result.Append("</result>");
             }
             return result.Append("</resultset>").ToString();
         }
 
-        private string FetchValue(Property p)
+        // The attributes of a link-entity (joined as an outer join), named "<link names>.<attribute>" after the
+        // path of link-entity names that leads to them.
+        private string LinkValues(Record r, XmlElement link, string path)
+        {
+            path += link.GetAttribute("name") + ".";
+            Record s = _records.Values.FirstOrDefault(x => x.Entity == link.GetAttribute("name") &&
+                                                           Same(Value(x, link.GetAttribute("from")), Value(r, link.GetAttribute("to"))));
+            if (s == null)
+                return "";
+            List<string> attributes = link.SelectNodes("attribute/@name").Cast<XmlNode>().Select(a => a.Value).ToList();
+            return string.Concat(s.Props.Values.Where(p => attributes.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).Select(p => FetchValue(p, path))
+                .Concat(link.SelectNodes("link-entity").Cast<XmlElement>().Select(l => LinkValues(s, l, path))));
+        }
+
+        private string FetchValue(Property p, string path = "")
         {
             object value = p.GetType().GetProperty("Value").GetValue(p);
             PropertyInfo type = value == null ? null : value.GetType().GetProperty("type");
@@ -186,7 +203,7 @@ namespace CrmServer
             if (type != null && _records.TryGetValue(type.GetValue(value) + new Guid(text).ToString(), out target))
                 name = " name=\"" + SecurityElement.Escape(Value(target, "name") ?? Value(target, "fullname")) + "\"";
             Guid id;
-            return string.Format("<{0}{1}>{2}</{0}>", p.Name, name,
+            return string.Format("<{0}{1}>{2}</{0}>", path + p.Name, name,
                                  SecurityElement.Escape(!(p is StringProperty) && Guid.TryParse(text, out id) ? "{" + text + "}" : text));
         }
 
