@@ -65,6 +65,16 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void EachOrganizationKeepsItsOwnLogin()
+        {
+            CRMConfigFile f = File("<A><CRMSettings><CRMLogin User='a' MSCRMServices='http://127.0.0.1/a'/></CRMSettings></A>"
+                + "<B><CRMSettings><CRMLogin User='b' MSCRMServices='http://127.0.0.1/b'/></CRMSettings></B>");
+            CRMSettings a = new SettingsManager(f, "A").CrmSettings, b = new SettingsManager(f, "B").CrmSettings;
+            Assert.Equal("a http://127.0.0.1/a/ b http://127.0.0.1/b/",
+                string.Join(" ", a.CRMLogin.User, a.CRMLogin.ServicesServer, b.CRMLogin.User, b.CRMLogin.ServicesServer));
+        }
+
+        [Fact]
         public void SettingsManagerRefusesEmptyOrganization() =>
             Assert.Throws<QCrmArgumentException>(() => new SettingsManager(File(""), ""));
 

@@ -7,46 +7,42 @@ namespace beltavia.MsCrm.Core.Settings
     /// </summary>
     public class CRMLoginSettings
     {
-        /// <summary>
-        /// These fields are static, so every instance shares the last credentials loaded by either
-        /// constructor, whichever organisation they came from.
-        /// </summary>
-        protected static string m_sCRMUserName;
+        protected string m_sCRMUserName;
         public string User
         {
             get { return m_sCRMUserName; }
         }
-        protected static string m_sCRMUserPwd;
+        protected string m_sCRMUserPwd;
         public string Password
         {
             get { return m_sCRMUserPwd; }
         }
-        protected static string m_sCRMUserDomain;
+        protected string m_sCRMUserDomain;
         public string Domain
         {
             get { return m_sCRMUserDomain; }
         }
-        protected static string m_sCRMBatchUserName;
+        protected string m_sCRMBatchUserName;
         public string BatchUserName
         {
             get { return m_sCRMBatchUserName; }
         }
-        protected static string m_sCRMBatchUserPwd;
+        protected string m_sCRMBatchUserPwd;
         public string BatchUserPwd
         {
             get { return m_sCRMBatchUserPwd; }
         }
-        protected static string m_sCRMBatchUserDomain;
+        protected string m_sCRMBatchUserDomain;
         public string BatchUserDomain
         {
             get { return m_sCRMBatchUserDomain; }
         }
-        protected static string m_sCRMServer;
+        protected string m_sCRMServer;
         public string CrmServer
         {
             get { return m_sCRMServer; }
         }
-        protected static string m_sCRMServicesDir;
+        protected string m_sCRMServicesDir;
         public string ServicesServer
         {
             get { return m_sCRMServicesDir; }
@@ -90,8 +86,7 @@ namespace beltavia.MsCrm.Core.Settings
                     m_sCRMBatchUserDomain = oFile.GetValue(sCRMBatchLogin, "Domain");
                 }
                 // When the main user or services path is missing the exception is swallowed by the
-                // catch below, so the constructor never throws and leaves fields partly set or as
-                // earlier loads left them.
+                // catch below, so the constructor never throws and leaves fields partly set.
                 if (m_sCRMUserName == "" || m_sCRMServicesDir == "")
                 {
                     throw new Exception("Cannot read necessary info from node \"" + sCRMLogin + "\" in configuration file: \n\""
@@ -114,8 +109,7 @@ namespace beltavia.MsCrm.Core.Settings
         /// <param name="v_sCRMServicesDir"></param>
         public CRMLoginSettings(string v_sCRMUserDomain, string v_sCRMUserName, string v_sCRMUserPwd, string v_sCRMServicesDir)
         {
-            // Batch fields are reset to empty here, while the server field keeps whatever value an
-            // earlier load left in the shared static fields.
+            // Batch fields are reset to empty here; the server field stays unset.
             m_sCRMUserDomain = v_sCRMUserDomain;
             m_sCRMUserName = v_sCRMUserName;
             m_sCRMUserPwd = v_sCRMUserPwd;
