@@ -75,6 +75,19 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void SavedFilesKeepTheirCodePage()
+        {
+            string path = Path.Combine(TestEnv.NewDir(), "c.config");
+            System.IO.File.WriteAllText(path, "<configuration><Org Name='Müller'/></configuration>", System.Text.Encoding.GetEncoding(1252));
+            QCrmSettingsFile s = new QCrmSettingsFile(path, true, false);
+            s.SetSingleAttribute("Org", "City", "Zürich", true);
+            s.Update();
+            new CRMConfigFile(path).Save();
+            CRMConfigFile r = new CRMConfigFile(path);
+            Assert.Equal("Müller Zürich", r.GetValue("Org", "Name") + " " + r.GetValue("Org", "City"));
+        }
+
+        [Fact]
         public void SettingsManagerRefusesEmptyOrganization() =>
             Assert.Throws<QCrmArgumentException>(() => new SettingsManager(File(""), ""));
 

@@ -524,7 +524,8 @@ namespace beltavia.MsCrm.Core
 			{
 				// Saving to disk is followed by Reload, so the document is replaced and Reloaded
 				// subscribers reread the saved content.
-				m_xmlConfig.Save(m_csConfigPath);
+				using (StreamWriter oWriter = new StreamWriter(m_csConfigPath, false, Encoding.GetEncoding(1252)))
+					m_xmlConfig.Save(oWriter);
 			}
 			catch (Exception eE)
 			{

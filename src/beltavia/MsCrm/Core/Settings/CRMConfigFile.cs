@@ -114,8 +114,8 @@ namespace beltavia.MsCrm.Core.Settings
             return res;
         }
         /// <summary>
-        /// Save writes with the document's own encoding, not the 1252 reader used by Load.
+        /// Save writes Windows-1252, the code page Load reads.
         /// </summary>
-        public void Save() { _xmlConfig.Save(m_sConfigFileName); }
+        public void Save() { using (StreamWriter oWriter = new StreamWriter(m_sConfigFileName, false, Encoding.GetEncoding(1252))) _xmlConfig.Save(oWriter); }
     }
 }
