@@ -65,6 +65,29 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void EachOrganizationKeepsItsOwnLogin()
+        {
+            CRMConfigFile f = File("<A><CRMSettings><CRMLogin User='a' MSCRMServices='http://127.0.0.1/a'/></CRMSettings></A>"
+                + "<B><CRMSettings><CRMLogin User='b' MSCRMServices='http://127.0.0.1/b'/></CRMSettings></B>");
+            CRMSettings a = new SettingsManager(f, "A").CrmSettings, b = new SettingsManager(f, "B").CrmSettings;
+            Assert.Equal("a http://127.0.0.1/a/ b http://127.0.0.1/b/",
+                string.Join(" ", a.CRMLogin.User, a.CRMLogin.ServicesServer, b.CRMLogin.User, b.CRMLogin.ServicesServer));
+        }
+
+        [Fact]
+        public void SavedFilesKeepTheirCodePage()
+        {
+            string path = Path.Combine(TestEnv.NewDir(), "c.config");
+            System.IO.File.WriteAllText(path, "<configuration><Org Name='Müller'/></configuration>", System.Text.Encoding.GetEncoding(1252));
+            QCrmSettingsFile s = new QCrmSettingsFile(path, true, false);
+            s.SetSingleAttribute("Org", "City", "Zürich", true);
+            s.Update();
+            new CRMConfigFile(path).Save();
+            CRMConfigFile r = new CRMConfigFile(path);
+            Assert.Equal("Müller Zürich", r.GetValue("Org", "Name") + " " + r.GetValue("Org", "City"));
+        }
+
+        [Fact]
         public void SettingsManagerRefusesEmptyOrganization() =>
             Assert.Throws<QCrmArgumentException>(() => new SettingsManager(File(""), ""));
 
