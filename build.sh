@@ -7,6 +7,7 @@ export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 case "${1:-test}" in
   test)
+    dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
     dotnet build tests/beltavia.Tests.csproj -nologo -v q
     xvfb-run -a dotnet test tests/beltavia.Tests.csproj --no-build -nologo -v q
     ;;
