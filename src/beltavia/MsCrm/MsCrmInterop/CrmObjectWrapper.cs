@@ -13,6 +13,7 @@ using beltavia.MsCrm.SqlInterop;
 using System.Collections;
 using System.Data.SqlClient;
 using AccessRights = beltavia.MsCrm.MsCrmInterop.CrmSdkWeb.AccessRights;
+using CrmNumber = beltavia.MsCrm.MsCrmInterop.CrmSdkWeb.CrmNumber;
 
 
 namespace beltavia.MsCrm.MsCrmInterop
@@ -1628,7 +1629,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			m_bProcessInactive = v_bProcessInactive;
 
 			// delayed delete
-			_tblDelayedDelete = new DelayedDeleteTable( new SqlLoginSettings( v_svcCrm.CrmAuthenticationTokenValue.OrganizationName ) );
+			_tblDelayedDelete = new DelayedDeleteTable( new SQLLoginSettings( v_svcCrm.CrmAuthenticationTokenValue.OrganizationName, v_oConfigFile ) );
 
 			if ( m_svcCrm == null )
 			{
