@@ -53,6 +53,10 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void XmlEscapedStringConvertsBack() =>
+            Assert.Equal("5 &lt; 6 & <b>", Conv.XmlStringToString(Conv.StringToXmlString("5 &lt; 6 & <b>")));
+
+        [Fact]
         public void SerializersRoundTrip()
         {
             var dict = new Dictionary<string, int> { { "a", 1 } };

@@ -336,11 +336,11 @@ namespace beltavia.Common
         {
             if (v_sXmlString != null)
             {
-                return v_sXmlString.Replace("&amp;", "&")
-                  .Replace("&lt;", "<")
+                return v_sXmlString.Replace("&lt;", "<")
                   .Replace("&gt;", ">")
                   .Replace("&apos;", "'")
-                  .Replace("&quot;", "\"");
+                  .Replace("&quot;", "\"")
+                  .Replace("&amp;", "&");
             }
             return string.Empty;
         }
