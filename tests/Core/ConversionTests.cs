@@ -57,6 +57,10 @@ namespace beltavia.Tests.Core
             Assert.Equal("5 &lt; 6 & <b>", Conv.XmlStringToString(Conv.StringToXmlString("5 &lt; 6 & <b>")));
 
         [Fact]
+        public void TimeSpanShowsMilliseconds() =>
+            Assert.Equal("26:3:4.056", Conv.TimeSpanToString(new TimeSpan(0, 26, 3, 4, 56)));
+
+        [Fact]
         public void SerializersRoundTrip()
         {
             var dict = new Dictionary<string, int> { { "a", 1 } };

@@ -24,7 +24,7 @@ namespace beltavia.Common
             left -= 60000 * minutes;
             long seconds = left / 1000;
             left -= 1000 * seconds;
-            return string.Format("{0}:{1}:{2}.{3}", hours, minutes, seconds, left);
+            return string.Format("{0}:{1}:{2}.{3:000}", hours, minutes, seconds, left);
         }
 
         /// <summary>
