@@ -95,6 +95,9 @@ namespace beltavia.Tests.Core
             Assert.Null(f["z"]);
             Assert.Equal("a=1;b=x:y;c;", f.ExportToString("=", ";"));
             Assert.Equal(new[] { "a", "b" }, f.GetNonNull(false).Select(t => t.Name));
+            TextFieldCollection copy = f.GetNonNull(true);
+            Assert.Equal("a:1|b:x:y|", copy.ExportToString());
+            Assert.NotSame(f["a"], copy["a"]);
             Assert.True(f.Remove("b"));
             Assert.False(f.Remove("b"));
             Assert.Equal(1, f.IndexOf("c"));

@@ -9,6 +9,7 @@ namespace beltavia.Common.Collections
 	/// <summary>
 	/// This class is a base collection for all prototype-based items
 	/// </summary>
+	[Serializable]
 	public abstract class NamedCollectionItemBase : INamedCollectionItem, ICloneable
 	{
 		private readonly string _csName;

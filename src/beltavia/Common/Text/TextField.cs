@@ -11,6 +11,7 @@ namespace beltavia.Common.Text
 	/// <summary>
 	/// Simple text string wrapper
 	/// </summary>
+	[Serializable]
 	public class TextField : NamedCollectionItemBase
 	{
 		private string _sValue;
