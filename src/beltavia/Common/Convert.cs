@@ -24,7 +24,7 @@ namespace beltavia.Common
             left -= 60000 * minutes;
             long seconds = left / 1000;
             left -= 1000 * seconds;
-            return string.Format("{0}:{1}:{2}.{3}", hours, minutes, seconds, left);
+            return string.Format("{0}:{1}:{2}.{3:000}", hours, minutes, seconds, left);
         }
 
         /// <summary>
@@ -336,11 +336,11 @@ namespace beltavia.Common
         {
             if (v_sXmlString != null)
             {
-                return v_sXmlString.Replace("&amp;", "&")
-                  .Replace("&lt;", "<")
+                return v_sXmlString.Replace("&lt;", "<")
                   .Replace("&gt;", ">")
                   .Replace("&apos;", "'")
-                  .Replace("&quot;", "\"");
+                  .Replace("&quot;", "\"")
+                  .Replace("&amp;", "&");
             }
             return string.Empty;
         }
