@@ -40,13 +40,12 @@ namespace beltavia.Tests.Sql
         }
 
         [Fact]
-        public void ModifyDataTransaction_fails_on_its_36_character_transaction_name()
+        public void ModifyDataTransaction_commits_under_a_valid_transaction_name()
         {
-            // SQL Server takes transaction names of at most 32 characters; the GUID name has 36.
-            var e = Assert.Throws<QSqlException>(() => SqlDbDataProvider.ModifyDataTransaction(Q(), Insert));
-            Assert.Equal(103, e.SqlException.Number);
-            Assert.Equal(Insert, e.SqlQuery);
-            Assert.Equal(0, SqlDbDataProvider.ReadData(Q(), Select, r => { }));
+            // SQL Server takes transaction names of at most 32 characters.
+            Assert.Equal(1, SqlDbDataProvider.ModifyDataTransaction(Q(), Insert));
+            Assert.Equal(1, SqlDbDataProvider.ReadData(Q(), Select, r => { }));
+            Assert.Equal(1, SqlDbDataProvider.ModifyDataTransaction(Q(), Delete));
         }
 
         [Fact]

@@ -50,11 +50,10 @@ namespace beltavia.Common.Data
         public static Int32 ModifyDataTransaction(SqlConnection conn, string command)
         {
             SqlTransaction trSqlTransaction = null;
-            // A fresh GUID gives the transaction a unique name. The name in its string form is 36
-            // characters, within SQL Server's limit of 32 on transaction names only if shortened,
-            // so it is passed as is to BeginTransaction.
+            // A fresh GUID gives the transaction a unique name; its 32-digit form keeps within SQL
+            // Server's limit of 32 characters on transaction names.
             System.Guid oGuid = System.Guid.NewGuid();
-            string sTransactionName = oGuid.ToString();
+            string sTransactionName = oGuid.ToString("N");
             try
             {
                 conn.Open();
