@@ -77,5 +77,20 @@ namespace beltavia.Tests.Microsoft.Crm
             Assert.Equal(OptionSetType.Picklist, copy.OptionSetType.Value);
             Assert.Equal(7, Assert.Single(copy.Options).Value.Value);
         }
+
+        [Fact]
+        public void EntityMetadata_XmlRoundTripWithAttributes()
+        {
+            var entity = new EntityMetadata { LogicalName = "contact" };
+            entity.Attributes = new AttributeMetadata[] { new StringAttributeMetadata { MaxLength = new CrmNumber(50) }, new StatusAttributeMetadata() };
+
+            var serializer = new XmlSerializer(typeof(EntityMetadata));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, entity);
+            var copy = (EntityMetadata)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(50, Assert.IsType<StringAttributeMetadata>(copy.Attributes[0]).MaxLength.Value);
+            Assert.IsType<StatusAttributeMetadata>(copy.Attributes[1]);
+        }
     }
 }

@@ -9,6 +9,10 @@ namespace Microsoft.Crm.Sdk.Metadata
     }
 
     [Serializable]
+    [XmlInclude(typeof(DateTimeAttributeMetadata))]
+    [XmlInclude(typeof(StringAttributeMetadata))]
+    [XmlInclude(typeof(MemoAttributeMetadata))]
+    [XmlInclude(typeof(StatusAttributeMetadata))]
     public abstract class AttributeMetadata : CrmMetadata
     {
     }
