@@ -41,6 +41,11 @@ namespace beltavia.Tests.Microsoft.Crm
             Assert.Equal(new Key(id), clone["accountid"]);
             Assert.Equal("Genf", clone["address1_city"]);
             Assert.Equal("Basel", entity["address1_city"]);
+
+            // CrmWorkflow.SetInnerEntityProperty reads a party list back as DynamicEntity[].
+            var parties = new[] { new DynamicEntity("activityparty") };
+            entity["to"] = parties;
+            Assert.Same(parties, (DynamicEntity[])entity["to"]);
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace Microsoft.Crm.Sdk
                 case Key v: return new KeyProperty { Name = name, Value = v };
                 case EntityNameReference v: return new EntityNameReferenceProperty { Name = name, Value = v };
                 case UniqueIdentifier v: return new UniqueIdentifierProperty { Name = name, Value = v };
+                case DynamicEntity[] v: return new DynamicEntityArrayProperty { Name = name, Value = v };
                 default: throw new ArgumentException("No property type holds a value of this type.", "value");
             }
         }
@@ -107,4 +108,5 @@ namespace Microsoft.Crm.Sdk
     [Serializable] public sealed class KeyProperty : Property<Key> { }
     [Serializable] public sealed class EntityNameReferenceProperty : Property<EntityNameReference> { }
     [Serializable] public sealed class UniqueIdentifierProperty : Property<UniqueIdentifier> { }
+    [Serializable] public sealed class DynamicEntityArrayProperty : Property<DynamicEntity[]> { }
 }
