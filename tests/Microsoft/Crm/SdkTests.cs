@@ -41,6 +41,11 @@ namespace beltavia.Tests.Microsoft.Crm
             Assert.Equal(new Key(id), clone["accountid"]);
             Assert.Equal("Genf", clone["address1_city"]);
             Assert.Equal("Basel", entity["address1_city"]);
+
+            // CrmWorkflow.SetInnerEntityProperty reads a party list back as DynamicEntity[].
+            var parties = new[] { new DynamicEntity("activityparty") };
+            entity["to"] = parties;
+            Assert.Same(parties, (DynamicEntity[])entity["to"]);
         }
 
         [Fact]
@@ -76,6 +81,21 @@ namespace beltavia.Tests.Microsoft.Crm
             Assert.True(copy.IsGlobal.Value);
             Assert.Equal(OptionSetType.Picklist, copy.OptionSetType.Value);
             Assert.Equal(7, Assert.Single(copy.Options).Value.Value);
+        }
+
+        [Fact]
+        public void EntityMetadata_XmlRoundTripWithAttributes()
+        {
+            var entity = new EntityMetadata { LogicalName = "contact" };
+            entity.Attributes = new AttributeMetadata[] { new StringAttributeMetadata { MaxLength = new CrmNumber(50) }, new StatusAttributeMetadata() };
+
+            var serializer = new XmlSerializer(typeof(EntityMetadata));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, entity);
+            var copy = (EntityMetadata)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(50, Assert.IsType<StringAttributeMetadata>(copy.Attributes[0]).MaxLength.Value);
+            Assert.IsType<StatusAttributeMetadata>(copy.Attributes[1]);
         }
     }
 }
