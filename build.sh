@@ -20,6 +20,7 @@ case "${1:-test}" in
     bash stubs/native/build.sh
     dotnet build example/Example.csproj -nologo -v q
     dotnet build stubs/CrmServer/CrmServer.csproj -nologo -v q
+    dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
     # %windir%: the sample beltavia.config and the engines' sample ini/CSV files (no licence file).
     export windir; windir=$(mktemp -d)
     cp src/beltavia.config stubs/native/data/* "$windir"
@@ -27,9 +28,9 @@ case "${1:-test}" in
     trap 'kill "${pids[@]}" 2>/dev/null; rm -rf "$windir"' EXIT
     port=$(sed -n 's|.*MSCRMServices="http://127.0.0.1:\([0-9]*\)/".*|\1|p' src/beltavia.config)
     mono stubs/CrmServer/bin/Debug/net48/CrmServer.exe "$port" > "$windir/crm.log" & pids+=($!)
-    # SQL Server stand-in (stubs/SqlServer, branch h/sqlserver): start it here on the port of SQLLogin
-    # @Server once it is on main; the example's jobs do not reach SQL.
-    for i in $(seq 100); do grep -q listening "$windir/crm.log" && break; sleep 0.2; done
+    sqlport=$(sed -n 's|.*Server="127.0.0.1,\([0-9]*\)".*|\1|p' src/beltavia.config)
+    mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe "$sqlport" > "$windir/sql.log" & pids+=($!)
+    for i in $(seq 100); do grep -q listening "$windir/crm.log" && grep -q listening "$windir/sql.log" && break; sleep 0.2; done
     (cd "$windir" && mono "$OLDPWD/example/bin/Debug/net48/Example.exe")
     ;;
   *)
