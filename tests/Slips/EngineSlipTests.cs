@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using beltavia.garmebex;
@@ -47,6 +48,23 @@ namespace beltavia.Tests.Slips
             Assert.Equal("Tablerow", name);
             Assert.Equal(read, next);
             PhoneticHash.DestroyRecords(session, records);
+            PhoneticHash.CloseSession(session);
+        }
+
+        [Fact]
+        public void PhoneticHash_DeactivatedAddressIsFoundDeactivated()
+        {
+            PhoneticHash.Initialize(Path.Combine(env.dir, "QPH.ini"));
+            int session, count;
+            PhoneticHash.CreateSession(out session);
+            QPHDBADDRESS address = NativeTests.Person(Guid.NewGuid(), "Olaf", "Inaktiv");
+            address.AddressState = EQPHDBAddressState.DEACTIVATED;
+            PhoneticHash.DBIndexAddress(session, EQPHDBIndexing.INSERT, address);
+            PhoneticHash.DBSearchDuplicatesAdr(session, EQPHDBSearchFalgs.NONE, NativeTests.Person(Guid.Empty, "Olaf", "Inaktiv"), out count);
+            QPHDBADDRESS[] found;
+            int[] similarities;
+            PhoneticHash.DBGetAddresses(session, out found, out similarities, count);
+            Assert.Equal(EQPHDBAddressState.DEACTIVATED, found.Single().AddressState);
             PhoneticHash.CloseSession(session);
         }
 

@@ -124,7 +124,7 @@ namespace beltavia.garmebex.PH
 			Clear();
 		}
 
-		public EQPHDBAddressFlags Flags { get { return (EQPHDBAddressFlags)(m_iFlags & ~StateMask); } set { m_iFlags = (int)value | (m_iFlags & StateMask); } }
+		public EQPHDBAddressFlags Flags { get { return (EQPHDBAddressFlags)m_iFlags; } set { m_iFlags = (int)value | (m_iFlags & StateMask); } }
 		public EQPHDBAddressState AddressState { get { return (EQPHDBAddressState)(m_iFlags & StateMask); } set { m_iFlags = (m_iFlags & ~StateMask) | (int)value; } }
 		public int AddressType { get { return m_iAddressType; } set { m_iAddressType = value; } }
 		public Guid AddressID { get { return m_oAddressID; } set { m_oAddressID = value; } }
