@@ -28,6 +28,13 @@ namespace CrmServer
             AddressChecker.CloseSession(session);
         }
 
+        public int GetToleranceLevel(int session)
+        {
+            EQACToleranceLevel level;
+            AddressChecker.GetToleranceLevel(session, out level);
+            return (int)level;
+        }
+
         public void SetToleranceLevel(int session, int toleranceLevel)
         {
             AddressChecker.SetToleranceLevel(session, (EQACToleranceLevel)toleranceLevel);

@@ -126,6 +126,14 @@ uint32_t QACCloseSession(int32_t h)
 	return 0;
 }
 
+uint32_t QACGetToleranceLevel(int32_t h, int32_t *level)
+{
+	LOCKED;
+	SESSION(h);
+	*level = s->tolerance;
+	return 0;
+}
+
 uint32_t QACSetToleranceLevel(int32_t h, int32_t level)
 {
 	LOCKED;

@@ -109,6 +109,11 @@ namespace beltavia.Tests.Modules
                 AddressChecker.CreateSession(out session);
                 Assert.Equal(EQACStatus.CORRECT, Check(session, "10115", "berlin", "Invalidenstrasse"));
                 Assert.Equal(EQACStatus.NOTFOUND, Check(session, "99999", "Nowhere", "Nostreet"));
+                // The session's keep-alive thread asks the service for the tolerance level.
+                EQACToleranceLevel level;
+                AddressChecker.SetToleranceLevel(session, EQACToleranceLevel.IDENT);
+                AddressChecker.GetToleranceLevel(session, out level);
+                Assert.Equal(EQACToleranceLevel.IDENT, level);
                 AddressChecker.CloseSession(session);
             }
             finally
