@@ -42,6 +42,7 @@ namespace beltavia.Tests.Sdk
             Assert.Equal(4356, check.ErrorCode);
             Assert.Same(_entity, check.ResultDynamicEntity);
             Assert.Equal(513u, ((QGenericException)check.InnerException).ErrorCode);   // licence file not found
+            Assert.Equal(4356, sdk.CheckAddress(_entity).ErrorCode);   // again the licence, not a half-built module kept
             Assert.Equal(4353, sdk.SearchDuplicates(_entity).ErrorCode);
 
             var qat = new QatSdk("org");

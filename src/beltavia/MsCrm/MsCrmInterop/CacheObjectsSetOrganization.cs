@@ -42,8 +42,6 @@ namespace beltavia.MsCrm.MsCrmInterop
                                         bool sdk)
       : base(orgName ,true ,configPath)
     {
-      // Only this constructor subscribes to ReinitializeRequest. Instances built with user
-      // credentials are not reset by that event.
       ReinitializeRequest += ReInitializeInternal;
 
       // The three init delegates differ only in which NoInlining wrapper runs the module's
@@ -85,6 +83,7 @@ namespace beltavia.MsCrm.MsCrmInterop
         _coTsInitFunc = InvokeTsInit;
       }
 
+      ReinitializeRequest += ReInitializeInternal;
       ReInitialize();
     }
 
