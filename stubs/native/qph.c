@@ -3,7 +3,8 @@
    the default database, the one plain sessions use; DB configurations are kept by name only, as
    no session can be opened on one (that takes a login). A search returns the indexed records whose
    key matches the query's: name (company and person names), ZIP and street (StreetAddr.Street),
-   names and street compared by a phonetic key, ZIP as written. Extended field names come from
+   names and street compared by a phonetic key, ZIP as written; a query of type 0 matches every
+   type. Extended field names come from
    [Database] ExtendedFields (comma-separated) in QPH.ini. Every login is refused (licence). */
 #include "stub.h"
 #include <stdio.h>
@@ -324,7 +325,7 @@ static uint32_t search(int32_t h, int32_t sflags, HQPHDBRECORD *id, int32_t type
 	for (int i = 0; i < nents; i++) {
 		struct entry *e = &ents[i];
 		int sim = 0, c = 0, v;
-		if (e->deleted || !e->indexed || (!(sflags & CROSSTYPE) && e->type != type) ||
+		if (e->deleted || !e->indexed || (!(sflags & CROSSTYPE) && type != 0 && e->type != type) ||
 			((sflags & EXCLUDE_INPUT) && !memcmp(&e->id, id, sizeof *id)))
 			continue;
 		for (; c < 3 && (v = cmp(&r->f, &e->f, c, level[c])) >= 0; c++) sim += v;
