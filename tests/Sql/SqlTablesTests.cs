@@ -62,6 +62,7 @@ namespace beltavia.Tests.Sql
             Assert.Equal(2, new ImportTable(_sql.Settings).GetRecordsCount());
             Assert.Equal(new object[] { "{a0000000-0000-0000-0000-000000000001}", "{a0000000-0000-0000-0000-000000000002}" },
                          new CRMObjectQuery().GetCRMObjectIds("account", _sql.Settings).ToArray());
+            Assert.Equal(new object[] { "{b0000000-0000-0000-0000-000000000001}" }, new CRMObjectQuery().GetCRMObjectIds("task", _sql.Settings).ToArray());
         }
 
         [Fact]

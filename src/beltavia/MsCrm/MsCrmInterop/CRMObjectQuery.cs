@@ -117,11 +117,11 @@ namespace beltavia.MsCrm.MsCrmInterop
       ArrayList lCRMObjectIds = new ArrayList();
 
       char cFirstLetter = sObjectXMLSchemaName[0];
-      // Upper-cases only the first letter to build the table and column names. For example,
-      // "account" gives "AccountId" in "AccountBase".
+      // Upper-cases only the first letter to build the table name. For example, "account" gives
+      // "AccountBase"; the id column is the one read below (activityid for activity types).
       string sSQLObjectName = cFirstLetter.ToString().ToUpper() + sObjectXMLSchemaName.Substring(1);
       SqlCommandBuilder oSQLBuilder = new SqlCommandBuilder();
-      string sSQLCommandText = "SELECT DISTINCT " + oSQLBuilder.QuoteIdentifier(sSQLObjectName + "Id") + " FROM " + oSQLBuilder.QuoteIdentifier(sSQLObjectName + "Base");
+      string sSQLCommandText = "SELECT DISTINCT " + oSQLBuilder.QuoteIdentifier(CrmObject.GetNameOfIdField(sSQLObjectName)) + " FROM " + oSQLBuilder.QuoteIdentifier(sSQLObjectName + "Base");
         
       if (!m_bProcessDeactivatedRecords)
           sSQLCommandText += " WHERE StateCode = 0";
