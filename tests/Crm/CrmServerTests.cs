@@ -4,6 +4,7 @@ using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
 using beltavia.MsCrm.QLibInterop;
 using beltavia.garmebex.PH;
+using beltavia.Tests.Core;
 using Xunit;
 
 namespace beltavia.Tests.Crm
@@ -12,10 +13,12 @@ namespace beltavia.Tests.Crm
     public class CrmServerTests
     {
         private readonly CacheObjectsSetOrganization _org;
+        private readonly string _url;
 
         public CrmServerTests(CrmServerFixture fixture)
         {
             _org = fixture.Org;
+            _url = fixture.Url;
         }
 
         private string CreateAccount(string city)
@@ -74,6 +77,20 @@ namespace beltavia.Tests.Crm
             Assert.True(MsCrmFilters.ByAccessRights(_org, _org.User.Id, Hit(1071, address), AccessRights.ReadAccess | AccessRights.WriteAccess));
             Assert.True(MsCrmFilters.ByUser(_org, _org.User.Id, Hit(1, account)));
             Assert.False(MsCrmFilters.ByUser(_org, Guid.NewGuid(), Hit(1, account)));
+        }
+
+        [Fact]
+        public void DuplicateHitsAreFilteredByTheUsersFetch()
+        {
+            // The user context reads %windir%\beltavia.config.
+            TestEnv.Config("<org Name='org'><CRMSettings><CRMLogin User='admin' Password='' Domain='crm' MSCRMServer='" + _url +
+                           "' MSCRMServices='" + _url + "'/></CRMSettings></org>");
+            CacheObjectsSetUser user = CacheObjectsSetUser.Create(_org, TestEnv.NewDir());
+            Guid contact = _org.SdkService.Create(new DynamicEntity { Name = "contact", Properties = new Property[0] });
+            DcSimilarObject[] hits = { Hit(2, contact), Hit(1, Guid.NewGuid()), Hit(1, new Guid(CreateAccount("Bonn"))) };
+            Assert.Equal(new[] { hits[0], hits[2] }, MsCrmFiltersByFetch.Filter(_org, user, hits, Guid.Empty));
+            Assert.Equal(2, MsCrmFiltersByFetch.Filter(_org, user, hits, _org.User.Id).Length);
+            Assert.Empty(MsCrmFiltersByFetch.Filter(_org, user, hits, Guid.NewGuid()));
         }
 
         private static DcSimilarObject Hit(int type, Guid id)
