@@ -50,7 +50,7 @@ namespace beltavia.Tests.Sql
             Assert.Equal(3, view.GetCount("account"));
             Assert.Equal(2, view.GetCount("account", false));
             Assert.Equal(2, view.GetCount("customeraddress"));   // address numbers 1 and 2 are not counted
-            Assert.Equal(2, view.GetCount("customeraddress", false));   // addresses have no state
+            Assert.Equal(2, view.GetCount("customeraddress", false));
             Assert.Equal(new[] { "a0000000-0000-0000-0000-000000000001", "a0000000-0000-0000-0000-000000000002" },
                          view.GetIds("account", "accountid", false));
             Assert.Equal(2, view.GetIds("contact", "contactid").Count);

@@ -67,8 +67,7 @@ namespace beltavia.MsCrm.SqlInterop
 			sql.AppendFormat("FROM {0} ", objName);
 			sql.Append("WHERE (1=1)");
 
-			// Addresses have no state (their field map has no StateCode attribute).
-			if (!processInactive && String.Compare(objName, "customeraddress", true) != 0)
+			if (!processInactive)
 				sql.Append(" AND (StateCode = 0)");
 
 			// For customeraddress, only address numbers above 2 are counted; 1 and 2 are excluded.
