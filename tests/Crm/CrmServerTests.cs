@@ -36,13 +36,16 @@ namespace beltavia.Tests.Crm
             CrmObject account = _org.GetCrmObjectWrapper("account");
             account.InitializeACFields();
             string id = CreateAccount("Berlin");
+            Assert.Equal("Berlin", account.BulkRetrieve(new[] { new Guid(id) })[0]["Addr1City"]);
             CRMFieldsEx read = account.Retrieve(id);
-            Assert.Equal("Berlin", read["Addr1City"]);
             Assert.Equal("Friedrichstrasse 1", read["Addr1Street"]);
             read["Addr1City"] = "Bonn";
             account.Update(id, read);
             Assert.Equal("Bonn", account.Retrieve(id)["Addr1City"]);
             Assert.Equal("0", account.Retrieve(id)["StateCode"]);
+            read["StateCode"] = "1";
+            account.Update(id, read);
+            Assert.Equal("", account.Retrieve(id)["Addr1City"]);   // inactive records are not read
         }
 
         [Fact]
