@@ -28,7 +28,7 @@ namespace beltavia.Tests.Native
             Environment.SetEnvironmentVariable("windir", dir);
             File.WriteAllText(Path.Combine(dir, "QAC.ini"), "[System]\nQACConfig=" + Path.Combine(dir, "QACConfig.ini") + "\n[Database]\nReferenceFile=addresses.csv\n");
             File.WriteAllText(Path.Combine(dir, "QACConfig.ini"), "[AddressChecker]\nUseWebServices=False\n");
-            File.WriteAllText(Path.Combine(dir, "addresses.csv"), "DEU;10115;Berlin;Invalidenstrasse\nDEU;10117;Berlin;Friedrichstrasse;Beltavia Test GmbH\nDEU;10117;Berlin;Unter den Linden\n");
+            File.WriteAllText(Path.Combine(dir, "addresses.csv"), "DEU;10115;Berlin;Invalidenstrasse\nDEU;10117;Berlin;Friedrichstrasse;Muster GmbH\nDEU;10117;Berlin;Unter den Linden\n");
             File.WriteAllText(Path.Combine(dir, "QPH.ini"), "[Database]\nExtendedFields=EMailAddress1\n");
             File.WriteAllText(Path.Combine(dir, "QTS.ini"), "[Database]\nReferenceFile=" + dir + "\\phonebook.csv\n");
             File.WriteAllText(Path.Combine(dir, "phonebook.csv"), "Meier;Hans;;DEU;10115;Berlin;Invalidenstrasse;12;1;030;2345678\nSchmidt;Peter;;DEU;10117;Berlin;Unter den Linden;5;1;030;1112223\n");
@@ -158,7 +158,7 @@ namespace beltavia.Tests.Native
             Assert.Equal(new[] { 1, 3, 3, 10117, 0 }, new[] { count, city[0].UserCityID, street[0].UserAddressID, zip[0].PostalCode, zip[1].PostalCode });
             QACCOMPANYDATA[] companies;
             AddressChecker.GetCompanyData(session, 0, out companies, 0, 2, out count);
-            Assert.Equal("Beltavia Test GmbH@Friedrichstrasse", companies[0].CompanyName + "@" + companies[0].StreetAddress.Street);
+            Assert.Equal("Muster GmbH@Friedrichstrasse", companies[0].CompanyName + "@" + companies[0].StreetAddress.Street);
             QACDATABASEINFO[] info;
             AddressChecker.GetDatabaseInfo(out info, 0, 1, out count);
             Assert.Equal(64, info[0].Regions.Length);
