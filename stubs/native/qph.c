@@ -4,8 +4,10 @@
    no session can be opened on one (that takes a login). A search returns the indexed records whose
    key matches the query's: name (company and person names), ZIP and street (StreetAddr.Street),
    names and street compared by a phonetic key, ZIP as written; a query of type 0 matches every
-   type. Extended field names come from
-   [Database] ExtendedFields (comma-separated) in QPH.ini. Every login is refused (licence). */
+   type. Two records compare part by part by the same key; a record's one hash index is a hash of
+   it. Extended field names come from [Database] ExtendedFields (comma-separated) in QPH.ini; the
+   comparison, cluster and fuzzy-hash schemas from ComparisonSchemas, ClusterSchemas and
+   FuzzyHashSchemas there (one of each when it names none). Every login is refused (licence). */
 #include "stub.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -18,13 +20,15 @@ typedef struct { int n; char **name, **val; } fields;
 enum { EXCLUDE_INPUT = 1, CROSSTYPE = 2, UPDATE_STATE = 0x10000000 };
 enum { INSERT = 1, DELETE, UPDATE, BATCH_INSERT, PARTIAL_UPDATE };
 
-static struct record { int used; fields f; } *recs;
+static struct record { int used, cp; fields f; } *recs;
 static struct entry { int deleted, indexed, flags, type; HQPHDBRECORD id; fields f; } *ents;
 static char **configs, **ext, err[ERRLEN];
+static char inifile[4096];
 static int nrecs, nents, nconfigs, next, inited, cache;
 static struct session {
 	int used, tolerance, batch, n, *hit, *sim, nft, *ftlevel;
 	char **ftname, err[ERRLEN];
+	int nhash, nthr, *thr; int64_t hash;
 } ss[MAXSESSIONS];
 
 #define SESSION(h) \
@@ -112,6 +116,7 @@ uint32_t QPHInitialize(const char *ini)
 		ext = realloc(ext, sizeof(char *) * (next + 1));
 		ext[next++] = strdup(t);
 	}
+	st_copy(inifile, sizeof inifile, ini);
 	inited = 1;
 	return 0;
 }
@@ -159,6 +164,7 @@ uint32_t QPHCloseSession(int32_t h)
 	SESSION(h);
 	for (int i = 0; i < s->nft; i++) free(s->ftname[i]);
 	free(s->hit), free(s->sim), free(s->ftname), free(s->ftlevel);
+	free(s->thr);
 	s->used = 0;
 	return 0;
 }
@@ -167,14 +173,13 @@ uint32_t QPHCreateRecords(int32_t h, int32_t *out, int32_t n, int32_t cp)
 {
 	LOCKED;
 	SESSION(h);
-	(void)cp;
 	for (int k = 0, i = 0; k < n; k++) {
 		while (i < nrecs && recs[i].used) i++;
 		if (i == nrecs) {
 			recs = realloc(recs, sizeof *recs * ++nrecs);
 			memset(&recs[i], 0, sizeof *recs);
 		}
-		recs[i].used = 1;
+		recs[i].used = 1, recs[i].cp = cp;
 		out[k] = i + 1;
 	}
 	return 0;
@@ -207,7 +212,7 @@ uint32_t QPHSetRecordCP(int32_t h, int32_t rec, int32_t cp)
 	LOCKED;
 	SESSION(h);
 	RECORD(rec, r);
-	(void)r, (void)cp; /* values come and go as UTF-16 through the W functions */
+	r->cp = cp; /* kept for QPHGetRecordCP; values come and go as UTF-16 through the W functions */
 	return 0;
 }
 
@@ -253,6 +258,269 @@ uint32_t QPHGetExtendedFieldName(int32_t h, int32_t i, char *buf, int32_t max)
 	if (i < 0 || i >= next) return st_err(s->err, ERR_RANGE, "QPH: no extended field %d", i);
 	st_copy(buf, max, ext[i]);
 	return 0;
+}
+
+uint32_t QPHFinalize(void)
+{
+	LOCKED;
+	if (!inited) return st_err(err, ERR_NOT_INITIALIZED, "QPH: not initialised");
+	inited = 0;
+	return 0;
+}
+
+uint32_t QPHClearRecord(int32_t h, int32_t rec)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	clearf(&r->f);
+	return 0;
+}
+
+uint32_t QPHCopyRecord(int32_t h, int32_t src, int32_t dst)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(src, a);
+	RECORD(dst, b);
+	if (a != b) copyf(&b->f, &a->f), b->cp = a->cp;
+	return 0;
+}
+
+uint32_t QPHGetRecordCP(int32_t h, int32_t rec, int32_t *cp)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	*cp = r->cp;
+	return 0;
+}
+
+/* the engine's fields: the address fields the records carry, then the extended fields */
+static const char *fieldnames[] = { "CompanyName1", "CompanyName2", "CompanyName3", "Title", "FirstName", "LastName",
+	"Country", "ZIP", "City", "StreetAddr", "StreetAddr.Street", "StreetAddr.House", "TelGroup.Count" };
+#define NFIELDS (int)(sizeof fieldnames / sizeof *fieldnames)
+
+static const char *fieldname(int i)
+{
+	return i < 0 || i >= NFIELDS + next ? NULL : i < NFIELDS ? fieldnames[i] : ext[i - NFIELDS];
+}
+
+uint32_t QPHGetFieldCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = NFIELDS + next;
+	return 0;
+}
+
+uint32_t QPHGetFieldIndex(int32_t h, const char *name, int32_t *index)
+{
+	LOCKED;
+	SESSION(h);
+	for (*index = 0; fieldname(*index); ++*index)
+		if (name && !strcasecmp(fieldname(*index), name)) return 0;
+	*index = -1;
+	return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown field %s", name ? name : "");
+}
+
+uint32_t QPHGetFieldName(int32_t h, int32_t i, char *buf, int32_t max)
+{
+	LOCKED;
+	SESSION(h);
+	if (!fieldname(i)) return st_err(s->err, ERR_RANGE, "QPH: no field %d", i);
+	st_copy(buf, max, fieldname(i));
+	return 0;
+}
+
+uint32_t QPHSetFieldsW(int32_t h, int32_t rec, const uint16_t **names, const uint16_t **vals, int32_t n)
+{
+	uint32_t rc = 0;
+	for (int i = 0; i < n && !rc; i++) rc = QPHSetFieldValueW(h, rec, -1, names[i], vals[i]);
+	return rc;
+}
+
+/* the stand-in's own schemas: those [Database] <key> of the ini names (comma-separated), or one */
+static int schemas(const char *key)
+{
+	char v[4096];
+	int n = 0;
+	GetPrivateProfileString("Database", key, "", v, sizeof v, inifile);
+	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", ")) n++;
+	return n ? n : 1;
+}
+
+#define SCHEMA(key, i) \
+	if (i < 0 || i >= schemas(key)) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: no schema %d in %s", i, key)
+
+static uint32_t schemacount(int32_t h, const char *key, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = schemas(key);
+	return 0;
+}
+
+uint32_t QPHGetComparisonSchemaCount(int32_t h, int32_t *count)
+{
+	return schemacount(h, "ComparisonSchemas", count);
+}
+
+uint32_t QPHGetClusterSchemaCount(int32_t h, int32_t *count)
+{
+	return schemacount(h, "ClusterSchemas", count);
+}
+
+uint32_t QPHGetFuzzyHashSchemaCount(int32_t h, int32_t *count)
+{
+	return schemacount(h, "FuzzyHashSchemas", count);
+}
+
+/* the stand-in's own hash index, one for any schema: FNV-1a of its phonetic key (name, ZIP, street) */
+static uint32_t build(int32_t h, const char *key, int32_t schema, int32_t rec)
+{
+	LOCKED;
+	SESSION(h);
+	SCHEMA(key, schema);
+	RECORD(rec, r);
+	char v[1024], k[1024];
+	uint64_t x = 14695981039346656037ull;
+	for (int c = 0; c < 3; c++) {
+		comp(&r->f, c, v, sizeof v);
+		(c == 1 ? st_norm : st_phon)(k, sizeof k, v);
+		for (size_t i = 0; i <= strlen(k); i++) x = (x ^ (unsigned char)k[i]) * 1099511628211ull;
+	}
+	s->hash = x, s->nhash = 1;
+	return 0;
+}
+
+uint32_t QPHBuildHashIndexes(int32_t h, int32_t schema, int32_t rec)
+{
+	return build(h, "ClusterSchemas", schema, rec);
+}
+
+uint32_t QPHBuildAllHashIndexes(int32_t h, int32_t rec)
+{
+	return build(h, "ClusterSchemas", 0, rec);
+}
+
+uint32_t QPHBuildFuzzyHashIndexes(int32_t h, int32_t schema, int32_t rec)
+{
+	return build(h, "FuzzyHashSchemas", schema, rec);
+}
+
+uint32_t QPHGetHashIndexCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = s->nhash;
+	return 0;
+}
+
+typedef struct { char s[32]; } QPHHASHSTRING;
+
+/* the hash indexes built last from start on, as numbers (str NULL) or as strings */
+static uint32_t hashes(int32_t h, int64_t *num, QPHHASHSTRING *str, int32_t start, int32_t max, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = 0;
+	if (start < 0) return st_err(s->err, ERR_RANGE, "QPH: invalid start index %d", start);
+	for (int i = start; i < s->nhash && *count < max; i++, ++*count)
+		if (str) snprintf(str[*count].s, sizeof str->s, "%016llx", (unsigned long long)s->hash);
+		else num[*count] = s->hash;
+	return 0;
+}
+
+uint32_t QPHGetHashIndexes(int32_t h, int64_t *out, int32_t start, int32_t max, int32_t *count)
+{
+	return hashes(h, out, NULL, start, max, count);
+}
+
+uint32_t QPHGetHashIndexesAsStrings(int32_t h, QPHHASHSTRING *out, int32_t start, int32_t max, int32_t *count)
+{
+	return hashes(h, NULL, out, start, max, count);
+}
+
+uint32_t QPHHashIndexToString(const int64_t *index, QPHHASHSTRING *out)
+{
+	snprintf(out->s, sizeof out->s, "%016llx", (unsigned long long)*index);
+	return 0;
+}
+
+uint32_t QPHStringToHashIndex(const QPHHASHSTRING *in, int64_t *out)
+{
+	LOCKED;
+	char *end;
+	*out = strtoull(in->s, &end, 16);
+	return *in->s && !*end ? 0 : st_err(err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid hash string %.32s", in->s);
+}
+
+/* the stand-in's own comparison in any schema: the mean of cmp over name, ZIP and street, -1 as 0 */
+static int similarity(struct session *s, fields *a, fields *b)
+{
+	int sim = 0;
+	for (int c = 0, v; c < 3; c++) sim += (v = cmp(a, b, c, s->tolerance)) > 0 ? v : 0;
+	return sim / 3;
+}
+
+uint32_t QPHCompareRecords(int32_t h, int32_t schema, int32_t rec1, int32_t rec2, int32_t *sim)
+{
+	LOCKED;
+	SESSION(h);
+	SCHEMA("ComparisonSchemas", schema);
+	RECORD(rec1, a);
+	RECORD(rec2, b);
+	*sim = similarity(s, &a->f, &b->f);
+	return 0;
+}
+
+uint32_t QPHCompareRecordWithList(int32_t h, int32_t schema, int32_t rec, const int32_t *list, int32_t n, int32_t *sims)
+{
+	LOCKED;
+	SESSION(h);
+	SCHEMA("ComparisonSchemas", schema);
+	RECORD(rec, a);
+	for (int i = 0; i < n; i++) {
+		RECORD(list[i], b);
+		sims[i] = similarity(s, &a->f, &b->f);
+	}
+	return 0;
+}
+
+/* per session and comparison schema; until set, 100 (certain) and 90 (uncertain): cmp's two levels */
+static uint32_t threshold(int32_t h, int32_t schema, int uncertain, int32_t *out, int32_t val)
+{
+	LOCKED;
+	SESSION(h);
+	SCHEMA("ComparisonSchemas", schema);
+	for (; s->nthr <= schema; s->nthr++) {
+		s->thr = realloc(s->thr, sizeof(int) * 2 * (s->nthr + 1));
+		s->thr[2 * s->nthr] = 100, s->thr[2 * s->nthr + 1] = 90;
+	}
+	if (out) *out = s->thr[2 * schema + uncertain];
+	else s->thr[2 * schema + uncertain] = val;
+	return 0;
+}
+
+uint32_t QPHGetCertainDuplicateThreshold(int32_t h, int32_t schema, int32_t *t)
+{
+	return threshold(h, schema, 0, t, 0);
+}
+
+uint32_t QPHSetCertainDuplicateThreshold(int32_t h, int32_t schema, int32_t t)
+{
+	return threshold(h, schema, 0, NULL, t);
+}
+
+uint32_t QPHGetUncertainDuplicateThreshold(int32_t h, int32_t schema, int32_t *t)
+{
+	return threshold(h, schema, 1, t, 0);
+}
+
+uint32_t QPHSetUncertainDuplicateThreshold(int32_t h, int32_t schema, int32_t t)
+{
+	return threshold(h, schema, 1, NULL, t);
 }
 
 static struct entry *find(HQPHDBRECORD *id, int type)
