@@ -182,6 +182,48 @@ namespace beltavia.Tests.Native
         }
 
         [Fact]
+        public void PhoneticHash_SetsFieldArraysComparesAListAndHashesARecord()
+        {
+            PhoneticHash.Initialize(Path.Combine(dir, "QPH.ini"));
+            int session;
+            PhoneticHash.CreateSession(out session);
+            int[] recs = PhoneticHash.CreateRecords(session, 3);
+            string[] names = { "FirstName", "LastName", "ZIP" };
+            PhoneticHash.SetFields(session, recs[0], names, new[] { "Jan", "Wojciechowski", "" }, 3);
+            PhoneticHash.SetFields(session, recs[1], names, new[] { "Jan", "Wojciechowsky", "" }, 3);
+            PhoneticHash.SetFields(session, recs[2], names, new[] { "Anna", "Kowalska", "" }, 3);
+            string zip;
+            PhoneticHash.GetFieldValue(session, recs[0], -1, "ZIP", out zip);
+            Assert.Equal("", zip);
+
+            int[] list = { recs[1], recs[2] };
+            int[] sims;
+            int uncertain;
+            PhoneticHash.CompareRecordWithList(session, 0, recs[0], ref list, out sims);
+            PhoneticHash.GetUncertainDuplicateThreshold(session, 0, out uncertain);
+            Assert.InRange(sims[0], uncertain, 99);
+            Assert.InRange(sims[1], 0, uncertain - 1);
+
+#pragma warning disable 618
+            // Both spellings share the hash index; its string form converts back.
+            QPHHASHINDEX[] first, second;
+            QPHHASHSTRING[] strings;
+            int count;
+            PhoneticHash.BuildAllHashIndexes(session, recs[0]);
+            PhoneticHash.GetHashIndexes(session, out first, 0, 2, out count);
+            PhoneticHash.GetHashIndexesAsStrings(session, out strings, 0, 2, out count);
+            PhoneticHash.BuildAllHashIndexes(session, recs[1]);
+            PhoneticHash.GetHashIndexes(session, out second, 0, 2, out count);
+            Assert.Equal(1, count);
+            Assert.Equal(first[0].m_iHashIndex, second[0].m_iHashIndex);
+            QPHHASHINDEX back;
+            PhoneticHash.StringToHashIndex(ref strings[0], out back);
+            Assert.Equal(first[0].m_iHashIndex, back.m_iHashIndex);
+#pragma warning restore 618
+            PhoneticHash.CloseSession(session);
+        }
+
+        [Fact]
         public void TelephoneSearch_FindsARowByNumberAndByNameAndCity()
         {
             TelephoneSearch.Initialize(Path.Combine(dir, "QTS.ini"));
