@@ -23,8 +23,8 @@ enum { INSERT = 1, DELETE, UPDATE, BATCH_INSERT, PARTIAL_UPDATE };
 static struct record { int used, cp; fields f; } *recs;
 static struct entry { int deleted, indexed, flags, type; HQPHDBRECORD id; fields f; } *ents;
 static char **configs, **ext, err[ERRLEN];
-static char inifile[4096];
 static int nrecs, nents, nconfigs, next, inited, cache;
+static char inifile[4096];
 static struct session {
 	int used, tolerance, batch, n, *hit, *sim, nft, *ftlevel;
 	char **ftname, err[ERRLEN];
@@ -297,13 +297,13 @@ uint32_t QPHGetRecordCP(int32_t h, int32_t rec, int32_t *cp)
 }
 
 /* the engine's fields: the address fields the records carry, then the extended fields */
-static const char *fieldnames[] = { "CompanyName1", "CompanyName2", "CompanyName3", "Title", "FirstName", "LastName",
+static const char *recfields[] = { "CompanyName1", "CompanyName2", "CompanyName3", "Title", "FirstName", "LastName",
 	"Country", "ZIP", "City", "StreetAddr", "StreetAddr.Street", "StreetAddr.House", "TelGroup.Count" };
-#define NFIELDS (int)(sizeof fieldnames / sizeof *fieldnames)
+#define NFIELDS (int)(sizeof recfields / sizeof *recfields)
 
 static const char *fieldname(int i)
 {
-	return i < 0 || i >= NFIELDS + next ? NULL : i < NFIELDS ? fieldnames[i] : ext[i - NFIELDS];
+	return i < 0 || i >= NFIELDS + next ? NULL : i < NFIELDS ? recfields[i] : ext[i - NFIELDS];
 }
 
 uint32_t QPHGetFieldCount(int32_t h, int32_t *count)
@@ -341,7 +341,7 @@ uint32_t QPHSetFieldsW(int32_t h, int32_t rec, const uint16_t **names, const uin
 }
 
 /* the stand-in's own schemas: those [Database] <key> of the ini names (comma-separated), or one */
-static int schemas(const char *key)
+static int nschemas(const char *key)
 {
 	char v[4096];
 	int n = 0;
@@ -351,13 +351,13 @@ static int schemas(const char *key)
 }
 
 #define SCHEMA(key, i) \
-	if (i < 0 || i >= schemas(key)) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: no schema %d in %s", i, key)
+	if (i < 0 || i >= nschemas(key)) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: no schema %d in %s", i, key)
 
 static uint32_t schemacount(int32_t h, const char *key, int32_t *count)
 {
 	LOCKED;
 	SESSION(h);
-	*count = schemas(key);
+	*count = nschemas(key);
 	return 0;
 }
 
