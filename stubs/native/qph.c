@@ -1,7 +1,10 @@
 /* Stand-in for QPH.dll, the phonetic-hash duplicate search engine. Records hold named field
    values (UTF-16 at the W entry points). Indexed records (id, type, flags) are kept in memory in
-   the default database, the one plain sessions use; DB configurations are kept by name only, as
-   no session can be opened on one (that takes a login). A search returns the indexed records whose
+   the default database, the one plain sessions use; DB configurations are kept by name only, and a
+   session opened on one (QPHCreateSessionByConfig) works on that default database too. Address
+   structs (the *Adr entry points) go through a record with the fields PhoneticHash sets from one.
+   The search rules are the ones [Database] SearchRules (comma-separated) names, "AdvancedSearch"
+   when it names none; the advanced search is that rule. A search returns the indexed records whose
    key matches the query's: name (company and person names), ZIP and street (StreetAddr.Street),
    names and street compared by a phonetic key, ZIP as written; a query of type 0 matches every
    type. Extended field names come from
@@ -22,9 +25,15 @@ static struct record { int used; fields f; } *recs;
 static struct entry { int deleted, indexed, flags, type; HQPHDBRECORD id; fields f; } *ents;
 static char **configs, **ext, err[ERRLEN];
 static int nrecs, nents, nconfigs, next, inited, cache;
+static char inifile[4096];
 static struct session {
 	int used, tolerance, batch, n, *hit, *sim, nft, *ftlevel;
 	char **ftname, err[ERRLEN];
+	struct entry in; /* the last search's input */
+	int checked;
+	int rule;
+	int sflags;
+	int extract;
 } ss[MAXSESSIONS];
 
 #define SESSION(h) \
@@ -112,6 +121,7 @@ uint32_t QPHInitialize(const char *ini)
 		ext = realloc(ext, sizeof(char *) * (next + 1));
 		ext[next++] = strdup(t);
 	}
+	st_copy(inifile, sizeof inifile, ini);
 	inited = 1;
 	return 0;
 }
@@ -159,6 +169,7 @@ uint32_t QPHCloseSession(int32_t h)
 	SESSION(h);
 	for (int i = 0; i < s->nft; i++) free(s->ftname[i]);
 	free(s->hit), free(s->sim), free(s->ftname), free(s->ftlevel);
+	clearf(&s->in.f);
 	s->used = 0;
 	return 0;
 }
@@ -298,13 +309,32 @@ uint32_t QPHDBSetToleranceLevel(int32_t h, int32_t level)
 	return 0;
 }
 
-/* tolerances per field for the advanced search */
-uint32_t QPHDBSetFieldsTolerances(int32_t h, int32_t rule, const char *name, char **fieldnames, int32_t *levels, int32_t n)
+/* copies the name of search rule k; returns the number of rules */
+static int rules(int k, char *out, int size)
+{
+	char v[4096];
+	int n = 0;
+	GetPrivateProfileString("Database", "SearchRules", "AdvancedSearch", v, sizeof v, inifile);
+	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", "), n++)
+		if (n == k) st_copy(out, size, t);
+	return n;
+}
+
+/* a search rule by name, or by id when no name is given; -1: none */
+static int rule(int32_t id, const char *name)
+{
+	char t[256];
+	for (int k = 0; rules(k, t, sizeof t) > k; k++)
+		if (name && *name ? !strcasecmp(t, name) : k == id) return k;
+	return -1;
+}
+
+/* tolerances per field for the searches by rule (the stand-in keeps one set for all its rules) */
+uint32_t QPHDBSetFieldsTolerances(int32_t h, int32_t rid, const char *name, char **fieldnames, int32_t *levels, int32_t n)
 {
 	LOCKED;
 	SESSION(h);
-	(void)rule;
-	if (!name || strcasecmp(name, "AdvancedSearch")) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	if (rule(rid, name) < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
 	for (int i = 0; i < n; i++) {
 		s->ftname = realloc(s->ftname, sizeof(char *) * (s->nft + 1));
 		s->ftlevel = realloc(s->ftlevel, sizeof(int) * (s->nft + 1));
@@ -314,27 +344,37 @@ uint32_t QPHDBSetFieldsTolerances(int32_t h, int32_t rule, const char *name, cha
 	return 0;
 }
 
-static uint32_t search(int32_t h, int32_t sflags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count, int advanced)
+/* the mean of the key components' similarities (each in v), at the session's tolerance and, in a
+   search by rule, the field tolerances; -1: a component differs */
+static int simil(struct session *s, fields *a, fields *b, int byrule, int *v)
+{
+	int level[3] = { s->tolerance, s->tolerance, s->tolerance }, sim = 0;
+	for (int i = 0; byrule && i < s->nft; i++) level[comp_of(s->ftname[i])] = s->ftlevel[i];
+	for (int c = 0; c < 3; c++) sim = (v[c] = cmp(a, b, c, level[c])) < 0 || sim < 0 ? -1 : sim + v[c];
+	return sim < 0 ? -1 : sim / 3;
+}
+
+/* ri: the search rule, -1 for none; the input is kept as the session's check data */
+static uint32_t search(int32_t h, int ri, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count)
 {
 	LOCKED;
 	SESSION(h);
 	RECORD(rec, r);
-	int level[3] = { s->tolerance, s->tolerance, s->tolerance };
-	for (int i = 0; advanced && i < s->nft; i++) level[comp_of(s->ftname[i])] = s->ftlevel[i];
+	copyf(&s->in.f, &r->f);
+	s->in.id = *id, s->in.type = type, s->in.flags = flags, s->checked = 1, s->rule = ri, s->sflags = sflags;
 	s->n = 0;
 	for (int i = 0; i < nents; i++) {
 		struct entry *e = &ents[i];
-		int sim = 0, c = 0, v;
+		int sim, v[3];
 		if (e->deleted || !e->indexed || (!(sflags & CROSSTYPE) && type != 0 && e->type != type) ||
 			((sflags & EXCLUDE_INPUT) && !memcmp(&e->id, id, sizeof *id)))
 			continue;
-		for (; c < 3 && (v = cmp(&r->f, &e->f, c, level[c])) >= 0; c++) sim += v;
-		if (c < 3) continue;
+		if ((sim = simil(s, &r->f, &e->f, ri >= 0, v)) < 0) continue;
 		s->hit = realloc(s->hit, sizeof(int) * (s->n + 1));
 		s->sim = realloc(s->sim, sizeof(int) * (s->n + 1));
 		int k = s->n++;
-		for (; k > 0 && s->sim[k - 1] < sim / 3; k--) s->hit[k] = s->hit[k - 1], s->sim[k] = s->sim[k - 1];
-		s->hit[k] = i, s->sim[k] = sim / 3;
+		for (; k > 0 && s->sim[k - 1] < sim; k--) s->hit[k] = s->hit[k - 1], s->sim[k] = s->sim[k - 1];
+		s->hit[k] = i, s->sim[k] = sim;
 	}
 	*count = s->n;
 	return 0;
@@ -342,14 +382,15 @@ static uint32_t search(int32_t h, int32_t sflags, HQPHDBRECORD *id, int32_t type
 
 uint32_t QPHDBSearchDuplicates(int32_t h, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count)
 {
-	(void)flags;
-	return search(h, sflags, id, type, rec, count, 0);
+	return search(h, -1, sflags, flags, id, type, rec, count);
 }
+
+uint32_t QPHDBPerformSearch(int32_t h, int32_t rid, const char *name, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count, int32_t *resflags);
 
 uint32_t QPHDBAdvancedSearch(int32_t h, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count)
 {
-	(void)flags;
-	return search(h, sflags, id, type, rec, count, 1);
+	int32_t res;
+	return QPHDBPerformSearch(h, -1, "AdvancedSearch", sflags, flags, id, type, rec, count, &res);
 }
 
 uint32_t QPHDBGetFoundAddressCount(int32_t h, int32_t *count)
@@ -474,6 +515,367 @@ uint32_t QPHDBDeleteDBConfig(const char *name, int32_t must_exist)
 	if (i < 0) return must_exist ? st_err(err, ERR_QPH_GENERAL, "QPH: configuration %s does not exist", name ? name : "") : 0;
 	free(configs[i]);
 	configs[i] = configs[--nconfigs];
+	return 0;
+}
+
+/* a plain session on an existing DB configuration */
+uint32_t QPHCreateSessionByConfig(const char *cfg, int32_t *h)
+{
+	LOCKED;
+	*h = 0;
+	if (!cfg || config(cfg) < 0) return st_err(err, ERR_QPH_GENERAL, "QPH: configuration %s does not exist", cfg ? cfg : "");
+	return QPHCreateSession(h);
+}
+
+uint32_t QPHDBConfigExists(const char *name, int32_t *exists)
+{
+	LOCKED;
+	*exists = name && config(name) >= 0;
+	return 0;
+}
+
+uint32_t QPHDBGetConfigCount(int32_t *count)
+{
+	LOCKED;
+	*count = nconfigs;
+	return 0;
+}
+
+uint32_t QPHDBGetConfigName(int32_t i, char *buf, int32_t max)
+{
+	LOCKED;
+	if (i < 0 || i >= nconfigs) return st_err(err, ERR_RANGE, "QPH: no configuration %d", i);
+	st_copy(buf, max, configs[i]);
+	return 0;
+}
+
+/* stand-in's own: a template is an existing configuration, and a configuration holds only its name */
+uint32_t QPHDBCreateDBConfigByTemplate(const char *tmpl, const char *name, const char *descr)
+{
+	LOCKED;
+	if (!tmpl || config(tmpl) < 0) return st_err(err, ERR_QPH_GENERAL, "QPH: template %s does not exist", tmpl ? tmpl : "");
+	return QPHDBCreateDBConfig(name, descr);
+}
+
+uint32_t QPHDBGetAddressCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = 0;
+	for (int i = 0; i < nents; i++) *count += !ents[i].deleted;
+	return 0;
+}
+
+/* the address struct PhoneticHash.cs marshals (QPHDBADDRESS_Internal), strings in UTF-16 */
+typedef struct {
+	int32_t flags;
+	HQPHDBRECORD id;
+	int32_t type;
+	uint16_t company1[256];
+	uint16_t company2[256];
+	uint16_t company3[256];
+	uint16_t title[64];
+	uint16_t first[64];
+	uint16_t last[256];
+	uint16_t country[48];
+	uint16_t zip[16];
+	uint16_t city[52];
+	uint16_t street[64];
+	uint16_t house[24];
+	uint16_t postbox[24];
+} QPHDBADDRESS;
+_Static_assert(sizeof(QPHDBADDRESS) == 2784, "QPHDBADDRESS_Internal is 2784 bytes");
+
+/* its strings and the record fields PhoneticHash sets from them (the post box has none) */
+#define ADR(m, name) { name, offsetof(QPHDBADDRESS, m), sizeof ((QPHDBADDRESS *)0)->m / 2 }
+static const struct { const char *name; size_t off; int n; } adr[] = {
+	ADR(company1, "CompanyName1"), ADR(company2, "CompanyName2"), ADR(company3, "CompanyName3"),
+	ADR(title, "Title"), ADR(first, "FirstName"), ADR(last, "LastName"), ADR(country, "Country"),
+	ADR(zip, "ZIP"), ADR(city, "City"), ADR(street, "StreetAddr.Street"), ADR(house, "StreetAddr.House")
+};
+#define NADR (int)(sizeof adr / sizeof *adr)
+
+/* the address as a new record of those fields; the caller destroys it */
+static uint32_t torec(int32_t h, QPHDBADDRESS *a, int32_t *r)
+{
+	uint32_t e = QPHCreateRecord(h, r);
+	if (!e) set(&recs[*r - 1].f, "StreetAddr", "");
+	for (int i = 0; !e && i < NADR; i++) {
+		char *v = st_u8((uint16_t *)((char *)a + adr[i].off));
+		set(&recs[*r - 1].f, adr[i].name, v);
+		free(v);
+	}
+	return e;
+}
+
+static void toadr(QPHDBADDRESS *a, struct entry *e)
+{
+	memset(a, 0, sizeof *a);
+	a->flags = e->flags, a->type = e->type, a->id = e->id;
+	for (int i = 0; i < NADR; i++) st_u16((uint16_t *)((char *)a + adr[i].off), adr[i].n, get(&e->f, adr[i].name));
+}
+
+/* the code page is left alone: the struct's strings are UTF-16 */
+uint32_t QPHDBGetAddresses(int32_t h, int32_t cp, QPHDBADDRESS *out, int32_t *sims, int32_t start, int32_t max, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	(void)cp;
+	*count = 0;
+	if (start < 0) return st_err(s->err, ERR_RANGE, "QPH: invalid start index %d", start);
+	for (int i = start; i < s->n && *count < max; i++, ++*count)
+		toadr(&out[*count], &ents[s->hit[i]]), sims[*count] = s->sim[i];
+	return 0;
+}
+
+uint32_t QPHDBGetAddressByID(int32_t h, HQPHDBRECORD *id, int32_t type, QPHDBADDRESS *out, int32_t *found)
+{
+	LOCKED;
+	SESSION(h);
+	struct entry *e = find(id, type);
+	if ((*found = e != NULL)) toadr(out, e);
+	return 0;
+}
+
+uint32_t QPHDBGetRecordByID(int32_t h, HQPHDBRECORD *id, int32_t type, int32_t *flags, int32_t rec, int32_t *found)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	struct entry *e = find(id, type);
+	if ((*found = e != NULL)) copyf(&r->f, &e->f), *flags = e->flags;
+	return 0;
+}
+
+/* rule, search flags and result flags of the session's last search; the stand-in keeps every hit,
+   so no result flag (found address limit exceeded) is ever set */
+static uint32_t lastcheck(struct session *s, int32_t *rid, char *name, int32_t size, int32_t *sflags, int32_t *resflags)
+{
+	if (!s->checked) return st_err(s->err, ERR_QPH_GENERAL, "QPH: no search made in this session");
+	st_copy(name, size, "");
+	rules(s->rule, name, size);
+	*rid = s->rule, *sflags = s->sflags, *resflags = 0;
+	return 0;
+}
+
+uint32_t QPHDBGetCheckData(int32_t h, int32_t *rid, char *name, int32_t size, int32_t rec, HQPHDBRECORD *id, int32_t *type, int32_t *flags, int32_t *sflags, int32_t *resflags)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec, r);
+	uint32_t e = lastcheck(s, rid, name, size, sflags, resflags);
+	if (!e) copyf(&r->f, &s->in.f), *id = s->in.id, *type = s->in.type, *flags = s->in.flags;
+	return e;
+}
+
+uint32_t QPHDBGetCheckDataAdr(int32_t h, int32_t *rid, char *name, int32_t size, int32_t cp, QPHDBADDRESS *a, int32_t *sflags, int32_t *resflags)
+{
+	LOCKED;
+	SESSION(h);
+	(void)cp;
+	uint32_t e = lastcheck(s, rid, name, size, sflags, resflags);
+	if (!e) toadr(a, &s->in);
+	return e;
+}
+
+/* stand-in's own: the comparison schemas of every rule are its three key components */
+static const char *schemas[] = { "Name", "ZIP", "Street" };
+
+uint32_t QPHDBGetComparisonSchemaCount(int32_t h, int32_t rid, const char *name, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = 0;
+	if (rule(rid, name) < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	*count = 3;
+	return 0;
+}
+
+/* stand-in's own, as the count */
+uint32_t QPHDBGetComparisonSchemaName(int32_t h, int32_t rid, const char *name, int32_t i, char *buf, int32_t max)
+{
+	LOCKED;
+	SESSION(h);
+	if (rule(rid, name) < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	if (i < 0 || i >= 3) return st_err(s->err, ERR_RANGE, "QPH: no comparison schema %d", i);
+	st_copy(buf, max, schemas[i]);
+	return 0;
+}
+
+/* stand-in's own: per key component, the similarity of found address i to the last search's input */
+uint32_t QPHDBGetSimilarities(int32_t h, int32_t i, int32_t *sims, int32_t start, int32_t max, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	int v[3];
+	*count = 0;
+	if (i < 0 || i >= s->n || start < 0) return st_err(s->err, ERR_RANGE, "QPH: no found address %d", i);
+	simil(s, &s->in.f, &ents[s->hit[i]].f, s->rule >= 0, v);
+	for (int c = start; c < 3 && *count < max; c++) sims[(*count)++] = v[c] < 0 ? 0 : v[c];
+	return 0;
+}
+
+uint32_t QPHDBGetToleranceLevel(int32_t h, int32_t *level)
+{
+	LOCKED;
+	SESSION(h);
+	*level = s->tolerance;
+	return 0;
+}
+
+/* stand-in's own: the schemas named (',' or ';' between) get their component's similarity; the pair
+   is a sure duplicate when every component is equal, unsure when a search by rule finds it */
+uint32_t QPHDBCompareRecords(int32_t h, int32_t rid, const char *rname, const char *names, int32_t n, int32_t rec1, int32_t rec2, int32_t *sims, int32_t *status)
+{
+	LOCKED;
+	SESSION(h);
+	RECORD(rec1, a);
+	RECORD(rec2, b);
+	char list[1024];
+	int v[3], sim, c = 0;
+	if (rule(rid, rname) < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", rname ? rname : "");
+	sim = simil(s, &a->f, &b->f, 1, v);
+	st_copy(list, sizeof list, names);
+	char *t = strtok(list, ",;");
+	for (int i = 0; i < n; i++, t = strtok(NULL, ",;")) {
+		for (c = 0; t && c < 3 && strcasecmp(t, schemas[c]); c++);
+		if (!t || c == 3) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown comparison schema %s", t ? t : "");
+		sims[i] = v[c] < 0 ? 0 : v[c];
+	}
+	*status = sim == 100 ? 2 : sim >= 0;
+	return 0;
+}
+
+uint32_t QPHDBCompareAddresses(int32_t h, int32_t rid, const char *rname, const char *names, int32_t n, QPHDBADDRESS *a1, QPHDBADDRESS *a2, int32_t *sims, int32_t *status)
+{
+	LOCKED;
+	int32_t r1 = 0, r2 = 0;
+	uint32_t e = torec(h, a1, &r1);
+	if (!e && !(e = torec(h, a2, &r2))) e = QPHDBCompareRecords(h, rid, rname, names, n, r1, r2, sims, status);
+	if (r1) QPHDestroyRecord(h, r1);
+	if (r2) QPHDestroyRecord(h, r2);
+	return e;
+}
+
+uint32_t QPHDBPerformSearch(int32_t h, int32_t rid, const char *name, int32_t sflags, int32_t flags, HQPHDBRECORD *id, int32_t type, int32_t rec, int32_t *count, int32_t *resflags)
+{
+	LOCKED;
+	SESSION(h);
+	int k = rule(rid, name);
+	*count = *resflags = 0;
+	if (k < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	return search(h, k, sflags, flags, id, type, rec, count);
+}
+
+uint32_t QPHDBPerformSearchAdr(int32_t h, int32_t rid, const char *name, int32_t sflags, QPHDBADDRESS *a, int32_t *count, int32_t *resflags)
+{
+	LOCKED;
+	int32_t r;
+	uint32_t e = torec(h, a, &r);
+	if (!e) e = QPHDBPerformSearch(h, rid, name, sflags, a->flags, &a->id, a->type, r, count, resflags), QPHDestroyRecord(h, r);
+	return e;
+}
+
+uint32_t QPHDBSearchDuplicatesAdr(int32_t h, int32_t sflags, QPHDBADDRESS *a, int32_t *count)
+{
+	LOCKED;
+	int32_t r;
+	uint32_t e = torec(h, a, &r);
+	if (!e) e = QPHDBSearchDuplicates(h, sflags, a->flags, &a->id, a->type, r, count), QPHDestroyRecord(h, r);
+	return e;
+}
+
+uint32_t QPHDBAdvancedSearchAdr(int32_t h, int32_t sflags, QPHDBADDRESS *a, int32_t *count)
+{
+	LOCKED;
+	int32_t r;
+	uint32_t e = torec(h, a, &r);
+	if (!e) e = QPHDBAdvancedSearch(h, sflags, a->flags, &a->id, a->type, r, count), QPHDestroyRecord(h, r);
+	return e;
+}
+
+uint32_t QPHDBIndexAddress(int32_t h, int32_t indexing, QPHDBADDRESS *a)
+{
+	LOCKED;
+	int32_t r;
+	uint32_t e = torec(h, a, &r);
+	if (!e) e = QPHDBIndexRecord(h, indexing, a->flags, a->type, r, &a->id), QPHDestroyRecord(h, r);
+	return e;
+}
+
+/* as QPHDBReadAddressesTable, into address structs; the next index is -1 once the table ends
+   within the read, as PhoneticHash's record path reads it */
+uint32_t QPHDBReadAddressesTableAdr(int32_t h, int32_t cp, QPHDBADDRESS *out, int32_t start, int32_t max, int32_t *count, int32_t *nextidx)
+{
+	LOCKED;
+	SESSION(h);
+	(void)cp;
+	int i = 0, k = 0;
+	*count = 0;
+	for (; i < nents && k < start; i++) k += !ents[i].deleted;
+	for (; i < nents && *count < max; i++)
+		if (!ents[i].deleted) toadr(&out[(*count)++], &ents[i]);
+	*nextidx = *count < max ? -1 : start + *count;
+	return 0;
+}
+
+uint32_t QPHDBGetSearchRuleCount(int32_t h, int32_t *count)
+{
+	LOCKED;
+	SESSION(h);
+	*count = rules(-1, NULL, 0);
+	return 0;
+}
+
+uint32_t QPHDBGetSearchRuleIdByName(int32_t h, const char *name, int32_t *id)
+{
+	LOCKED;
+	SESSION(h);
+	if ((*id = rule(-1, name)) < 0) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: unknown search rule %s", name ? name : "");
+	return 0;
+}
+
+uint32_t QPHDBGetSearchRuleNameById(int32_t h, int32_t id, char *buf, int32_t max)
+{
+	LOCKED;
+	SESSION(h);
+	if (rule(id, NULL) < 0) return st_err(s->err, ERR_RANGE, "QPH: no search rule %d", id);
+	rules(id, buf, max);
+	return 0;
+}
+
+/* the table reads the same in and out of a data extraction: only its state is kept */
+uint32_t QPHDBBeginDataExtraction(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	if (s->extract) return st_err(err, ERR_QPH_INVALID_PARAMETERS, "QPH: data extraction already started");
+	s->extract = 1;
+	return 0;
+}
+
+uint32_t QPHDBEndDataExtraction(int32_t h)
+{
+	LOCKED;
+	SESSION(h);
+	if (!s->extract) return st_err(err, ERR_QPH_INVALID_PARAMETERS, "QPH: no data extraction started");
+	s->extract = 0;
+	return 0;
+}
+
+/* stand-in's own: it keeps no index apart from the records' fields, so a rebuild makes every record
+   searchable, as the batch indexing does */
+uint32_t QPHDBRunDatabaseRebuild(int32_t h)
+{
+	return QPHDBRunBatchIndexing(h);
+}
+
+/* stand-in's own: initial (0) and batch (1) indexing index the same way */
+uint32_t QPHDBSetBatchIndexingType(int32_t h, int32_t type)
+{
+	LOCKED;
+	SESSION(h);
+	if (type < 0 || type > 1) return st_err(s->err, ERR_QPH_INVALID_PARAMETERS, "QPH: invalid batch indexing type %d", type);
 	return 0;
 }
 
