@@ -2186,8 +2186,8 @@ namespace beltavia.garmebex.PH
 		}
 
 		/// <summary>
-		/// The addresses come from the last search on this session. Only the record conversion path
-		/// fills the arrays.
+		/// The addresses come from the last search on this session, through records or the internal
+		/// structure as m_bConverAddressesToRecords selects.
 		/// </summary>
 		static public void DBGetAddresses(
 			int v_hSession,
@@ -2258,6 +2258,13 @@ namespace beltavia.garmebex.PH
 					{
 						PhoneticHash.DestroyRecords(v_hSession, aRecords);
 					}
+				}
+				else
+				{
+					QPHDBADDRESS_Internal[] aInternalAddresses = new QPHDBADDRESS_Internal[iFoundAddresses];
+					v_piSimilarities = new int[iFoundAddresses];
+					iErrorCode = QPHDBGetAddresses(v_hSession, (int)EQATCodePage.UTF16LE, aInternalAddresses, v_piSimilarities, 0, iFoundAddresses, out iCount);
+					v_phDBAddresses = Array.ConvertAll(aInternalAddresses, ConvertInternalAddressToDBAddress);
 				}
 			}
 
