@@ -68,6 +68,41 @@ namespace beltavia.Tests.Slips
             PhoneticHash.CloseSession(session);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PhoneticHash_RecordAndAddressPathsFindTheSameHits(bool records)
+        {
+            // The index and search calls of DcModule and ClQDCWrapper, whose own sessions take a login.
+            bool old = PhoneticHash.m_bConverAddressesToRecords;
+            PhoneticHash.m_bConverAddressesToRecords = records;
+            try
+            {
+                PhoneticHash.Initialize(Path.Combine(env.dir, "QPH.ini"));
+                int session, count;
+                PhoneticHash.CreateSession(out session);
+                string last = records ? "Brzezinski" : "Grabowski", other = last.Replace('i', 'y');
+                Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+                PhoneticHash.DBIndexAddress(session, EQPHDBIndexing.INSERT, NativeTests.Person(first, "Ola", last));
+                PhoneticHash.DBIndexAddress(session, EQPHDBIndexing.INSERT, NativeTests.Person(second, "Ola", other));
+                QPHDBADDRESS[] found;
+                int[] similarities;
+                PhoneticHash.DBAdvancedSearchAdr(session, EQPHDBSearchFalgs.EXCLUDE_INPUT_ADDRESS, NativeTests.Person(first, "Ola", last), out count);
+                PhoneticHash.DBGetAddresses(session, out found, out similarities, count);
+                Assert.Equal(second, found.Single().AddressID);
+                PhoneticHash.DBSearchDuplicatesAdr(session, EQPHDBSearchFalgs.NONE, NativeTests.Person(Guid.Empty, "Ola", last), out count);
+                PhoneticHash.DBGetAddresses(session, out found, out similarities, count);
+                Assert.Equal(new[] { first, second }, found.Select(a => a.AddressID));
+                Assert.Equal(new[] { last, other }, found.Select(a => a.LastName));
+                Assert.Equal(new[] { 100, 96 }, similarities);
+                PhoneticHash.CloseSession(session);
+            }
+            finally
+            {
+                PhoneticHash.m_bConverAddressesToRecords = old;
+            }
+        }
+
         [Fact]
         public void AddressChecker_WebWildcardCheckWritesTheAddressBack()
         {
