@@ -10,7 +10,8 @@
    type. Two records compare part by part by the same key; a record's one hash index is a hash of
    it. Extended field names come from [Database] ExtendedFields (comma-separated) in QPH.ini; the
    comparison, cluster and fuzzy-hash schemas from ComparisonSchemas, ClusterSchemas and
-   FuzzyHashSchemas there (one of each when it names none). Every login is refused (licence). */
+   FuzzyHashSchemas there (one of each when it names none); a search rule's comparison schemas are
+   the three key parts, Name, ZIP and Street. Every login is refused (licence). */
 #include "stub.h"
 #include <stdio.h>
 #include <stdlib.h>
