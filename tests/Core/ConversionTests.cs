@@ -66,6 +66,7 @@ namespace beltavia.Tests.Core
             var dict = new Dictionary<string, int> { { "a", 1 } };
             Assert.Equal(dict, Base64Formatter.Deserialize<Dictionary<string, int>>(Base64Formatter.Serialize(dict)));
             Assert.Null(Base64Formatter.Deserialize<Dictionary<string, int>>(""));
+            Assert.Equal("", Base64Formatter.Serialize<Probe>(null));
 
             string xml = XmlFormatter.Serialize(new Probe { Num = 3, Items = new List<string> { "x & y" } });
             Probe back = XmlFormatter.Deserialize<Probe>(xml);

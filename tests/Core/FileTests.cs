@@ -52,8 +52,9 @@ namespace beltavia.Tests.Core
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
             File.WriteAllText(Path.Combine(dir, "f.txt"), "");
 
-            var b = new DirectoryBrowser(dir.Replace('/', '\\'));
+            var b = new DirectoryBrowser(dir);
             Assert.Equal(Path.GetFileName(dir), b.Name);
+            Assert.Equal(new[] { "sub" }, b.Child.Select(c => c.Name));
             Assert.Equal(new[] { Path.Combine(dir, "sub") }, b.Child.Select(c => c.FullPath));
             Assert.Equal(new[] { Path.Combine(dir, "f.txt") }, b.Files);
             Assert.Equal(Path.GetDirectoryName(dir), b.Parent.FullPath);

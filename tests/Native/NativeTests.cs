@@ -58,6 +58,11 @@ namespace beltavia.Tests.Native
             Assert.True(ini.DeleteSection("Other"));
             Assert.Equal(new[] { "Count" }, ini.ReadKeys("Main").Cast<string>());
             Assert.Equal(new[] { "Main" }, ini.ReadSections().Cast<string>());
+            // Values, keys and sections are read back in the system's ANSI code page.
+            ini.WriteString("Süd", "Straße", "Zürich");
+            Assert.Equal("Zürich", ini.ReadString("Süd", "Straße"));
+            Assert.Equal(new[] { "Main", "Süd" }, ini.ReadSections().Cast<string>());
+            Assert.Equal(new[] { "Straße" }, ini.ReadKeys("Süd").Cast<string>());
             // A bare file name is looked for in the Windows folder.
             Assert.Equal("7", new INIFile("test.ini").ReadString("Main", "Count"));
         }

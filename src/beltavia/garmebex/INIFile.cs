@@ -44,9 +44,7 @@ namespace beltavia.garmebex
             // The return value (characters copied) is ignored, so the whole buffer is decoded and
             // trailing zeros are stripped below instead.
             GetPrivateProfileString(sSection,sKey,sDefaultValue,Buffer,m_iBufferSize,m_Filename);
-            // ASCII decoding maps any byte above 127 to '?', so non-ASCII INI content does not
-            // round-trip even though the import is declared Ansi.
-            string s = Encoding.ASCII.GetString(Buffer);
+            string s = Encoding.Default.GetString(Buffer);
             // Trim removes only the padding zeros at both ends; a missing key yields the default,
             // or an empty string when the default is empty.
             return s.Trim(new Char[] {'\0'});
@@ -123,7 +121,7 @@ namespace beltavia.garmebex
                 // The API fills the buffer with section names separated by single zeros and ending
                 // in a double zero.
                 GetPrivateProfileSectionNames(Buffer,m_iBufferSize,m_Filename);
-                string s = Encoding.ASCII.GetString(Buffer);
+                string s = Encoding.Default.GetString(Buffer);
                 s = s.Trim(new Char[] {'\0'});
                 // When the file has no sections the trimmed string is empty and Split yields one
                 // empty element, not an empty list.
@@ -147,7 +145,7 @@ namespace beltavia.garmebex
                 // Passing a null key asks for all key names in the section, returned in the same
                 // zero-separated form as section names.
                 GetPrivateProfileString(sSection, null, null, Buffer, m_iBufferSize, m_Filename);
-                string s = Encoding.ASCII.GetString(Buffer);
+                string s = Encoding.Default.GetString(Buffer);
                 s = s.Trim(new Char[] {'\0'});
                 return new ArrayList(s.Split(new Char[] {'\0'}));
             }

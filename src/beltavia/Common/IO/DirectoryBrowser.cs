@@ -30,7 +30,7 @@ namespace beltavia.Common.IO
             {
                 throw new IOException("Directory is not exist", null);
             }
-            m_sDirName = v_sDirectory.Substring(v_sDirectory.LastIndexOf('\\') + 1);
+            m_sDirName = v_sDirectory.Substring(v_sDirectory.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             if (string.IsNullOrEmpty(m_sDirName))
             {
                 m_sDirName = m_sPath;

@@ -35,7 +35,7 @@ namespace beltavia.Common.Serialization
         /// <returns>Serialized object as base 64 encoded string.</returns>
         public static string Serialize<T>(T source, System.Base64FormattingOptions opts)
         {
-            if (source.Equals(default(T)))
+            if (Equals(source, default(T)))
             {
                 return string.Empty;
             }
