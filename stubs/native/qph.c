@@ -350,13 +350,22 @@ uint32_t QPHSetFieldsW(int32_t h, int32_t rec, const uint16_t **names, const uin
 	return rc;
 }
 
-/* the stand-in's own schemas: those [Database] <key> of the ini names (comma-separated), or one */
-static int nschemas(const char *key)
+/* the count of the names [Database] <key> of the ini lists (comma-separated, dflt when unset);
+   name k goes to out */
+static int inilist(const char *key, const char *dflt, int k, char *out, int size)
 {
 	char v[4096];
 	int n = 0;
-	GetPrivateProfileString("Database", key, "", v, sizeof v, inifile);
-	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", ")) n++;
+	GetPrivateProfileString("Database", key, dflt, v, sizeof v, inifile);
+	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", "), n++)
+		if (n == k) st_copy(out, size, t);
+	return n;
+}
+
+/* the stand-in's own schemas: those [Database] <key> of the ini names, or one */
+static int nschemas(const char *key)
+{
+	int n = inilist(key, "", -1, NULL, 0);
 	return n ? n : 1;
 }
 
@@ -579,12 +588,7 @@ uint32_t QPHDBSetToleranceLevel(int32_t h, int32_t level)
 /* copies the name of search rule k; returns the number of rules */
 static int rules(int k, char *out, int size)
 {
-	char v[4096];
-	int n = 0;
-	GetPrivateProfileString("Database", "SearchRules", "AdvancedSearch", v, sizeof v, inifile);
-	for (char *t = strtok(v, ", "); t; t = strtok(NULL, ", "), n++)
-		if (n == k) st_copy(out, size, t);
-	return n;
+	return inilist("SearchRules", "AdvancedSearch", k, out, size);
 }
 
 /* a search rule by name, or by id when no name is given; -1: none */
@@ -683,16 +687,22 @@ uint32_t QPHDBGetRecords(int32_t h, int32_t *flags, int32_t *types, int32_t *out
 	return 0;
 }
 
+/* the index in ents of the start-th record of the database, deleted ones left out */
+static int nth(int start)
+{
+	int i = 0;
+	for (int k = 0; i < nents && k < start; i++) k += !ents[i].deleted;
+	return i;
+}
+
 /* the database's records in order, deleted ones left out, read into the caller's records; the
    next index is -1 once a read starts past the end */
 uint32_t QPHDBReadAddressesTable(int32_t h, int32_t *flags, int32_t *types, int32_t *out, HQPHDBRECORD *ids, int32_t start, int32_t max, int32_t *count, int32_t *nextidx)
 {
 	LOCKED;
 	SESSION(h);
-	int i = 0, k = 0;
 	*count = 0;
-	for (; i < nents && k < start; i++) k += !ents[i].deleted;
-	for (; i < nents && *count < max; i++) {
+	for (int i = nth(start); i < nents && *count < max; i++) {
 		if (ents[i].deleted) continue;
 		RECORD(out[*count], r);
 		copyf(&r->f, &ents[i].f);
@@ -1077,10 +1087,8 @@ uint32_t QPHDBReadAddressesTableAdr(int32_t h, int32_t cp, QPHDBADDRESS *out, in
 	LOCKED;
 	SESSION(h);
 	(void)cp;
-	int i = 0, k = 0;
 	*count = 0;
-	for (; i < nents && k < start; i++) k += !ents[i].deleted;
-	for (; i < nents && *count < max; i++)
+	for (int i = nth(start); i < nents && *count < max; i++)
 		if (!ents[i].deleted) toadr(&out[(*count)++], &ents[i]);
 	*nextidx = *count < max ? -1 : start + *count;
 	return 0;
