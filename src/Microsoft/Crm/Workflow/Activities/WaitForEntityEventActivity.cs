@@ -175,12 +175,13 @@ namespace Microsoft.Crm.Workflow.Activities
             {
                 string parentId = null;
 
-                // IndexOf plus one gives 0 when there is no '_', so the check that follows fails
-                // and parentId stays null. For example, "a_xyz_b" gives "xyz".
+                // IndexOf plus one gives 0 when there is no '_', and the last '_' lies before it
+                // when there is only one, so the check that follows fails and parentId stays null.
+                // For example, "a_xyz_b" gives "xyz".
                 int startIndex = binding.Path.IndexOf('_') + 1;
                 int lastIndex = binding.Path.LastIndexOf('_');
 
-                if (startIndex > 0 && lastIndex > 0)
+                if (startIndex > 0 && lastIndex >= startIndex)
                 {
                     parentId = binding.Path.Substring(startIndex, lastIndex - startIndex);
                 }
