@@ -50,6 +50,8 @@ namespace Microsoft.Crm.Sdk.Metadata
         public Option(CrmNumber value)
         {
             this._optionValue = value;
+            this._labels = new CrmLabel();
+            this._descriptions = new CrmLabel();
         }
 
         /// <summary>
