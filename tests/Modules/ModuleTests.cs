@@ -115,6 +115,12 @@ namespace beltavia.Tests.Modules
                 AddressChecker.GetToleranceLevel(session, out level);
                 Assert.Equal(EQACToleranceLevel.IDENT, level);
                 AddressChecker.CloseSession(session);
+                // Sessions created at the same time each get a slot of their own.
+                int[] sessions = new int[8];
+                var threads = sessions.Select((_, n) => new System.Threading.Thread(() => AddressChecker.CreateSession(out sessions[n]))).ToList();
+                threads.ForEach(t => t.Start());
+                threads.ForEach(t => t.Join());
+                Assert.Equal(sessions.Length, sessions.Distinct().Count());
             }
             finally
             {

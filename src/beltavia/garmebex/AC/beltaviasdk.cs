@@ -352,23 +352,24 @@ namespace beltavia.garmebex.AC
 
 		public void CreateSession(out int v_iSession)
 		{
-			int iHandle=AllocSessionHandle();
-			
-			if (iHandle<0) 
-			{
-				throw new QATException(EQATErrorCode.NOT_ENOUGH_MEMORY, sNoSessionHandlesError );
-			}
-			
-			// The reader lock keeps CheckWebservices from reordering the list between the lookup
-			// and the use of m_aiWSPriority[i], and it still lets several sessions be created at
-			// once.
+			// The writer lock keeps CheckWebservices from reordering the list between the lookup
+			// and the use of m_aiWSPriority[i], and keeps another CreateSession from taking the
+			// same free slot before this one fills it.
+			int iHandle;
 			int iWSSession=-1;
 			
-			// Lock service priority list until we have a server up to use
-			m_oWSPriorityRWLock.AcquireReaderLock(-1);
+			// Lock service priority list and session slots until the new session is stored
+			m_oWSPriorityRWLock.AcquireWriterLock(-1);
 			
 			try 
 			{
+				iHandle=AllocSessionHandle();
+				
+				if (iHandle<0) 
+				{
+					throw new QATException(EQATErrorCode.NOT_ENOUGH_MEMORY, sNoSessionHandlesError );
+				}
+				
 				int i=0;
 				
 				for (;i<m_iWSCount;i++) 
@@ -396,7 +397,7 @@ namespace beltavia.garmebex.AC
 			}
 			finally 
 			{
-				m_oWSPriorityRWLock.ReleaseReaderLock();
+				m_oWSPriorityRWLock.ReleaseWriterLock();
 			}
 
 			v_iSession=iHandle;
