@@ -63,6 +63,13 @@ namespace beltavia.Tests.Native
             Assert.Equal("Zürich", ini.ReadString("Süd", "Straße"));
             Assert.Equal(new[] { "Main", "Süd" }, ini.ReadSections().Cast<string>());
             Assert.Equal(new[] { "Straße" }, ini.ReadKeys("Süd").Cast<string>());
+            // A flag written by hand as a number or yes/no; no sections or keys read as empty lists.
+            ini.WriteString("Other", "On", "1");
+            Assert.True(ini.ReadBoolean("Other", "On"));
+            ini.WriteString("Other", "On", "no");
+            Assert.False(ini.ReadBoolean("Other", "On", true));
+            Assert.Empty(ini.ReadKeys("None"));
+            Assert.Empty(new INIFile(Path.Combine(dir, "none.ini")).ReadSections());
             // A bare file name is looked for in the Windows folder.
             Assert.Equal("7", new INIFile("test.ini").ReadString("Main", "Count"));
         }

@@ -93,9 +93,9 @@ namespace beltavia.garmebex
         /// <returns>Прочитанное значение параметра</returns>
         public bool ReadBoolean(string sSection,string sKey,bool sDefaultValue)
         {
-            // bool.Parse accepts only "True" or "False" in any case, so a value such as "1" or
-            // "yes" throws FormatException, which is not caught.
-            return bool.Parse(ReadString(sSection,sKey,sDefaultValue.ToString()));
+            // "True" as written by WriteBoolean, or a hand-written 1, yes, on and the like, reads as
+            // true; any other value as false.
+            return Common.Convert.ObjectToBool(ReadString(sSection,sKey,sDefaultValue.ToString()));
         }
         /// <summary>
         /// Чтение булевского параметра
@@ -123,9 +123,8 @@ namespace beltavia.garmebex
                 GetPrivateProfileSectionNames(Buffer,m_iBufferSize,m_Filename);
                 string s = Encoding.Default.GetString(Buffer);
                 s = s.Trim(new Char[] {'\0'});
-                // When the file has no sections the trimmed string is empty and Split yields one
-                // empty element, not an empty list.
-                return new ArrayList(s.Split(new Char[] {'\0'}));
+                // When the file has no sections the trimmed string is empty and yields an empty list.
+                return new ArrayList(s.Split(new Char[] {'\0'}, StringSplitOptions.RemoveEmptyEntries));
             }
             catch
             {
@@ -147,7 +146,7 @@ namespace beltavia.garmebex
                 GetPrivateProfileString(sSection, null, null, Buffer, m_iBufferSize, m_Filename);
                 string s = Encoding.Default.GetString(Buffer);
                 s = s.Trim(new Char[] {'\0'});
-                return new ArrayList(s.Split(new Char[] {'\0'}));
+                return new ArrayList(s.Split(new Char[] {'\0'}, StringSplitOptions.RemoveEmptyEntries));
             }
             catch
             {
