@@ -3001,8 +3001,8 @@ namespace beltavia.garmebex.PH
 					{
 						records[0] = record;
 
-						// The count read goes into 'address', which is not used afterwards.
-						// Progress is judged only by o_iNextIndex.
+						// The count read goes into 'address'; o_iNextIndex gives the position of
+						// the next call.
 						ErrorCode = QPHDBReadAddressesTable(v_hSession, flags, addressTypes, records, dbRecords, o_iNextIndex, 1, ref address, ref o_iNextIndex);
 						
 						if (ErrorCode != 0)
@@ -3014,13 +3014,16 @@ namespace beltavia.garmebex.PH
 							throw new QATException(ErrorCode, oErrorMsg.ToString());
 						}
 
-						// A next index of -1 ends the table. The record read on this final call is
-						// not converted, and it is still destroyed by finally.
-						if (o_iNextIndex == -1) break;
+						// A call that reads nothing ends the table; the record is still destroyed
+						// by finally.
+						if (address == 0) break;
 
 						PhoneticHash.ConvertRecordToDBAddress(v_hSession, record, flags[0], addressTypes[0], dbRecords[0], out addresses[i]);
 
 						++actualRecordSize;
+
+						// A next index of -1 ends the table after the address read on this call.
+						if (o_iNextIndex == -1) break;
 					}
 					finally
 					{
