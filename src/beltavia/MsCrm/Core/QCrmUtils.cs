@@ -44,11 +44,11 @@ namespace beltavia.MsCrm.Core
 
             try
             {
-                // Workaround of Vista's registy virtualization:
-                // create key with indirect access mode rights
+                // Everyone may read the key created here; other rights are inherited from its
+                // parent key
                 RegistryAccessRule oRule = new RegistryAccessRule(
                     "Everyone",
-                    RegistryRights.FullControl,
+                    RegistryRights.ReadKey,
                     System.Security.AccessControl.AccessControlType.Allow);
 
                 // The rule is applied only when the key is created. An existing key keeps its
