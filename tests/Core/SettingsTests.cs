@@ -108,6 +108,11 @@ namespace beltavia.Tests.Core
             Assert.Equal("", r.GetSingleAttribute("Org/Missing", "Folder"));
             Assert.Equal(2, r.GetAttributes("Org/LogSettings").Count);
             Assert.Equal(259u, Assert.Throws<QCrmException>(() => r.SetInnerText("Org", "x")).ErrorCode);
+
+            // a failed reload keeps the settings read before
+            System.IO.File.WriteAllText(r.FullPath, "<configuration>");
+            Assert.Equal(514u, Assert.Throws<QCrmException>(() => r.Reload()).ErrorCode);
+            Assert.Equal("c:\\logs", r.GetSingleAttribute("Org/LogSettings", "Folder"));
         }
 
         [Theory]

@@ -341,11 +341,12 @@ namespace beltavia.MsCrm.Core
 			try
 			{
 				// A new document is built every time, so nodes taken from the old document no
-				// longer belong to the loaded one.
-				m_xmlConfig = new XmlDocument();
-				m_xmlConfig.XmlResolver = null;
+				// longer belong to the loaded one. It replaces the old one only once it has loaded.
+				XmlDocument xmlConfig = new XmlDocument();
+				xmlConfig.XmlResolver = null;
 				using (StreamReader oReader = new StreamReader(m_csConfigPath, Encoding.GetEncoding(1252)))
-					m_xmlConfig.Load(oReader);
+					xmlConfig.Load(oReader);
+				m_xmlConfig = xmlConfig;
 			}
 			catch (Exception oFatal)
 			{
