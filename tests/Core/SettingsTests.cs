@@ -115,6 +115,17 @@ namespace beltavia.Tests.Core
             Assert.Equal("c:\\logs", r.GetSingleAttribute("Org/LogSettings", "Folder"));
         }
 
+        [Fact]
+        public void LogSettingsUpdateCreatesTheOrganizationNode()
+        {
+            TestEnv.Config("<Org Name='N'/>");
+            QCrmSettingsFile f = new QCrmSettingsFile(true, false);
+            new QCrmLogSettings(f, "New") { Enabled = true, Folder = "c:\\logs", Level = 2 }.Update();
+            f.Update();
+            QCrmLogSettings r = new QCrmLogSettings(new QCrmSettingsFile(true), "New");
+            Assert.Equal("True c:\\logs 2", r.Enabled + " " + r.Folder + " " + r.Level);
+        }
+
         [Theory]
         [InlineData(null, true, 513u)]
         [InlineData("<configuration>", true, 514u)]

@@ -110,10 +110,9 @@ namespace beltavia.MsCrm.Core
 			}
 
 			XmlNode xmlFolder = m_oSettingsFile.GetChildNode(m_csFullPath, "Folder");
-			if (xmlFolder != null && !String.IsNullOrEmpty(xmlFolder.InnerText))
+			if (xmlFolder != null && !String.IsNullOrWhiteSpace(xmlFolder.InnerText))
 			{
-				// The folder is trimmed, while a value of only whitespace passes the empty check
-				// and becomes an empty folder.
+				// The folder is trimmed; a value of only whitespace keeps the temp default.
 				m_sFolder = xmlFolder.InnerText.Trim();
 			}
 		}
@@ -144,8 +143,9 @@ namespace beltavia.MsCrm.Core
 			xmlSettings.AppendChild(xmlFolder);
 			xmlSettings.AppendChild(xmlLevel);
 
-			// Throws NullReferenceException when the organisation node does not exist.
-			XmlNode xmlOrg = m_oSettingsFile.GetSingleNode(m_csOrgName);
+			// A missing organisation node is created under the root.
+			XmlNode xmlOrg = m_oSettingsFile.GetSingleNode(m_csOrgName) ??
+				m_oSettingsFile.AppendChildNode(m_oSettingsFile.DocumentElement, m_csOrgName);
 			XmlNode xmlCurrent = m_oSettingsFile.GetSingleNode(m_csFullPath);
 			if (xmlCurrent != null)
 			{
