@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.Core.Settings;
 using Xunit;
@@ -149,6 +150,10 @@ namespace beltavia.Tests.Core
             try { got = MsCrmOrganizationNameManager.Get(name, f).ToString(); } catch (Exception e) { got = e.GetType().Name; }
             Assert.Equal(expected, got);
         }
+
+        [Fact]
+        public void OrganizationsAreTheElementsBesideDefaults() =>
+            Assert.Equal(new[] { "Org" }, File("<!-- note --><qDefaults/><Org/>").GetOrganizations().Select(n => n.Name));
 
         [Theory]
         [InlineData("http://127.0.0.1/x/page.aspx", "OrgName=Org")]

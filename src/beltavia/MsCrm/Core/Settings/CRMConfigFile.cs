@@ -105,9 +105,9 @@ namespace beltavia.MsCrm.Core.Settings
             var nodes = _xmlConfig.DocumentElement.ChildNodes;
             foreach (XmlNode node in nodes)
             {
-                // Every top-level child except qDefaults is treated as an organisation, including
-                // comments and whitespace nodes if present.
-                if (node.Name == "qDefaults")
+                // Every top-level element except qDefaults is treated as an organisation;
+                // comments and other non-element nodes are skipped.
+                if (node.Name == "qDefaults" || node.NodeType != XmlNodeType.Element)
                     continue;
                 res.Add(node);
             }
