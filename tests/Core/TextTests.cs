@@ -32,6 +32,14 @@ namespace beltavia.Tests.Core
         }
 
         [Fact]
+        public void StreetElementsCompareWithUnsetFields()
+        {
+            var a = new QCrmStreetElements { Street = "Ring", HouseNo = "1" };
+            Assert.True(a == new QCrmStreetElements { Street = "Ring", HouseNo = "1" });
+            Assert.True(a != Street && Street != a);
+        }
+
+        [Fact]
         public void CsvWrittenIsReadBack()
         {
             var ms = new MemoryStream();

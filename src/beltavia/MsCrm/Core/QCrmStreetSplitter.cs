@@ -23,7 +23,7 @@ namespace beltavia.MsCrm.Core
             }
 
             QCrmStreetElements cmp = (QCrmStreetElements)obj;
-            return cmp.District.Equals(District) && cmp.HouseNo.Equals(HouseNo) && cmp.HouseNoExt.Equals(HouseNoExt) && cmp.Street.Equals(Street);
+            return string.Equals(cmp.District, District) && string.Equals(cmp.HouseNo, HouseNo) && string.Equals(cmp.HouseNoExt, HouseNoExt) && string.Equals(cmp.Street, Street);
         }
 
         public static bool operator ==(QCrmStreetElements obj1, QCrmStreetElements obj2)
