@@ -96,6 +96,10 @@ namespace beltavia.MsCrm.Core
                     1026,
                     e);
             }
+            finally
+            {
+                if (oQatKey != null) oQatKey.Close();
+            }
         }
 
         /// <summary>
@@ -118,6 +122,10 @@ namespace beltavia.MsCrm.Core
                     e.Message,
                     1026,
                     e);
+            }
+            finally
+            {
+                if (oQatKey != null) oQatKey.Close();
             }
         }
 
@@ -158,8 +166,8 @@ namespace beltavia.MsCrm.Core
             // code. Only SetValue failures are wrapped as 1027.
             try
             {
-                RegistryKey oKey = GetQatRegistryKey(v_sKeyName, true, true);
-                oKey.SetValue(v_sValueName, v_oValue, v_eValueKind);
+                using (RegistryKey oKey = GetQatRegistryKey(v_sKeyName, true, true))
+                    oKey.SetValue(v_sValueName, v_oValue, v_eValueKind);
             }
             catch(QCrmException)
             {
