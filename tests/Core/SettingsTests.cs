@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.Core.Settings;
 using Xunit;
@@ -108,6 +109,22 @@ namespace beltavia.Tests.Core
             Assert.Equal("", r.GetSingleAttribute("Org/Missing", "Folder"));
             Assert.Equal(2, r.GetAttributes("Org/LogSettings").Count);
             Assert.Equal(259u, Assert.Throws<QCrmException>(() => r.SetInnerText("Org", "x")).ErrorCode);
+
+            // a failed reload keeps the settings read before
+            System.IO.File.WriteAllText(r.FullPath, "<configuration>");
+            Assert.Equal(514u, Assert.Throws<QCrmException>(() => r.Reload()).ErrorCode);
+            Assert.Equal("c:\\logs", r.GetSingleAttribute("Org/LogSettings", "Folder"));
+        }
+
+        [Fact]
+        public void LogSettingsUpdateCreatesTheOrganizationNode()
+        {
+            TestEnv.Config("<Org Name='N'/>");
+            QCrmSettingsFile f = new QCrmSettingsFile(true, false);
+            new QCrmLogSettings(f, "New") { Enabled = true, Folder = "c:\\logs", Level = 2 }.Update();
+            f.Update();
+            QCrmLogSettings r = new QCrmLogSettings(new QCrmSettingsFile(true), "New");
+            Assert.Equal("True c:\\logs 2", r.Enabled + " " + r.Folder + " " + r.Level);
         }
 
         [Theory]
@@ -133,6 +150,10 @@ namespace beltavia.Tests.Core
             try { got = MsCrmOrganizationNameManager.Get(name, f).ToString(); } catch (Exception e) { got = e.GetType().Name; }
             Assert.Equal(expected, got);
         }
+
+        [Fact]
+        public void OrganizationsAreTheElementsBesideDefaults() =>
+            Assert.Equal(new[] { "Org" }, File("<!-- note --><qDefaults/><Org/>").GetOrganizations().Select(n => n.Name));
 
         [Theory]
         [InlineData("http://127.0.0.1/x/page.aspx", "OrgName=Org")]
