@@ -51,7 +51,7 @@ namespace beltavia.Common.Interop
                 // we have write permissions, so we can create the key
                 try
                 {
-                    var accessRule = new RegistryAccessRule("Everyone", RegistryRights.FullControl, AccessControlType.Allow);
+                    var accessRule = new RegistryAccessRule("Everyone", RegistryRights.ReadKey, AccessControlType.Allow);
                     var security = new RegistrySecurity();
                     security.AddAccessRule(accessRule);
                     _oRootKey = _bCurrentUser
@@ -98,7 +98,7 @@ namespace beltavia.Common.Interop
             try
             {
                 // we have write permissions, so we can create the key
-                var accessRule = new RegistryAccessRule("Everyone", RegistryRights.FullControl, AccessControlType.Allow);
+                var accessRule = new RegistryAccessRule("Everyone", RegistryRights.ReadKey, AccessControlType.Allow);
                 var security = new RegistrySecurity();
                 security.AddAccessRule(accessRule);
                 return _oRootKey.CreateSubKey(name, RegistryKeyPermissionCheck.ReadWriteSubTree, security);
