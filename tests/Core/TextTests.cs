@@ -101,6 +101,8 @@ namespace beltavia.Tests.Core
             Assert.True(f.Remove("b"));
             Assert.False(f.Remove("b"));
             Assert.Equal(1, f.IndexOf("c"));
+            // names whose string hashes are equal under Mono are still two names
+            Assert.Equal(2, TextFieldCollection.ImportFromString("al1N:1|aP3N:2").Count);
         }
 
         [Theory]

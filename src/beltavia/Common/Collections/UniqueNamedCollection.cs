@@ -52,7 +52,7 @@ namespace beltavia.Common.Collections
 					(!(obj is INamedCollectionItem)))
 				return false;
 
-			return obj.GetHashCode() == GetHashCode();
+			return ((INamedCollectionItem)obj).Name == _csName;
 		}
 
 		public override int GetHashCode()
