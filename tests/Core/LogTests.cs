@@ -23,6 +23,7 @@ namespace beltavia.Tests.Core
             var rw = new RegistryManager(key, true);
             rw.WriteValue("Sub", "N", 7, RegistryValueKind.DWord);
             rw.WriteValue("Flag", "yes", RegistryValueKind.String);
+            Assert.NotNull(Assert.Throws<QRegistryException>(() => rw.WriteValue("Bad", "x", RegistryValueKind.DWord)).InnerException);
 
             var ro = new RegistryManager(key, false);
             Assert.Equal(7, ro.ReadValue("Sub", "N", 0));

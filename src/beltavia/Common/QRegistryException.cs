@@ -32,8 +32,9 @@ namespace beltavia.Common
         /// <param name="valueName">Name of the value.</param>
         /// <param name="error">The error.</param>
         public QRegistryException(Exception inner, string path, bool writePermission, string valueName, int error)
-          : this(inner.Message, path, writePermission, error)
+          : base(inner.Message, path, error, inner)
         {
+            _bWritePermission = writePermission;
             _sValueName = valueName;
         }
 
