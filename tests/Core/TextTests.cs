@@ -84,6 +84,9 @@ namespace beltavia.Tests.Core
         {
             Assert.Equal(new[] { "a", "", "b;c", "d\"e", "" }, TextSpliter.SplitQuotedStrings("a;;\"b;c\";\"d\"\"e\";", '"', ';'));
             Assert.Equal(new[] { "a", "\"b\r\nc\"", "", "d" }, TextSpliter.SplitQuotedLines("a\r\n\"b\r\nc\"\n\nd", '"'));
+            // a lone quote opens nothing
+            Assert.Equal(new[] { "a", "O'Neil", "d" }, TextSpliter.SplitQuotedStrings("a;O'Neil;d", '\'', ';'));
+            Assert.Equal(new[] { "5\" disk", "b" }, TextSpliter.SplitQuotedLines("5\" disk\nb", '"'));
         }
 
         [Fact]

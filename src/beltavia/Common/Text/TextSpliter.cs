@@ -40,7 +40,7 @@ namespace beltavia.Common.Text
 					if ((quoteOpened) && (findDoubleQuote == (i + 1)))
 						i++;
 					else
-						if ((findDoubleQuote == -1) && quoteOpened)
+						if (findDoubleQuote == -1)
 							quoteOpened = false;
 						else
 							quoteOpened = quoteOpened ^ true;
@@ -98,7 +98,7 @@ namespace beltavia.Common.Text
 					if ((quoteOpened) && (findDoubleQuote == (i + 1)))
 						i++;
 					else
-						if ((findDoubleQuote == -1) && quoteOpened)
+						if (findDoubleQuote == -1)
 							quoteOpened = false;
 						else
 							quoteOpened = quoteOpened ^ true;
