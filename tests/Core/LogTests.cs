@@ -131,6 +131,10 @@ namespace beltavia.Tests.Core
             EventLoger.UnregisterEventSource(source);
             Assert.False(EventLoger.IsEventSourceRegistered(source));
             Assert.Throws<InvalidOperationException>(() => EventLoger.Null.Filter = LogFilter.All);
+
+            // a source is registered under the log it writes to
+            new EventLoger(source, LogFilter.All, "Custom");
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\Custom\" + source));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace beltavia.Common.Log
 	{
 		#region Structures & Constants
 
-		private const string EVENTLOG_REGKEY = @"SYSTEM\CurrentControlSet\Services\Eventlog\Application\";
+		private const string EVENTLOG_REGKEY = @"SYSTEM\CurrentControlSet\Services\Eventlog\";
 		/// <summary>
 		/// Used only to build the message-file path written at registration.
 		/// </summary>
@@ -63,8 +63,8 @@ namespace beltavia.Common.Log
 			if (string.IsNullOrEmpty(v_sLogName))
 				throw new ArgumentNullException("v_sLogName");
 
-			if (!IsEventSourceRegistered(v_sEventSource))
-				RegisterEventSource(v_sEventSource);
+			if (!IsEventSourceRegistered(v_sEventSource, v_sLogName))
+				RegisterEventSource(v_sEventSource, v_sLogName);
 
 			m_sLogName = v_sLogName;
 			m_sEventSource = v_sEventSource;
@@ -192,12 +192,12 @@ namespace beltavia.Common.Log
 			return v_oMethod.ReflectedType.FullName + "." + v_oMethod.Name;
 		}
 
-		public static bool IsEventSourceRegistered(string v_sEventSource)
+		public static bool IsEventSourceRegistered(string v_sEventSource, string v_sLogName = "Application")
 		{
 			if (string.IsNullOrEmpty(v_sEventSource))
 				throw new ArgumentNullException("v_sEventSource");
 
-			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sEventSource);
+			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource);
 
 			if (regKey == null)
 				return false;
@@ -210,18 +210,18 @@ namespace beltavia.Common.Log
 			return false;
 		}
 
-		public static void RegisterEventSource(string v_sEventSource)
+		public static void RegisterEventSource(string v_sEventSource, string v_sLogName = "Application")
 		{
 			if (string.IsNullOrEmpty(v_sEventSource))
 				throw new ArgumentNullException("v_sEventSource");
 
 			Microsoft.Win32.RegistryKey regKey =
-				Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sEventSource, true);
+				Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource, true);
 
 			// Opens the key writable, or creates it when absent.
 			regKey = regKey ??
 				Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
-					EVENTLOG_REGKEY + v_sEventSource,
+					EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource,
 					Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 			if (regKey == null)
@@ -245,7 +245,7 @@ namespace beltavia.Common.Log
 
 			// A key without EventMessageFile is not deleted.
 			if (IsEventSourceRegistered(v_sEventSource))
-				Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(EVENTLOG_REGKEY + v_sEventSource);
+				Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(EVENTLOG_REGKEY + @"Application\" + v_sEventSource);
 		}
 
 		#endregion
