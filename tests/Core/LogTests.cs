@@ -106,6 +106,10 @@ namespace beltavia.Tests.Core
             Assert.Equal("Ns.Type.Call", new QCrmException("m", "d", 258, new TracedException(trace)).Source);
 
         [Fact]
+        public void NegativeErrorCodeIsKept() =>
+            Assert.Equal(-2147467259, (int)new QGenericException("m", "d", -2147467259).ErrorCode);
+
+        [Fact]
         public void MethodInfoListsArgumentsByParameter()
         {
             string nl = Environment.NewLine;

@@ -14,7 +14,7 @@ namespace beltavia.Common
 	public partial class QGenericException : Exception
 	{
 		private readonly string _sDetails;
-		private readonly ushort _iErrorCode;
+		private readonly uint _iErrorCode;
 
 		private string _sStackTrace;
 
@@ -22,8 +22,8 @@ namespace beltavia.Common
 			: base(message, inner)
 		{
 			_sDetails = description;
-			// Convert.ToUInt16 throws OverflowException for codes below 0 or above 65535.
-			_iErrorCode = System.Convert.ToUInt16(error);
+			// Kept bit for bit, so a negative code such as an HRESULT reads back through (int)ErrorCode.
+			_iErrorCode = unchecked((uint)error);
 
 			_sStackTrace = string.Empty;
 		}
