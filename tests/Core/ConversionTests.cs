@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using beltavia.Common;
 using beltavia.Common.Cryptography;
 using beltavia.Common.Reflection;
@@ -16,6 +17,8 @@ namespace beltavia.Tests.Core
         public List<string> Items { get; set; }
         public string ReadOnly { get { return "r"; } }
     }
+
+    public class HidingProbe : Probe { public new string Num => "n"; }
 
     public class ConversionTests
     {
@@ -95,6 +98,9 @@ namespace beltavia.Tests.Core
             Assert.Equal(259u, Assert.Throws<QGenericException>(() => proxy.SetValue("ReadOnly", "x")).ErrorCode);
             Assert.Equal(257u, Assert.Throws<QGenericException>(() => proxy.GetValue<int>("Nope")).ErrorCode);
             Assert.Equal(257u, Assert.Throws<QGenericException>(() => new ObjectPropertyProxy(null)).ErrorCode);
+            // a hiding property and two indexers share a name: the most derived one is kept
+            Assert.Equal("n", new ObjectPropertyProxy(new HidingProbe()).GetValue<string>("Num"));
+            Assert.True(new ObjectPropertyProxy(new NameValueCollection()).ContainsProperty("Item"));
         }
     }
 }

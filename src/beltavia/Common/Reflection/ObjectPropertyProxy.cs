@@ -62,9 +62,9 @@ namespace beltavia.Common.Reflection
             }
         }
         /// <summary>
-        /// Properties are keyed by bare name. Two public properties with the same name, such as a
-        /// "new" property hiding a base one or several indexers named "Item", make Add throw
-        /// ArgumentException.
+        /// Properties are keyed by bare name. Of two public properties with the same name, such as a
+        /// "new" property hiding a base one or several indexers named "Item", the first that
+        /// GetProperties returns (the most derived) is kept.
         /// </summary>
         private void ParseProperties()
         {
@@ -78,7 +78,10 @@ namespace beltavia.Common.Reflection
             PropertyInfo[] aoProperties = oType.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
             foreach (PropertyInfo oProperty in aoProperties)
             {
-                _aoProperties.Add(oProperty.Name, oProperty);
+                if (!_aoProperties.ContainsKey(oProperty.Name))
+                {
+                    _aoProperties.Add(oProperty.Name, oProperty);
+                }
             }
         }
         #endregion
