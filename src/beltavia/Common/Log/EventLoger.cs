@@ -204,8 +204,9 @@ namespace beltavia.Common.Log
 
 			// A source counts as registered only if its key has EventMessageFile; a bare key does
 			// not.
-			if (regKey.GetValue("EventMessageFile", null) != null)
-				return true;
+			using (regKey)
+				if (regKey.GetValue("EventMessageFile", null) != null)
+					return true;
 
 			return false;
 		}
@@ -235,7 +236,8 @@ namespace beltavia.Common.Log
 				strWinDir,
 				EVENTLOG_DOTNET_VERSION);
 
-			regKey.SetValue("EventMessageFile", strEventMsgDll, Microsoft.Win32.RegistryValueKind.String);
+			using (regKey)
+				regKey.SetValue("EventMessageFile", strEventMsgDll, Microsoft.Win32.RegistryValueKind.String);
 		}
 
 		public static void UnregisterEventSource(string v_sEventSource)
@@ -351,7 +353,8 @@ namespace beltavia.Common.Log
 				// IDs above 65535 are replaced by 0, the largest ID the event log takes.
 				int iEventID = (v_iEvId <= 65535) ? v_iEvId : 0;
 
-				oEventLog.WriteEntry(v_sMessage, entryType, iEventID, v_shCategory, v_aRawData);
+				using (oEventLog)
+					oEventLog.WriteEntry(v_sMessage, entryType, iEventID, v_shCategory, v_aRawData);
 			}
 
 			catch
