@@ -30,10 +30,10 @@ namespace beltavia.Common.Diagnostic
             DateTimeFormatInfo oDateTimeFormat = (System.Globalization.DateTimeFormatInfo)CultureInfo.InvariantCulture.DateTimeFormat.Clone();
             oDateTimeFormat.LongDatePattern = dateFormat; 
             oDateTimeFormat.LongTimePattern = timeFormat;
-            // DateTime.Now is read twice, so the date and time can come from different seconds, or
-            // from different days just after midnight.
-            string sDate = System.DateTime.Now.ToString("D", oDateTimeFormat);
-            string sTime = System.DateTime.Now.ToString("T", oDateTimeFormat);
+            // DateTime.Now is read once, so the date and time are of the same moment.
+            System.DateTime oNow = System.DateTime.Now;
+            string sDate = oNow.ToString("D", oDateTimeFormat);
+            string sTime = oNow.ToString("T", oDateTimeFormat);
             return new TimeStamp(sDate, sTime);
         }
 

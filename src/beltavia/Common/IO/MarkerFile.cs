@@ -83,8 +83,10 @@ namespace beltavia.Common.IO
 				string strMarkerPath = Path.Combine(m_sDirectory, v_sMarker + ".qmarker");
 
 				// Close releases the handle that Create opens so the attribute change and later
-				// deletes can reach the file.
-				File.Create(strMarkerPath).Close();
+				// deletes can reach the file. A set marker is hidden, and Create is denied on a
+				// hidden file, so it is created only when missing.
+				if (!File.Exists(strMarkerPath))
+					File.Create(strMarkerPath).Close();
 
 				File.SetAttributes(
 				  strMarkerPath,

@@ -141,20 +141,20 @@ namespace beltavia.Common.Text
 		}
 
 		/// <summary>
-		/// Collapses doubled quotes first, then strips one leading and one trailing quote;
+		/// Strips one leading and one trailing quote, then collapses doubled quotes;
 		/// "\"a\"\"b\"" becomes "a\"b".
 		/// </summary>
 		public static string UnquoteString(string s, char quote)
 		{
 			string returnString = s;
 
-			returnString = returnString.Replace(new string(quote, 2), new string(quote, 1));
-
 			if (returnString.Length > 0 && returnString[0] == quote)
 				returnString = returnString.Substring(1);
 
 			if (returnString.Length > 0 && returnString[returnString.Length - 1] == quote)
 				returnString = returnString.Substring(0, returnString.Length - 1);
+
+			returnString = returnString.Replace(new string(quote, 2), new string(quote, 1));
 
 			return returnString;
 		}
