@@ -23,6 +23,7 @@ namespace beltavia.Tests.Core
             var rw = new RegistryManager(key, true);
             rw.WriteValue("Sub", "N", 7, RegistryValueKind.DWord);
             rw.WriteValue("Flag", "yes", RegistryValueKind.String);
+            Assert.NotNull(Assert.Throws<QRegistryException>(() => rw.WriteValue("Bad", "x", RegistryValueKind.DWord)).InnerException);
 
             var ro = new RegistryManager(key, false);
             Assert.Equal(7, ro.ReadValue("Sub", "N", 0));
@@ -105,6 +106,10 @@ namespace beltavia.Tests.Core
             Assert.Equal("Ns.Type.Call", new QCrmException("m", "d", 258, new TracedException(trace)).Source);
 
         [Fact]
+        public void NegativeErrorCodeIsKept() =>
+            Assert.Equal(-2147467259, (int)new QGenericException("m", "d", -2147467259).ErrorCode);
+
+        [Fact]
         public void MethodInfoListsArgumentsByParameter()
         {
             string nl = Environment.NewLine;
@@ -130,6 +135,10 @@ namespace beltavia.Tests.Core
             EventLoger.UnregisterEventSource(source);
             Assert.False(EventLoger.IsEventSourceRegistered(source));
             Assert.Throws<InvalidOperationException>(() => EventLoger.Null.Filter = LogFilter.All);
+
+            // a source is registered under the log it writes to
+            new EventLoger(source, LogFilter.All, "Custom");
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\Custom\" + source));
         }
     }
 }

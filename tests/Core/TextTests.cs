@@ -92,6 +92,9 @@ namespace beltavia.Tests.Core
         {
             Assert.Equal(new[] { "a", "", "b;c", "d\"e", "" }, TextSpliter.SplitQuotedStrings("a;;\"b;c\";\"d\"\"e\";", '"', ';'));
             Assert.Equal(new[] { "a", "\"b\r\nc\"", "", "d" }, TextSpliter.SplitQuotedLines("a\r\n\"b\r\nc\"\n\nd", '"'));
+            // a lone quote opens nothing
+            Assert.Equal(new[] { "a", "O'Neil", "d" }, TextSpliter.SplitQuotedStrings("a;O'Neil;d", '\'', ';'));
+            Assert.Equal(new[] { "5\" disk", "b" }, TextSpliter.SplitQuotedLines("5\" disk\nb", '"'));
         }
 
         [Fact]
@@ -109,6 +112,8 @@ namespace beltavia.Tests.Core
             Assert.True(f.Remove("b"));
             Assert.False(f.Remove("b"));
             Assert.Equal(1, f.IndexOf("c"));
+            // names whose string hashes are equal under Mono are still two names
+            Assert.Equal(2, TextFieldCollection.ImportFromString("al1N:1|aP3N:2").Count);
         }
 
         [Theory]

@@ -14,7 +14,7 @@ namespace beltavia.Common.Log
 	{
 		#region Structures & Constants
 
-		private const string EVENTLOG_REGKEY = @"SYSTEM\CurrentControlSet\Services\Eventlog\Application\";
+		private const string EVENTLOG_REGKEY = @"SYSTEM\CurrentControlSet\Services\Eventlog\";
 		/// <summary>
 		/// Used only to build the message-file path written at registration.
 		/// </summary>
@@ -63,8 +63,8 @@ namespace beltavia.Common.Log
 			if (string.IsNullOrEmpty(v_sLogName))
 				throw new ArgumentNullException("v_sLogName");
 
-			if (!IsEventSourceRegistered(v_sEventSource))
-				RegisterEventSource(v_sEventSource);
+			if (!IsEventSourceRegistered(v_sEventSource, v_sLogName))
+				RegisterEventSource(v_sEventSource, v_sLogName);
 
 			m_sLogName = v_sLogName;
 			m_sEventSource = v_sEventSource;
@@ -192,36 +192,37 @@ namespace beltavia.Common.Log
 			return v_oMethod.ReflectedType.FullName + "." + v_oMethod.Name;
 		}
 
-		public static bool IsEventSourceRegistered(string v_sEventSource)
+		public static bool IsEventSourceRegistered(string v_sEventSource, string v_sLogName = "Application")
 		{
 			if (string.IsNullOrEmpty(v_sEventSource))
 				throw new ArgumentNullException("v_sEventSource");
 
-			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sEventSource);
+			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource);
 
 			if (regKey == null)
 				return false;
 
 			// A source counts as registered only if its key has EventMessageFile; a bare key does
 			// not.
-			if (regKey.GetValue("EventMessageFile", null) != null)
-				return true;
+			using (regKey)
+				if (regKey.GetValue("EventMessageFile", null) != null)
+					return true;
 
 			return false;
 		}
 
-		public static void RegisterEventSource(string v_sEventSource)
+		public static void RegisterEventSource(string v_sEventSource, string v_sLogName = "Application")
 		{
 			if (string.IsNullOrEmpty(v_sEventSource))
 				throw new ArgumentNullException("v_sEventSource");
 
 			Microsoft.Win32.RegistryKey regKey =
-				Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sEventSource, true);
+				Microsoft.Win32.Registry.LocalMachine.OpenSubKey(EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource, true);
 
 			// Opens the key writable, or creates it when absent.
 			regKey = regKey ??
 				Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
-					EVENTLOG_REGKEY + v_sEventSource,
+					EVENTLOG_REGKEY + v_sLogName + @"\" + v_sEventSource,
 					Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 			if (regKey == null)
@@ -235,7 +236,8 @@ namespace beltavia.Common.Log
 				strWinDir,
 				EVENTLOG_DOTNET_VERSION);
 
-			regKey.SetValue("EventMessageFile", strEventMsgDll, Microsoft.Win32.RegistryValueKind.String);
+			using (regKey)
+				regKey.SetValue("EventMessageFile", strEventMsgDll, Microsoft.Win32.RegistryValueKind.String);
 		}
 
 		public static void UnregisterEventSource(string v_sEventSource)
@@ -245,7 +247,7 @@ namespace beltavia.Common.Log
 
 			// A key without EventMessageFile is not deleted.
 			if (IsEventSourceRegistered(v_sEventSource))
-				Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(EVENTLOG_REGKEY + v_sEventSource);
+				Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(EVENTLOG_REGKEY + @"Application\" + v_sEventSource);
 		}
 
 		#endregion
@@ -351,7 +353,8 @@ namespace beltavia.Common.Log
 				// IDs above 65535 are replaced by 0, the largest ID the event log takes.
 				int iEventID = (v_iEvId <= 65535) ? v_iEvId : 0;
 
-				oEventLog.WriteEntry(v_sMessage, entryType, iEventID, v_shCategory, v_aRawData);
+				using (oEventLog)
+					oEventLog.WriteEntry(v_sMessage, entryType, iEventID, v_shCategory, v_aRawData);
 			}
 
 			catch
