@@ -49,6 +49,20 @@ namespace beltavia.Tests.Crm
         }
 
         [Fact]
+        public void RecordXmlLackingAFieldReadsItEmpty()
+        {
+            CrmObject account = _org.GetCrmObjectWrapper("account");
+            account.InitializeACFields(1);
+            Func<string, string> xml = city => "<BusinessEntity xmlns='http://schemas.microsoft.com/crm/2006/WebServices'><Properties>" +
+                (city == null ? "" : "<Property Name='address1_city'><Value>" + city + "</Value></Property>") +
+                "<Property Name='address1_postalcode'><Value>10115</Value></Property></Properties></BusinessEntity>";
+            Assert.Equal("Berlin", account.RetrieveFromDynamicEntityXml(xml("Berlin"))["Addr1City"]);
+            Assert.Equal("", account.RetrieveFromDynamicEntityXml(xml(null))["Addr1City"]);
+            Assert.Equal("Bonn", account.RetrieveFromXml(xml("Bonn"))["Addr1City"]);
+            Assert.Equal("", account.RetrieveFromXml(xml(null))["Addr1City"]);
+        }
+
+        [Fact]
         public void UnknownRecordReadsEmptyAndDeleteFails()
         {
             Guid id = Guid.NewGuid();

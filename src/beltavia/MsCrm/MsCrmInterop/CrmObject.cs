@@ -461,11 +461,14 @@ namespace beltavia.MsCrm.MsCrmInterop
             nsmgr.AddNamespace("ns", "http://schemas.microsoft.com/crm/2006/WebServices");
 
             XmlNodeList props = doc.SelectNodes("/ns:BusinessEntity/ns:Properties/ns:Property", nsmgr);
+            // Every used field is cleared first, so a field the XML does not contain comes back
+            // empty instead of keeping the previous record's value.
+            for (int i = 0; i < m_oUsedCRMFields.Count; i++)
+                m_oUsedCRMFields.SetValue(i, string.Empty);
             foreach (XmlNode prop in props)
             {
                 // Fields match by CRM name ignoring case. Properties that are not in the used
-                // field set are skipped, and fields the XML does not contain keep their earlier
-                // values.
+                // field set are skipped.
                 int iIdx = GetIdxByIntCRMName(prop.Attributes["Name"].Value);
                 if (iIdx >= 0)
                     m_oUsedCRMFields.SetValue(iIdx, prop.SelectSingleNode("ns:Value", nsmgr).InnerText);
@@ -512,8 +515,10 @@ namespace beltavia.MsCrm.MsCrmInterop
                     if (relevantNode == null || relevantNode.Attributes == null)
                     {
                         // The missing fields are collected, but the list is not used later in this
-                        // method.
+                        // method. A field the entity lacks comes back empty, not with the previous
+                        // entity's value.
                         missingAttributes.Add(m_oUsedCRMFields.KeyOf(i));
+                        m_oUsedCRMFields.SetValue(i, string.Empty);
                     }
                     else
                     {
