@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Reflection;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
@@ -83,6 +85,19 @@ namespace beltavia.Tests.Crm
             var customization = new CRMObjectCustomization();
             customization.Initialize(_org.MetadataService, "eng");
             Assert.Equal("Female", customization.RetrievePicklist("contact", "gendercode")["2"]);
+        }
+
+        [Fact]
+        public void AdminRoleIsAskedAgainAfterAFailedQuery()
+        {
+            MsCrmSdkWebService service = MsCrmSdkWebService.CreateService(_url, "org", new NetworkCredential("admin", "", "crm"));
+            var proxy = (CrmService)typeof(MsCrmWebServiceBase<CrmService>).GetField("_coService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            string url = proxy.Url;
+            proxy.Url = url + ".missing";
+            var user = new MsCrmUser(service);
+            Assert.ThrowsAny<Exception>(() => user.IsAdmin);
+            proxy.Url = url;
+            Assert.True(user.IsAdmin);
         }
 
         [Fact]

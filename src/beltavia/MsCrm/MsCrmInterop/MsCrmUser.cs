@@ -83,7 +83,6 @@ namespace beltavia.MsCrm.MsCrmInterop
                 {
                     if (_bIsAdmin == null)
                     {
-                        _bIsAdmin = false;
                         // Create ConditionExpression (to filter systemuserroles by systemuserid)
                         ConditionExpression oSysUserCondExpr = new ConditionExpression();
                         oSysUserCondExpr.AttributeName = "systemuserid";
@@ -125,6 +124,8 @@ namespace beltavia.MsCrm.MsCrmInterop
 
                         // Get all roles assigned to this user
                         BusinessEntityCollection roles = _coSdkService.RetrieveMultiple(oQueryRoles);
+                        // Set only once the roles are read, so a failed query is asked again next time.
+                        _bIsAdmin = false;
                         foreach (role item in roles.BusinessEntities)
                         {
                             if (String.Compare(item.name, @"system administrator", true) == 0)
