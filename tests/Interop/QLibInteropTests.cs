@@ -97,6 +97,18 @@ namespace beltavia.Tests.Interop
         }
 
         [Fact]
+        public void SessionPoolRecyclesDownToItsInitialSize()
+        {
+            var p = new Pool(2);                     // grows by 4, recycles from 4 slots on
+            SessionHandle[] h = { p.Lock(), p.Lock(), p.Lock() };   // 100, 101; the third opens 102-105
+            h[2].Unlock();                           // the four spare sessions are closed
+            Assert.Equal(new[] { 102, 103, 104, 105 }, p.Closed);
+            h[0].Unlock();
+            h[1].Unlock();                           // the initial two stay open
+            Assert.Equal(4, p.Closed.Count);
+        }
+
+        [Fact]
         public void AcModuleCombinesRecord()
         {
             var f = new NamedArray();

@@ -215,10 +215,10 @@ namespace beltavia.MsCrm.QLibInterop
 			}
 
 			List<int> cUnusedSessionInfo = new List<int>(_aiSessionHandles.Count);
-			// Closes unlocked sessions down to the initial size. With initial 2, 6 slots and 3
+			// Closes unlocked sessions down to the initial size. With initial 2, 6 open slots and 3
 			// unlocked, only 3 are closed. Closed slots become NotAlloc but stay in the list, so
-			// the list never shrinks.
-			int iDeleteCount = _aiSessionHandles.Count - _ciInitialSize;
+			// the list never shrinks, and they are not counted as open.
+			int iDeleteCount = _aeSessionStatuses.FindAll(s => s != SessionStatus.NotAlloc).Count - _ciInitialSize;
 			for (int i = 0; i < _aiSessionHandles.Count; i++)
 			{
 				if (_aeSessionStatuses[i] == SessionStatus.Unlocked)
