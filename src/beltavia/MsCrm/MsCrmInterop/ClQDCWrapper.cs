@@ -445,7 +445,31 @@ namespace beltavia.MsCrm.MsCrmInterop
         public void SearchDuplicatesSecurity(CRMObjectManager v_oObjMan, Int32 v_iObjectType, Boolean v_bProcessInactive, bool v_bUseAdvancedSearch, NamedArray v_oAddress,
                     out NamedArray[] v_aAddresses, out int[] v_aSimilarities)
         {
-            SearchDuplicatesIgnoreSecurity(v_iObjectType, v_bProcessInactive, v_bUseAdvancedSearch, v_oAddress, out v_aAddresses, out v_aSimilarities);
+            NamedArray[] aAddresses;
+            int[] aSimilarities;
+            SearchDuplicatesIgnoreSecurity(v_iObjectType, v_bProcessInactive, v_bUseAdvancedSearch, v_oAddress, out aAddresses, out aSimilarities);
+            var idsToInclude = new List<int>(aAddresses.Length);
+            for (int i = 0; i < aAddresses.Length; i++)
+            {
+                // check the manager's user's rights to the record (to its parent for a customer address), as MsCrmFilters.ByAccessRights does
+                var objId = new Guid(aAddresses[i]["ObjectId"]);
+                var objType = v_oObjMan.ObjectsName[int.Parse(aAddresses[i]["ObjectType"])];
+                if (objType == EntityName.customeraddress.ToString())
+                {
+                    customeraddress child = (customeraddress)v_oObjMan.CrmService.Retrieve(objType, objId, new ColumnSet() { Attributes = new string[] { "parentid" } });
+                    objId = child.parentid.Value;
+                    objType = child.parentid.type;
+                }
+                var req = new RetrievePrincipalAccessRequest() { Principal = new SecurityPrincipal() { Type = SecurityPrincipalType.User, PrincipalId = v_oObjMan.CrmUser.Id },
+                                                                 Target = new TargetOwnedDynamic() { EntityName = objType, EntityId = objId } };
+                AccessRights ar = ((RetrievePrincipalAccessResponse)v_oObjMan.CrmService.Execute(req)).AccessRights;
+                if (Common.BitFlags.Test((int)ar, (int)AccessRights.ReadAccess))
+                {
+                    idsToInclude.Add(i);
+                }
+            }
+            v_aAddresses = idsToInclude.Select(i => aAddresses[i]).ToArray();
+            v_aSimilarities = idsToInclude.Select(i => aSimilarities[i]).ToArray();
         }
 
         #endregion
