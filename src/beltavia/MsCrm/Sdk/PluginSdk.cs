@@ -203,6 +203,8 @@ namespace beltavia.MsCrm.Sdk {
 				// A record without its id property, as on create, is searched with Guid.Empty.
 				Guid tmpId = obj.Properties.Contains(tmpIdField) ? ((KeyProperty)obj.Properties[tmpIdField]).Value.Value : Guid.Empty;
 				MsCrm.QLibInterop.DcProcessingResult tmpResult = _oSdk.SearchDuplicates(tmpType, tmpId, tmpAddress, opts);
+				if (tmpResult.IsError)
+					return new DcProcessingResult(tmpResult.ErrorCode, tmpResult.InnerException);
 
 				// Rebuilds each match with a moniker naming the matched record's entity type and
 				// id.

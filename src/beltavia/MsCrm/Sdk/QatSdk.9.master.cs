@@ -232,6 +232,9 @@ namespace beltavia.MsCrm.Sdk {
 						}
 					}
 				});
+				// An error of the engine search is returned as it came, with its code.
+				if (oResult.IsError)
+					return oResult;
 
 				// filter similar objects according to Microsoft Dynamics CRM Security Policy
 				DcSimilarObject[] tmpSimilar = oResult.SimilarObjects;
