@@ -87,18 +87,18 @@ namespace beltavia.MsCrm.Sdk {
 				// return the original entity and an empty address.
 				if (tmpResult.Status == EQACStatus.AUTOCORRECTED || tmpResult.Status == EQACStatus.CORRECT)
 				{
-					// Output always goes to address slot 1, even when addrNo selected another slot
-					// for input.
-					CRMFieldsEx outFields = tmpObject.InitializeACFields(1);
-					outFields["Addr1City"] = tmpResult.ResultAddress.City;
-					outFields["Addr1Country"] = tmpResult.ResultAddress.Country;
+					// Output goes to the address slot addrNo selected for input.
+					CRMFieldsEx outFields = tmpObject.InitializeACFields(addrNo);
+					string tmpAddr = String.Format("Addr{0}", addrNo);
+					outFields[tmpAddr + "City"] = tmpResult.ResultAddress.City;
+					outFields[tmpAddr + "Country"] = tmpResult.ResultAddress.Country;
 					// The field map has no house field: house number and extension follow the street
 					// in line 1. Example: "Main St", 12 and "b" give "Main St 12 b".
 					string tmpHouse = tmpResult.ResultAddress.HouseNo == 0 ? String.Empty : String.Format("{0} {1}", tmpResult.ResultAddress.HouseNo, tmpResult.ResultAddress.HouseExt).Trim();
-					outFields["Addr1State"] = tmpResult.ResultAddress.Region;
-					outFields["Addr1Street"] = tmpResult.ResultAddress.Street;
-					outFields["Addr1Street1"] = String.Format("{0} {1}", tmpResult.ResultAddress.Street, tmpHouse).Trim();
-					outFields["Addr1ZIP"] = tmpResult.ResultAddress.ZIP;
+					outFields[tmpAddr + "State"] = tmpResult.ResultAddress.Region;
+					outFields[tmpAddr + "Street"] = tmpResult.ResultAddress.Street;
+					outFields[tmpAddr + "Street1"] = String.Format("{0} {1}", tmpResult.ResultAddress.Street, tmpHouse).Trim();
+					outFields[tmpAddr + "ZIP"] = tmpResult.ResultAddress.ZIP;
 					
 					// Works on a clone so the caller's entity is left unchanged.
 					DynamicEntity tmpObjResult = ObjectCloner.Clone(obj);
