@@ -33,12 +33,15 @@ namespace beltavia.MsCrm.MsCrmInterop
 		{
 			get
 			{
-				// Contains and the dictionary read take the lock separately, so a Refresh between
-				// them can make the read fail.
-				if(!Contains(objectName))
-					throw new QCrmArgumentException(string.Format("No meatadata available for the entity '{0}'", objectName), MethodInfo.GetCurrentMethod(), "objectName");
+				// Contains and the dictionary read run under one lock, so a Refresh cannot come
+				// between them.
+				lock (this)
+				{
+					if(!Contains(objectName))
+						throw new QCrmArgumentException(string.Format("No meatadata available for the entity '{0}'", objectName), MethodInfo.GetCurrentMethod(), "objectName");
 
-				return _aoEntityNameToCode[objectName];
+					return _aoEntityNameToCode[objectName];
+				}
 			}
 		}
 
@@ -46,10 +49,13 @@ namespace beltavia.MsCrm.MsCrmInterop
 		{
 			get
 			{
-				if (!Contains(objectType))
-					throw new QCrmArgumentException(string.Format("No meatadata available for the entity '{0}'", objectType), MethodInfo.GetCurrentMethod(), "objectType");
+				lock (this)
+				{
+					if (!Contains(objectType))
+						throw new QCrmArgumentException(string.Format("No meatadata available for the entity '{0}'", objectType), MethodInfo.GetCurrentMethod(), "objectType");
 
-				return _aoEntityCodeToName[objectType];
+					return _aoEntityCodeToName[objectType];
+				}
 			}
 		}
 
