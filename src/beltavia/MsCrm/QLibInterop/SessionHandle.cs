@@ -83,11 +83,11 @@ namespace beltavia.MsCrm.QLibInterop
 						// the stored id is replaced on every read.
 						lock (_coParentSyncObj)	 //-- get real session handle in case of reconnect
 						{
-							// The flag is cleared while the callback runs and set again after; if
-							// the callback throws, the handle stays unlocked.
+							// The flag is cleared while the callback runs and set again after, also
+							// when the callback throws, so Unlock still releases the slot.
 							_bLocked = false;
-							_ihSession = _cpfValidateSession(_ihSession, _ciSessionIdx);
-							_bLocked = true;
+							try { _ihSession = _cpfValidateSession(_ihSession, _ciSessionIdx); }
+							finally { _bLocked = true; }
 						}
 
 						return _ihSession;
