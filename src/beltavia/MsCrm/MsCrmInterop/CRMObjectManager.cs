@@ -68,9 +68,9 @@ namespace beltavia.MsCrm.MsCrmInterop {
 				}
 			}
 			catch (SoapException ex) {
-				// SOAP faults carry the server message in Detail, so that text is reported with
-				// code 768. Any other failure is reported with code 256.
-				throw new QCrmException("Cannot initialize object manager", ex.Detail.InnerText, 768, ex);
+				// SOAP faults carry the server message in Detail (else their own message), so that
+				// text is reported with code 768. Any other failure is reported with code 256.
+				throw new QCrmException("Cannot initialize object manager", ex.Detail != null ? ex.Detail.InnerText : ex.Message, 768, ex);
 			}
 			catch (Exception ex) {
 				throw new QCrmException("Cannot initialize object manager", ex.Message, 256, ex);

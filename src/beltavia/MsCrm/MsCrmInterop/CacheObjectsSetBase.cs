@@ -232,14 +232,17 @@ namespace beltavia.MsCrm.MsCrmInterop
         private void ReInitializeInternal()
         {
             // Clearing the fields makes the next access to each property rebuild it through
-            // InitializeProperty.
-            _oConfigFile = null;
-            _oCrmSettings = null;
-            _oMetadataService = null;
-            _oQatSettings = null;
-            _oSdkService = null;
-            _oSqlSettings = null;
-            _oUser = null;
+            // InitializeProperty; they are cleared under the lock the getters take.
+            lock (SyncObj)
+            {
+                _oConfigFile = null;
+                _oCrmSettings = null;
+                _oMetadataService = null;
+                _oQatSettings = null;
+                _oSdkService = null;
+                _oSqlSettings = null;
+                _oUser = null;
+            }
         }
 
         /// <summary>

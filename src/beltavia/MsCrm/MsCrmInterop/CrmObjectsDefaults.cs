@@ -51,7 +51,7 @@ namespace beltavia.MsCrm.MsCrmInterop
                                         "          <Addr3Telephone2 Type='composite'/>\r\n" +
                                         "          <Addr3Telephone3 Type='composite'/>\r\n" +
                                         "          <Addr3Fax Type='composite'/>\r\n" +
-                                        "          <Addr1Mobile Type='composite'/>\r\n" +
+                                        "          <Addr3Mobile Type='composite'/>\r\n" +
                                         "          <StateCode SchemaName='statecode'/>\r\n" +
                                         "        </Fields></account>\r\n" +
                                         "        <contact><Fields>\r\n" +

@@ -68,6 +68,9 @@ namespace beltavia.MsCrm.SqlInterop
 		/// <param name="objIds">Reference to a object identifier array.</param>
 		public void RemoveObjects(List<Guid> objIds)
 		{
+			// No ids, nothing to delete (an empty WHERE clause is no statement).
+			if (objIds.Count == 0)
+				return;
 			var sb = new StringBuilder();
 			foreach (var id in objIds)
 			{
