@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Reflection;
 using beltavia.MsCrm.Core;
 using beltavia.MsCrm.MsCrmInterop;
 using beltavia.MsCrm.MsCrmInterop.CrmSdkWeb;
@@ -49,6 +51,20 @@ namespace beltavia.Tests.Crm
         }
 
         [Fact]
+        public void RecordXmlLackingAFieldReadsItEmpty()
+        {
+            CrmObject account = _org.GetCrmObjectWrapper("account");
+            account.InitializeACFields(1);
+            Func<string, string> xml = city => "<BusinessEntity xmlns='http://schemas.microsoft.com/crm/2006/WebServices'><Properties>" +
+                (city == null ? "" : "<Property Name='address1_city'><Value>" + city + "</Value></Property>") +
+                "<Property Name='address1_postalcode'><Value>10115</Value></Property></Properties></BusinessEntity>";
+            Assert.Equal("Berlin", account.RetrieveFromDynamicEntityXml(xml("Berlin"))["Addr1City"]);
+            Assert.Equal("", account.RetrieveFromDynamicEntityXml(xml(null))["Addr1City"]);
+            Assert.Equal("Bonn", account.RetrieveFromXml(xml("Bonn"))["Addr1City"]);
+            Assert.Equal("", account.RetrieveFromXml(xml(null))["Addr1City"]);
+        }
+
+        [Fact]
         public void UnknownRecordReadsEmptyAndDeleteFails()
         {
             Guid id = Guid.NewGuid();
@@ -69,6 +85,19 @@ namespace beltavia.Tests.Crm
             var customization = new CRMObjectCustomization();
             customization.Initialize(_org.MetadataService, "eng");
             Assert.Equal("Female", customization.RetrievePicklist("contact", "gendercode")["2"]);
+        }
+
+        [Fact]
+        public void AdminRoleIsAskedAgainAfterAFailedQuery()
+        {
+            MsCrmSdkWebService service = MsCrmSdkWebService.CreateService(_url, "org", new NetworkCredential("admin", "", "crm"));
+            var proxy = (CrmService)typeof(MsCrmWebServiceBase<CrmService>).GetField("_coService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            string url = proxy.Url;
+            proxy.Url = url + ".missing";
+            var user = new MsCrmUser(service);
+            Assert.ThrowsAny<Exception>(() => user.IsAdmin);
+            proxy.Url = url;
+            Assert.True(user.IsAdmin);
         }
 
         [Fact]
