@@ -156,7 +156,7 @@ namespace beltavia.Common.Collections
 			if (Contains(item))
 				throw new QGenericException("Cannot add new item to the collection",
 				  ExceptionFormatter.Reason("Duplicated item key", item.Name),
-				  259);
+				  QGenericException.ErrorTypes.InvalidOperation);
 
 			// Both lists are added in the same order to keep indexes aligned.
 			_aoItems.Add(item);

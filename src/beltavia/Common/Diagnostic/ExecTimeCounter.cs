@@ -30,7 +30,7 @@ namespace beltavia.Common.Diagnostic
 			double seconds = AsSeconds(codeBlock);
 
 			// One tick is 100 ns, so 1.5 seconds becomes 15000000 ticks.
-			return new TimeSpan((long)(seconds * 10000000));
+			return new TimeSpan((long)(seconds * TimeSpan.TicksPerSecond));
 		}
 	}
 

@@ -41,7 +41,7 @@ namespace beltavia.Common.Reflection
             {
                 string i64Detail = string.Format("Property name: {0}", name);
                 throw new QGenericException("Cannot get value of the write-only property", i64Detail,
-                    259);
+                    QGenericException.ErrorTypes.InvalidOperation);
             }
         }
         private void CheckForExists(string name)
@@ -49,7 +49,7 @@ namespace beltavia.Common.Reflection
             if (!ContainsProperty(name))
             {
                 throw new QGenericException("Property with given name is not exists",
-                    (ushort)257);
+                    (ushort)QGenericException.ErrorTypes.InvalidArgument);
             }
         }
         private void CheckForWrite(string name)
@@ -58,7 +58,7 @@ namespace beltavia.Common.Reflection
             {
                 string i64Detail = string.Format("Property name: {0}", name);
                 throw new QGenericException("Cannot set value for the read-only property", i64Detail,
-                    259);
+                    QGenericException.ErrorTypes.InvalidOperation);
             }
         }
         /// <summary>
@@ -70,7 +70,7 @@ namespace beltavia.Common.Reflection
         {
             if (_oObject == null)
             {
-                throw new QGenericException("Source object cannot be null", (ushort)257);
+                throw new QGenericException("Source object cannot be null", (ushort)QGenericException.ErrorTypes.InvalidArgument);
             }
             Type oType = _oObject.GetType();
             // Static properties are included, so GetValue and SetValue also reach them; for those,

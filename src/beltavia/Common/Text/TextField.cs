@@ -22,7 +22,7 @@ namespace beltavia.Common.Text
 			// ':' is the default name-value delimiter, so it is barred from names to keep export
 			// and import round-trippable.
 			if (name.IndexOf(':') >= 0)
-				throw new QGenericException("Illegal symbol in the text field name ':'", 258);
+				throw new QGenericException("Illegal symbol in the text field name ':'", QGenericException.ErrorTypes.InvalidDataFormat);
 
 			// A null value is stored as empty; only the one-argument constructor leaves the value
 			// null.
@@ -33,7 +33,7 @@ namespace beltavia.Common.Text
 			: base(name, false)
 		{
 			if (name.IndexOf(':') >= 0)
-				throw new QGenericException("Illegal symbol in the text field name ':'", 258);
+				throw new QGenericException("Illegal symbol in the text field name ':'", QGenericException.ErrorTypes.InvalidDataFormat);
 
 			_sValue = null;
 		}
