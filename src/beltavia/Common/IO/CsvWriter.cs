@@ -30,37 +30,37 @@ namespace beltavia.Common.IO
         int m_iRecordLength;
 
         public CsvWriter(Stream v_oStream) : base(v_oStream) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(Stream v_oStream, Encoding v_oEncoding) : base(v_oStream, v_oEncoding) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(Stream v_oStream, Encoding v_oEncoding, int v_iBufferSize) : base(v_oStream, v_oEncoding, v_iBufferSize) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(string v_sPath) : base(v_sPath) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(string v_sPath, bool v_bAppend) : base(v_sPath, v_bAppend) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(string v_sPath, bool v_bAppend, Encoding v_oEncoding) : base(v_sPath, v_bAppend, v_oEncoding) {
-            ctor();
+            InitializeInternal();
         }
 
         public CsvWriter(string v_sPath, bool v_bAppend, Encoding v_oEncoding, int v_iBufferSize) : base(v_sPath, v_bAppend, v_oEncoding, v_iBufferSize) {
-            ctor();
+            InitializeInternal();
         }
 
         /// <summary>
         /// Инициализирует переменные
         /// </summary>
-        void ctor() {
+        void InitializeInternal() {
             m_cFieldDelimiter = ';'; // по умолчанию
             m_cFieldQuote = '"'; // по умолчанию
             m_aRecord = new string[0];

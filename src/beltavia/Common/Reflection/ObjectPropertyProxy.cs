@@ -39,8 +39,8 @@ namespace beltavia.Common.Reflection
         {
             if (!CanRead(name))
             {
-                string i64Detail = string.Format("Property name: {0}", name);
-                throw new QGenericException("Cannot get value of the write-only property", i64Detail,
+                string sDetail = string.Format("Property name: {0}", name);
+                throw new QGenericException("Cannot get value of the write-only property", sDetail,
                     QGenericException.ErrorTypes.InvalidOperation);
             }
         }
@@ -56,8 +56,8 @@ namespace beltavia.Common.Reflection
         {
             if (!CanWrite(name))
             {
-                string i64Detail = string.Format("Property name: {0}", name);
-                throw new QGenericException("Cannot set value for the read-only property", i64Detail,
+                string sDetail = string.Format("Property name: {0}", name);
+                throw new QGenericException("Cannot set value for the read-only property", sDetail,
                     QGenericException.ErrorTypes.InvalidOperation);
             }
         }

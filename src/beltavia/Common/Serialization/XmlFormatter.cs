@@ -57,21 +57,21 @@ namespace beltavia.Common.Serialization
                 return string.Empty;
             }
 
-            XmlWriterSettings settings2 = settings;
+            XmlWriterSettings writerSettings = settings;
 
             if (settings == null)
             {
-                settings2 = new XmlWriterSettings();
-                settings2.Indent = true;
-                settings2.IndentChars = "  ";
-                settings2.NewLineOnAttributes = false;
-                settings2.OmitXmlDeclaration = true;
+                writerSettings = new XmlWriterSettings();
+                writerSettings.Indent = true;
+                writerSettings.IndentChars = "  ";
+                writerSettings.NewLineOnAttributes = false;
+                writerSettings.OmitXmlDeclaration = true;
             }
 
             using (var ms = new MemoryStream())
             {
                 var xser = new XmlSerializer(obj.GetType());
-                XmlWriter xw = XmlWriter.Create(ms, settings2);
+                XmlWriter xw = XmlWriter.Create(ms, writerSettings);
                 if (xw == null)
                 {
                     throw new QGenericException("Cannot serialize object to xml", ExceptionFormatter.Reason("Cannot create XmlWriter object"));
