@@ -16,8 +16,7 @@ namespace beltavia.Common
         /// <param name="timeSpan">The time span value.</param>
         public static string TimeSpanToString(TimeSpan timeSpan)
         {
-            var ts = timeSpan;
-            long total = (long)ts.TotalMilliseconds;
+            long total = (long)timeSpan.TotalMilliseconds;
             long hours = total / 3600000;
             long left = total - 3600000 * hours;
             long minutes = left / 60000;

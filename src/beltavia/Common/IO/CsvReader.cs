@@ -109,8 +109,7 @@ namespace beltavia.Common.IO
         /// </summary>
         /// <param name="v_sFieldName">Имя колонки</param>
         public bool FieldPresents(string v_sFieldName) {
-            bool bReturn = this.m_aNameToIndex.ContainsKey(v_sFieldName);
-            return bReturn;
+            return this.m_aNameToIndex.ContainsKey(v_sFieldName);
         }
         /// <summary>
         /// Возвращает количество полей в текущей записи или 0, 
@@ -129,8 +128,7 @@ namespace beltavia.Common.IO
             if (!m_aIndexToName.ContainsKey(v_iFieldIndex)) {
                 throw (new ArgumentException(String.Format("Record does not contains field '{0}'", v_iFieldIndex), "v_iFieldIndex"));
             }
-            string sResult = m_aIndexToName[v_iFieldIndex];
-            return sResult;
+            return m_aIndexToName[v_iFieldIndex];
         }
         /// <summary>
         /// Возвращает значение поля записи, если поле не существует,

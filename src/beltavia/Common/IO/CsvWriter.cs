@@ -262,8 +262,7 @@ namespace beltavia.Common.IO
             if (v_iFieldIndex < 0 || v_iFieldIndex >= m_aRecord.Length) {
                 throw new ArgumentException(String.Format("Invalid field index {0}.", v_iFieldIndex));
             }
-            string sResult = m_aRecord[v_iFieldIndex];
-            return sResult;
+            return m_aRecord[v_iFieldIndex];
         }
         /// <summary>
         /// Возвращает значение поля
@@ -280,8 +279,7 @@ namespace beltavia.Common.IO
                 throw new ArgumentException(String.Format("Invalid field name {0}.", v_sFieldName));
             }
             int iIdx = m_aFieldNames[v_sFieldName];
-            string sResult = GetFieldValue(iIdx);
-            return sResult;
+            return GetFieldValue(iIdx);
         }
 
 

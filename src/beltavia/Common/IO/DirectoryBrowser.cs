@@ -142,9 +142,8 @@ namespace beltavia.Common.IO
             {
                 try
                 {
-                    string dir = m_sPath;
                     var guid = Guid.NewGuid();
-                    string file = Path.Combine(dir, guid.ToString());
+                    string file = Path.Combine(m_sPath, guid.ToString());
 
                     // try to open file with write access
                     using (FileStream fs = File.Create(file))
