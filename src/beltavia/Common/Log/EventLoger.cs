@@ -350,7 +350,7 @@ namespace beltavia.Common.Log
 
 				EventLogEntryType entryType = ConvertEntryType(v_eType);
 
-				// IDs above 65535 are replaced by 0, the largest ID the event log takes.
+				// IDs above 65535, the largest ID the event log takes, are replaced by 0.
 				int iEventID = (v_iEvId <= 65535) ? v_iEvId : 0;
 
 				using (oEventLog)
