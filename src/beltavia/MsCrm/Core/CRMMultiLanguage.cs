@@ -150,7 +150,7 @@ namespace beltavia.MsCrm.Core
         {
             if (this.m_bInitialized)
             {
-                XmlElement objRoot = (XmlElement)this.m_oLanguageDocument.DocumentElement;
+                XmlElement objRoot = this.m_oLanguageDocument.DocumentElement;
                 // The query is absolute, so the context node has no effect. For example, base
                 // "/localization/X" and node "Title" give "/localization/X/Title".
                 XmlElement objElement = objRoot.SelectSingleNode(this.m_sBaseNode + "/" + sNode) as XmlElement;
@@ -169,7 +169,7 @@ namespace beltavia.MsCrm.Core
         {
             if (this.m_bInitialized)
             {
-                XmlElement objRoot = (XmlElement)this.m_oLanguageDocument.DocumentElement;
+                XmlElement objRoot = this.m_oLanguageDocument.DocumentElement;
                 string sQuery = this.ConcatNode(sBaseNode, sNode);
 
                 XmlElement objElement = objRoot.SelectSingleNode(sQuery) as XmlElement;
@@ -352,7 +352,7 @@ namespace beltavia.MsCrm.Core
             bool isCollectionMissed = true;
             if (this.m_bInitialized)
             {
-                XmlElement objRoot = (XmlElement)this.m_oLanguageDocument.DocumentElement;
+                XmlElement objRoot = this.m_oLanguageDocument.DocumentElement;
                 string sQuery = this.ConcatNode(sBaseNode, sListItemNode);
 
                 XmlElement objNode = objRoot.SelectSingleNode(sQuery) as XmlElement;
@@ -400,7 +400,7 @@ namespace beltavia.MsCrm.Core
             {
                 newDoc.Load(sr);
 
-                XmlElement objRoot = (XmlElement)newDoc.DocumentElement;
+                XmlElement objRoot = newDoc.DocumentElement;
                 string sLocalizationQuery = "/" + CRMMultiLanguage.m_sRoot + "/LocalizationInfo";
 
                 XmlElement objTmp;
