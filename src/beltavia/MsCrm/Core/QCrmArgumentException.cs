@@ -11,7 +11,7 @@ namespace beltavia.MsCrm.Core
         public QCrmArgumentException(string message, MethodBase method, string argName)
             : base(message, 
                    string.Format("{0}, {1}.{2}()", argName, method.ReflectedType.FullName, method.Name), 
-                   257)
+                   ErrorTypes.InvalidArgument)
         {
         }
 

@@ -15,7 +15,7 @@ namespace beltavia.MsCrm.Core
         /// </summary>
         /// <param name="v_csDescription"></param>
         public QCrmFormatException(string v_csDescription)
-            : base(QCrmErrorMessages.InvalidDataFormat, v_csDescription, 258)
+            : base(QCrmErrorMessages.InvalidDataFormat, v_csDescription, ErrorTypes.InvalidDataFormat)
         { }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace beltavia.MsCrm.Core
         /// <param name="v_csDescription"></param>
         /// <param name="method"></param>
         public QCrmFormatException(string v_csDescription, MethodBase method)
-            : base(QCrmErrorMessages.InvalidDataFormat, string.Format("{0} at {1}.{2}()", v_csDescription, method.ReflectedType.FullName, method.Name), 258)
+            : base(QCrmErrorMessages.InvalidDataFormat, string.Format("{0} at {1}.{2}()", v_csDescription, method.ReflectedType.FullName, method.Name), ErrorTypes.InvalidDataFormat)
         { }
 
         #endregion

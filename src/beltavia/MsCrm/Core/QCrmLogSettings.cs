@@ -33,7 +33,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (v_oSettingFile == null)
 			{
-				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_oSettingFile", 257, null);
+				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_oSettingFile", QCrmException.ErrorTypes.InvalidArgument, null);
 			}
 
 			m_oSettingsFile = v_oSettingFile;
@@ -124,7 +124,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_oSettingsFile.ReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 
 			// The new element is built from the current property values, which replaces any

@@ -128,15 +128,15 @@ namespace beltavia.MsCrm.Core
 			// own result code.
 			if (m_xmlConfig == null)
 			{
-				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, 259, null);
+				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			if (v_xmlParent == null)
 			{
-				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlParent", 257, null);
+				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlParent", QCrmException.ErrorTypes.InvalidArgument, null);
 			}
 
 			// The element is created with no namespace and is returned after it has been attached
@@ -255,7 +255,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_xmlConfig == null)
 			{
-				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, 259, null);
+				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			XmlNode xmlRoot = m_xmlConfig.DocumentElement;
 			if (xmlRoot == null)
@@ -275,7 +275,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (this.m_xmlConfig == null)
 			{
-				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, 259, null);
+				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			XmlNode xmlRoot = this.m_xmlConfig.DocumentElement;
 			if (xmlRoot == null)
@@ -296,7 +296,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_xmlConfig == null)
 			{
-				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, 259, null);
+				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			XmlNode node = GetSingleNode(v_sNodeXPath);
 			if (node == null)
@@ -318,7 +318,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_xmlConfig == null)
 			{
-				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, 259, null);
+				throw new QCrmException("Unable to process request because configuration file was not loaded", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			// The two paths are joined with '/', so neither should carry its own slash at the
 			// joint.
@@ -335,7 +335,7 @@ namespace beltavia.MsCrm.Core
 			// description.
 			if (!File.Exists(m_csConfigPath))
 			{
-                throw new QCrmException("Can not to locate configuration file '%windir%\\beltavia.config'", m_csConfigPath, 513, null);
+                throw new QCrmException("Can not to locate configuration file '%windir%\\beltavia.config'", m_csConfigPath, QCrmException.ErrorTypes.FileNotFound, null);
 			}
 
 			try
@@ -370,7 +370,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 
 			XmlNode xmlNode = GetSingleNode(v_sNodeXPath);
@@ -430,7 +430,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 
 			XmlNode xmlNode = GetSingleNode(v_sNodeXPath);
@@ -452,11 +452,11 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			if (v_xmlNode == null)
 			{
-				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlNode", 257, null);
+				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlNode", QCrmException.ErrorTypes.InvalidArgument, null);
 			}
 
 			XmlAttribute xmlAttr = v_xmlNode.Attributes[v_sAttrName];
@@ -481,7 +481,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 
 			XmlNode xmlNode = GetSingleNode(v_sNodeXPath);
@@ -501,11 +501,11 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 			if (v_xmlNode == null)
 			{
-				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlNode", 257, null);
+				throw new QCrmException(QCrmErrorMessages.ArgumentIsNull, "v_xmlNode", QCrmException.ErrorTypes.InvalidArgument, null);
 			}
 			// Setting InnerText replaces all child nodes of the element with a single text node.
 			v_xmlNode.InnerText = v_sValue;
@@ -518,7 +518,7 @@ namespace beltavia.MsCrm.Core
 		{
 			if (m_cbReadOnly)
 			{
-				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, 259, null);
+				throw new QCrmException("Can not modify settings file because it was opened in read-only mode", String.Empty, QCrmException.ErrorTypes.InvalidOperation, null);
 			}
 
 			try
