@@ -58,9 +58,9 @@ namespace beltavia.MsCrm.Core
         public string CrmServicesUrl { get { return m_sCrmServicesUrl; } }
 
 
-        private void InitializeInternal(XmlNode v_xmlSqlSettings)
+        private void InitializeInternal(XmlNode v_xmlCrmLoginSettings)
         {
-            foreach (XmlAttribute xaAttribute in v_xmlSqlSettings.Attributes)
+            foreach (XmlAttribute xaAttribute in v_xmlCrmLoginSettings.Attributes)
             {
                 switch (xaAttribute.Name.ToLower())
                 {
