@@ -138,26 +138,26 @@ namespace beltavia.MsCrm.Core
             // this is non-throwing version of the method
             try
             {
-                string ort = request.QueryString["OrgName"] ?? string.Empty;
+                string requestedName = request.QueryString["OrgName"] ?? string.Empty;
 
-                if (!string.IsNullOrEmpty(ort))
+                if (!string.IsNullOrEmpty(requestedName))
                 {
-                    orgName = Get(ort);
+                    orgName = Get(requestedName);
                     return true;
                 }
 
                 if (request.Url.Segments.Length > 1)
                 {
-                    ort = request.Url.Segments[1].TrimEnd('/');
+                    requestedName = request.Url.Segments[1].TrimEnd('/');
                 }
 
-                if (string.IsNullOrEmpty(ort))
+                if (string.IsNullOrEmpty(requestedName))
                 {
                     orgName = new MsCrmOrgName();
                     return false;
                 }
 
-                orgName = Get(ort);
+                orgName = Get(requestedName);
                 return true;
             }
             catch
