@@ -134,8 +134,7 @@ namespace beltavia.MsCrm.Core
 
             TimeStamp tsNow = TimeStamp.Get("yyyyMMdd", "HHmmss");
             string sLogName = string.Format("{0}-{1}_{2}", logSource, tsNow.Date, tsNow.Time);
-            string sTemp = string.Format("{0}.log", sLogName);
-            string sLogPath = Path.Combine(sLogDir, sTemp);
+            string sLogPath = Path.Combine(sLogDir, string.Format("{0}.log", sLogName));
 
             LogFilter filter = LogFilter.Default;
 
