@@ -113,7 +113,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 					)
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-						"v_oMetadata", 257 );
+						"v_oMetadata", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if
@@ -122,7 +122,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 					)
 			{
 				throw new QCrmException( "Entity name is not valid",
-						"v_sEntityLogicalName", 257 );
+						"v_sEntityLogicalName", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			_bIsAdmin = isAdmin;
@@ -215,13 +215,13 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( v_oFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_oFields", 257 );
+					"v_oFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			// create dynamic entity
@@ -262,13 +262,13 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( string.IsNullOrEmpty( v_sObjectXml ) )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_sObjectXml", 257 );
+					"v_sObjectXml", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			// create dynamic entity
@@ -1122,7 +1122,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			catch ( Exception ex )
 			{
 				throw new QCrmException( QCrmErrorMessages.InvalidDataFormat, v_sObjectXml,
-					258, ex );
+					QCrmException.ErrorTypes.InvalidDataFormat, ex );
 			}
 
 			foreach ( XmlNode xmlNode in lstNodes )
@@ -1319,13 +1319,13 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( string.IsNullOrEmpty( v_sObjectXml ) )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_sObjectXml", 257 );
+					"v_sObjectXml", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			NamedArray oFields = new NamedArray();
@@ -1353,7 +1353,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			catch ( Exception ex )
 			{
 				throw new QCrmException( QCrmErrorMessages.InvalidDataFormat,"v_sObjectXml",
-					258, ex );
+					QCrmException.ErrorTypes.InvalidDataFormat, ex );
 			}
 
 			foreach ( XmlNode xmlNode in lstNodes )
@@ -1391,19 +1391,19 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( props == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"props", 257 );
+					"props", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( usedFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"usedFields", 257 );
+					"usedFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			NamedArray oFields = new NamedArray();
@@ -1505,19 +1505,19 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( props == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"props", 257 );
+					"props", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( usedFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"usedFields", 257 );
+					"usedFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			NamedArray oFields = new NamedArray();
@@ -1634,26 +1634,26 @@ namespace beltavia.MsCrm.MsCrmInterop
 			if ( m_svcCrm == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_svcCrm", 257 );
+					"v_svcCrm", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( m_svcMetadata == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_svcMetadata", 257 );
+					"v_svcMetadata", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 
 			if ( m_oConfigFile == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_oConfigFile", 257 );
+					"v_oConfigFile", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( string.IsNullOrEmpty( m_sConnectionString ) )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_sConnectionString", 257 );
+					"v_sConnectionString", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 
@@ -1698,7 +1698,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			catch ( Exception ex )
 			{
 				throw new QCrmException( QCrmErrorMessages.InvalidDataFormat, v_sDefaultFieldsXml,
-					258, ex );
+					QCrmException.ErrorTypes.InvalidDataFormat, ex );
 			}
 
 			// Defaults are applied first and the organization's configuration second. Because both
@@ -2101,7 +2101,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 			// appended to the lower-cased name; "Account" gives "accountid".
 			if ( string.IsNullOrEmpty( v_sEntityName ) )
 			{
-				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull, "v_sEntityName", 257 );
+				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull, "v_sEntityName", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			String sEntity = v_sEntityName.ToLower();
@@ -2401,18 +2401,18 @@ ORDER BY activityid, participationtypemask",
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( string.IsNullOrEmpty( v_sObjectXml ) )
 			{
-				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull, "v_sObjectXml", 257 );
+				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull, "v_sObjectXml", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( v_oUsedFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_oUsedFields", 257 );
+					"v_oUsedFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			XmlDocument xmlDocument = new XmlDocument();
@@ -2428,7 +2428,7 @@ ORDER BY activityid, participationtypemask",
 			catch ( Exception ex )
 			{
 				throw new QCrmException( QCrmErrorMessages.InvalidDataFormat, v_sObjectXml,
-					258, ex );
+					QCrmException.ErrorTypes.InvalidDataFormat, ex );
 			}
 
 			return GetFieldsFromFetchResult( v_oUsedFields, xmlDocument.DocumentElement );
@@ -2450,7 +2450,7 @@ ORDER BY activityid, participationtypemask",
 			catch ( Exception ex )
 			{
 				throw new QCrmException( "Xml data is not in valid format",
-					"Data: object Xml", 258, ex );
+					"Data: object Xml", QCrmException.ErrorTypes.InvalidDataFormat, ex );
 			}
 
 			// This overload does not check initialization or null input and does not reject an
@@ -2523,19 +2523,19 @@ ORDER BY activityid, participationtypemask",
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( v_asObjectIds == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_asObjectIds", 257 );
+					"v_asObjectIds", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			if ( v_oUsedFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_oUsedFields", 257 );
+					"v_oUsedFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			// prepare fetch-xml query
@@ -2579,7 +2579,7 @@ ORDER BY activityid, participationtypemask",
 			catch ( Exception e )
 			{
 				throw new QCrmException( QCrmErrorMessages.InvalidDataFormat, sResult,
-					258, e );
+					QCrmException.ErrorTypes.InvalidDataFormat, e );
 			}
 
 			CRMFieldsEx[] aoFields = new CRMFieldsEx[ oNodeList.Count ];
@@ -2633,13 +2633,13 @@ ORDER BY activityid, participationtypemask",
 			if ( !IsInitialized )
 			{
 				throw new QCrmException( QCrmErrorMessages.ObjectNotInitialized,
-					typeof( CrmObjectWrapper ).Name, 259 );
+					typeof( CrmObjectWrapper ).Name, QCrmException.ErrorTypes.InvalidOperation );
 			}
 
 			if ( v_oFields == null )
 			{
 				throw new QCrmException( QCrmErrorMessages.ArgumentIsNull,
-					"v_oFields", 257 );
+					"v_oFields", QCrmException.ErrorTypes.InvalidArgument );
 			}
 
 			// create dynamic entity

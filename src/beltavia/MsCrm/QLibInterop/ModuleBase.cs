@@ -96,11 +96,11 @@ namespace beltavia.MsCrm.QLibInterop
 			// server response is the module code.
 			if (string.IsNullOrEmpty(moduleCode) || moduleCode.Length != 2)
 			{
-				throw new QGenericException("Module code is not valid", ExceptionFormatter.ArgumentName("moduleCode"), 257);
+				throw new QGenericException("Module code is not valid", ExceptionFormatter.ArgumentName("moduleCode"), QGenericException.ErrorTypes.InvalidArgument);
 			}
 			if (string.IsNullOrEmpty(moduleName))
 			{
-				throw new QGenericException("Module name is not valid", ExceptionFormatter.ArgumentName("moduleName"), 257);
+				throw new QGenericException("Module name is not valid", ExceptionFormatter.ArgumentName("moduleName"), QGenericException.ErrorTypes.InvalidArgument);
 			}
 
 			ModuleCode = moduleCode;

@@ -130,7 +130,7 @@ namespace beltavia.MsCrm.QLibInterop
 		{
 			// -1 means unprefixed fields; 1 and 2 select the Addr1/Addr2 field set.
 			if (addrNo != -1 && addrNo != 1 && addrNo != 2)
-				throw new QCrmException(String.Format("Argument value '{0}' is not valid", addrNo), "v_iAddrNo", 257);
+				throw new QCrmException(String.Format("Argument value '{0}' is not valid", addrNo), "v_iAddrNo", QCrmError.E_INVALIDARG);
 			
 			var record = new QTSRECORD();
 			var pref = addrNo == -1 ? String.Empty : String.Format("Addr{0}", addrNo);
