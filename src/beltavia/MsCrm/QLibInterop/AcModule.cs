@@ -118,8 +118,8 @@ namespace beltavia.MsCrm.QLibInterop
 			}
 			catch (QATException e)
 			{
-				QCrmQLibException eQCRE = new QCrmQLibException("q.AddressChecker can not check address", e, ModuleId);
-				return new AcProcessingResult((int)ModuleId, eQCRE, record);
+				QCrmQLibException exQLibException = new QCrmQLibException("q.AddressChecker can not check address", e, ModuleId);
+				return new AcProcessingResult((int)ModuleId, exQLibException, record);
 			}
 			catch (Exception e)
 			{

@@ -245,8 +245,8 @@ namespace beltavia.MsCrm.QLibInterop
             }
             catch (QATException ex)
             {
-                var exTsProcException = new QCrmQLibException("Error occured while processing q.DuplicateCheck request", ex, ModuleId);
-                return new DcProcessingResult((int)ModuleId, exTsProcException);
+                var exDcProcException = new QCrmQLibException("Error occured while processing q.DuplicateCheck request", ex, ModuleId);
+                return new DcProcessingResult((int)ModuleId, exDcProcException);
             }
             catch (Exception ex)
             {

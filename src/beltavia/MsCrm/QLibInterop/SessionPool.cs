@@ -147,51 +147,51 @@ namespace beltavia.MsCrm.QLibInterop
 		/// </summary>
 		private int Extend()
 		{
-			List<int> cVarInfo = new List<int>(_aiSessionHandles.Count);
+			List<int> cFreeSessionInfo = new List<int>(_aiSessionHandles.Count);
 			int i;
 			for (i = 0; i < _aiSessionHandles.Count; i++)
 			{
 				if (_aeSessionStatuses[i] == SessionStatus.NotAlloc)
 				{
-					cVarInfo.Add(i);
+					cFreeSessionInfo.Add(i);
 				}
 			}
 
-			int[] aiFreeVarInfo;
-			if (cVarInfo.Count < _cuiExtendDelta)
+			int[] aiFreeSessionInfo;
+			if (cFreeSessionInfo.Count < _cuiExtendDelta)
 			{
 				// The first growth of an empty pool opens the initial size, or 1 when that is 0.
 				// Later growth opens one step, counting reused slots: with step 8 and 3 NotAlloc
 				// slots, 5 slots are appended.
-				int iVarInfoCnt = _aiSessionHandles.Count == 0
+				int iNewSlotCnt = _aiSessionHandles.Count == 0
 				                  	? (_ciInitialSize == 0 ? 1 : _ciInitialSize)
-				                  	: _cuiExtendDelta - cVarInfo.Count;
-				int iVarInfoIdx = _aiSessionHandles.Count;
-				for (int iVarInfoLim = iVarInfoIdx + iVarInfoCnt; iVarInfoIdx < iVarInfoLim; iVarInfoIdx++)
+				                  	: _cuiExtendDelta - cFreeSessionInfo.Count;
+				int iNewSlotIdx = _aiSessionHandles.Count;
+				for (int iNewSlotLim = iNewSlotIdx + iNewSlotCnt; iNewSlotIdx < iNewSlotLim; iNewSlotIdx++)
 				{
 					_aiSessionHandles.Add(-1);
 					_aeSessionStatuses.Add(SessionStatus.NotAlloc);
-					cVarInfo.Add(iVarInfoIdx);
+					cFreeSessionInfo.Add(iNewSlotIdx);
 				}
 
-				aiFreeVarInfo = new int[cVarInfo.Count];
-				cVarInfo.CopyTo(aiFreeVarInfo);
+				aiFreeSessionInfo = new int[cFreeSessionInfo.Count];
+				cFreeSessionInfo.CopyTo(aiFreeSessionInfo);
 			}
 			else
 			{
-				aiFreeVarInfo = new int[_cuiExtendDelta];
-				cVarInfo.CopyTo(0, aiFreeVarInfo, 0, _cuiExtendDelta);
+				aiFreeSessionInfo = new int[_cuiExtendDelta];
+				cFreeSessionInfo.CopyTo(0, aiFreeSessionInfo, 0, _cuiExtendDelta);
 			}
 
-			for (int iSessionIdx = 0; iSessionIdx < aiFreeVarInfo.Length; iSessionIdx++)
+			for (int iSessionIdx = 0; iSessionIdx < aiFreeSessionInfo.Length; iSessionIdx++)
 			{
-				int iArrayIdx = aiFreeVarInfo[iSessionIdx];
+				int iArrayIdx = aiFreeSessionInfo[iSessionIdx];
 				int iSessionId = _pfCreateSession();
 				_aiSessionHandles[iArrayIdx] = iSessionId;
 				_aeSessionStatuses[iArrayIdx] = SessionStatus.Unlocked;
 			}
 
-			return aiFreeVarInfo[0];
+			return aiFreeSessionInfo[0];
 		}
 
 

@@ -333,30 +333,30 @@ namespace beltavia.MsCrm.QLibInterop
 									      firstNameNotEmpty ? r.FirstName : r.LastName;
 				}
 				
-				var f2 = String.Format("{0}Country", pref);
-				if (fields.IndexOf(f2) >= 0)
-					fields[f2] = r.Country;
+				var countryKey = String.Format("{0}Country", pref);
+				if (fields.IndexOf(countryKey) >= 0)
+					fields[countryKey] = r.Country;
 
-				var f3 = String.Format("{0}ZIP", pref);
-				if (fields.IndexOf(f3) >= 0)
-					fields[f3] = r.ZIP;
+				var zipKey = String.Format("{0}ZIP", pref);
+				if (fields.IndexOf(zipKey) >= 0)
+					fields[zipKey] = r.ZIP;
 
-				var f4 = String.Format("{0}City", pref);
-				if (fields.IndexOf(f4) >= 0)
-					fields[f4] = r.City;
+				var cityKey = String.Format("{0}City", pref);
+				if (fields.IndexOf(cityKey) >= 0)
+					fields[cityKey] = r.City;
 
-				var f5 = String.Format("{0}Street", pref);
-				var f6 = String.Format("{0}Street1", pref);
+				var streetKey = String.Format("{0}Street", pref);
+				var street1Key = String.Format("{0}Street1", pref);
 
 				// The house number is appended after a comma, for example "Main St, 5". Street and
 				// Street1 both get this same text.
 				var street = String.IsNullOrEmpty(r.House) ? r.Street : String.Format("{0}, {1}", r.Street, r.House);
 	
-				if (fields.IndexOf(f5) >= 0)
-					fields[f5] = street;
+				if (fields.IndexOf(streetKey) >= 0)
+					fields[streetKey] = street;
 		
-				if (fields.IndexOf(f6) >= 0)
-					fields[f6] = street;
+				if (fields.IndexOf(street1Key) >= 0)
+					fields[street1Key] = street;
 			}
 
 			// Station and unknown phones fill Telephone1..3 in the order they come. The position
@@ -368,17 +368,17 @@ namespace beltavia.MsCrm.QLibInterop
 				{
 					case EQTSPhoneType.MOBILE:
 					{
-						var f7 = String.Format("{0}Mobile", pref);
-						if (fields.IndexOf(f7) >= 0)
-							fields[f7] = phone.ToString();
+						var mobileKey = String.Format("{0}Mobile", pref);
+						if (fields.IndexOf(mobileKey) >= 0)
+							fields[mobileKey] = phone.ToString();
 						break;
 					}
 
 					case EQTSPhoneType.TELEFAX:
 					{
-						var f8 = String.Format("{0}Fax", pref);
-						if (fields.IndexOf(f8) >= 0)
-							fields[f8] = phone.ToString();
+						var faxKey = String.Format("{0}Fax", pref);
+						if (fields.IndexOf(faxKey) >= 0)
+							fields[faxKey] = phone.ToString();
 						break;
 					}
 
@@ -387,9 +387,9 @@ namespace beltavia.MsCrm.QLibInterop
 					{
 						if (iPhoneDefaultPosition <= 3)
 						{
-							var f9 = String.Format("{0}Telephone{1}", pref, iPhoneDefaultPosition);
-							if (fields.IndexOf(f9) >= 0)
-								fields[f9] = phone.ToString();
+							var telephoneKey = String.Format("{0}Telephone{1}", pref, iPhoneDefaultPosition);
+							if (fields.IndexOf(telephoneKey) >= 0)
+								fields[telephoneKey] = phone.ToString();
 							iPhoneDefaultPosition++;
 						}
 						break;
