@@ -377,13 +377,13 @@ namespace beltavia.MsCrm.MsCrmInterop
 
             // PersonName is taken from whichever of first and last name is present, or "First
             // Last" when both are. When both are empty PersonName is left as it was.
-            bool bModified = !string.IsNullOrEmpty(v_oSourceFields["FirstName"]);
-            bool bModified1 = !string.IsNullOrEmpty(v_oSourceFields["LastName"]);
-            if (bModified || bModified1)
+            bool bHasFirstName = !string.IsNullOrEmpty(v_oSourceFields["FirstName"]);
+            bool bHasLastName = !string.IsNullOrEmpty(v_oSourceFields["LastName"]);
+            if (bHasFirstName || bHasLastName)
             {
-                if (bModified && !bModified1)
+                if (bHasFirstName && !bHasLastName)
                     v_oSourceFields["PersonName"] = v_oSourceFields["FirstName"];
-                else if (!bModified)
+                else if (!bHasFirstName)
                     v_oSourceFields["PersonName"] = v_oSourceFields["LastName"];
                 else
                     v_oSourceFields["PersonName"] = string.Format("{0} {1}", v_oSourceFields["FirstName"], v_oSourceFields["LastName"]);

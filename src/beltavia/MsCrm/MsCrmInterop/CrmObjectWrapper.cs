@@ -1177,14 +1177,14 @@ namespace beltavia.MsCrm.MsCrmInterop
 						CrmFloatProperty oFloatProperty = new CrmFloatProperty();
 						oFloatProperty.Name = xmlNode.Name;
 						oFloatProperty.Value = new CrmFloat();
-						double f;
+						double dValue;
 						// Float and picklist values that cannot be parsed are skipped instead of
 						// throwing.
-						if ( !double.TryParse( xmlNode.InnerText, out f ) )
+						if ( !double.TryParse( xmlNode.InnerText, out dValue ) )
 						{
 							continue;
 						}
-						oFloatProperty.Value.Value = f;
+						oFloatProperty.Value.Value = dValue;
 						lstProperties.Add( oFloatProperty );
 						break;
 

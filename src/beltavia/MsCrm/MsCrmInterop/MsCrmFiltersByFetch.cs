@@ -47,14 +47,14 @@ namespace beltavia.MsCrm.MsCrmInterop
       }
       foreach (var request in types)
       {
-        string odataTypeName = orgContext.ObjectsNames[request.Key];
-        string field = CrmObject.GetNameOfIdField(odataTypeName);
+        string entityName = orgContext.ObjectsNames[request.Key];
+        string field = CrmObject.GetNameOfIdField(entityName);
 
         List<Guid> values = request.Value;
 
         string cCommand = @"
           <fetch mapping='logical'>
-	          <entity name='" + odataTypeName + @"'>
+	          <entity name='" + entityName + @"'>
 		          <attribute name='" + field + @"'/>
 		          <filter type='and'>
 			          <condition attribute='" + field + @"' operator='in'>";

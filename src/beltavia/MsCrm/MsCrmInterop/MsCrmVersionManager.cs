@@ -44,9 +44,9 @@ namespace beltavia.MsCrm.MsCrmInterop
       // This needs at least two dots in the version string. For example, "4.0.7333.3" becomes
       // "4.0". With fewer dots, Substring throws.
       string sMVer = sVersions.Substring(0 ,sVersions.IndexOf("."));
-      string sR1 = sVersions.Substring(sVersions.IndexOf(".") + 1);
-      string sBVer = sR1.Substring(0 ,sR1.IndexOf("."));
-      _sCrmVersion = String.Format("{0}.{1}" ,sMVer ,sBVer);
+      string sAfterMajor = sVersions.Substring(sVersions.IndexOf(".") + 1);
+      string sMinorVer = sAfterMajor.Substring(0 ,sAfterMajor.IndexOf("."));
+      _sCrmVersion = String.Format("{0}.{1}" ,sMVer ,sMinorVer);
     }
 
     #endregion
