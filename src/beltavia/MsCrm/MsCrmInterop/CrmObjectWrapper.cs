@@ -2669,12 +2669,10 @@ ORDER BY activityid, participationtypemask",
 			lstProperties.CopyTo( lstPropertiesFlags, 0 );
 			CrmNumber oCrmNumber = new CrmNumber();
 			oCrmNumber.Value = 1;
-			CrmNumber oNumber = oCrmNumber;
-			CrmNumberProperty oTotalCountRetrievedProperty = new CrmNumberProperty();
-			oTotalCountRetrievedProperty.Name = "acs_qatflags";
-			oTotalCountRetrievedProperty.Value = oNumber;
-			CrmNumberProperty oQueryProperty = oTotalCountRetrievedProperty;
-			lstPropertiesFlags[ lstProperties.Length ] = oQueryProperty;
+			CrmNumberProperty oQatFlagsProperty = new CrmNumberProperty();
+			oQatFlagsProperty.Name = "acs_qatflags";
+			oQatFlagsProperty.Value = oCrmNumber;
+			lstPropertiesFlags[ lstProperties.Length ] = oQatFlagsProperty;
 
 			oEntity.Properties = lstPropertiesFlags;
 

@@ -65,21 +65,17 @@ namespace beltavia.MsCrm.QLibInterop
 				CheckIsInitializedAndEnabled();
 				CheckSessionHandle(session);
 
-				// The tolerance flag is added to a copy, so the caller's flags value is left
-				// unchanged.
-				var sflags = flags;
-
 				if (useTolerance)
 				{
 					TelephoneSearch.SetToleranceLevel(session, tolerance);
-					sflags |= EQTSBatchSearchFlags.USE_TOLERANCE_LEVEL;
+					flags |= EQTSBatchSearchFlags.USE_TOLERANCE_LEVEL;
 				}
 
 				QTSRECORD foundRecord;
 				EQTSStatus status;
 				EBSResultFlags resultFlags;
 				
-				TelephoneSearch.BatchSearch(session, sflags, record, out foundRecord, out status, out resultFlags);
+				TelephoneSearch.BatchSearch(session, flags, record, out foundRecord, out status, out resultFlags);
 
 				if (!getSimilarities)
 				{

@@ -213,7 +213,7 @@ namespace beltavia.MsCrm.Sdk {
 				{
 					Moniker tmpMoniker = new Moniker();
 					tmpMoniker.Id = tmpResult.SimilarObjects[i].Record.AddressID;
-					tmpMoniker.Name = _oSdk.Context.ObjectsNames[(int)tmpResult.SimilarObjects[i].Record.AddressType];
+					tmpMoniker.Name = _oSdk.Context.ObjectsNames[tmpResult.SimilarObjects[i].Record.AddressType];
 					tmpSimilarites[i] = new DcSimilarObject(tmpResult.SimilarObjects[i].Record,
 													  tmpResult.SimilarObjects[i].Similarity,
 													  tmpMoniker);

@@ -257,7 +257,7 @@ namespace beltavia.MsCrm.Sdk {
 					MsCrmInterop.CrmSdkWeb.Moniker tmpMoniker = new MsCrmInterop.CrmSdkWeb.Moniker {Id = tmpSimilar[i].Record.AddressID};
 					// Indexing ObjectsNames by the record's AddressType throws for a type it does
 					// not hold, and the catch below turns that into an error result.
-					tmpMoniker.Name = _coOrgContext.ObjectsNames[(int)tmpSimilar[i].Record.AddressType];
+					tmpMoniker.Name = _coOrgContext.ObjectsNames[tmpSimilar[i].Record.AddressType];
 					tmpNoMonikers[i] = new DcSimilarObject(tmpSimilar[i].Record, tmpSimilar[i].Similarity);
 				}
 
