@@ -42,7 +42,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 		public Guid Create(BusinessEntity entity)
 		{
-			return (Guid) ExecWebFunc0((CrmService service, out object req) =>
+			return ExecWebFunc0((CrmService service, out object req) =>
 			                                       {
 			                                       	req = "Create business entity";
 			                                       	return service.Create(entity);
@@ -60,7 +60,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 		public Response Execute(Request request)
 		{
-			return (Response) ExecWebFunc0((CrmService service, out object req) =>
+			return ExecWebFunc0((CrmService service, out object req) =>
 			                                       {
 			                                       	req = request;
 			                                       	return service.Execute(request);
@@ -69,7 +69,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 		public string Fetch(string fetchXml, int timeout /* in seconds */)
 		{
-			return (string) ExecWebFunc0((CrmService service, out object req) =>
+			return ExecWebFunc0((CrmService service, out object req) =>
 			                                       {
 			                                       	// The proxy's timeout is saved so that a per-call
 			                                       	// override does not leak into later calls on the
@@ -105,7 +105,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 		public BusinessEntity Retrieve(string entityName, Guid id, ColumnSetBase columnSet)
 		{
-			return (BusinessEntity) ExecWebFunc0((CrmService service, out object req) =>
+			return ExecWebFunc0((CrmService service, out object req) =>
 			                                               {
 			                                               	req = "Retrieve";
 			                                               	return service.Retrieve(entityName, id, columnSet);
@@ -114,7 +114,7 @@ namespace beltavia.MsCrm.MsCrmInterop
 
 		public BusinessEntityCollection RetrieveMultiple(QueryBase query)
 		{
-			return (BusinessEntityCollection) ExecWebFunc0((CrmService service, out object req) =>
+			return ExecWebFunc0((CrmService service, out object req) =>
 			                                                         {
 			                                                         	req = "RetrieveMultiple";
 			                                                         	return service.RetrieveMultiple(query);
