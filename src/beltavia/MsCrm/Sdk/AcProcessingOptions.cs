@@ -48,7 +48,7 @@ namespace beltavia.MsCrm.Sdk {
 		/// </summary>
 		/// <param name="tolerance">Engine tolerance level.</param>
 		public AcProcessingOptions(EQACToleranceLevel tolerance)
-			: this(tolerance, (EQACFlags.ALLOW_ABROAD | EQACFlags.SPLIT_COUNTRY_ZIP_CITY | EQACFlags.SPLIT_STREET_HOUSENO  | EQACFlags.COUNTRY_FORMAT_G_NAME))
+			: this(tolerance, DefaultProcessingFlags)
 		{ }
 
 		/// <summary>
