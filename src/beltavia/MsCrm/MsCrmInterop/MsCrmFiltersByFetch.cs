@@ -45,12 +45,12 @@ namespace beltavia.MsCrm.MsCrmInterop
         types[record.Record.AddressType].Add(record.Record.AddressID);
 
       }
-      foreach (var request in types)
+      foreach (var typeIds in types)
       {
-        string entityName = orgContext.ObjectsNames[request.Key];
+        string entityName = orgContext.ObjectsNames[typeIds.Key];
         string field = CrmObject.GetNameOfIdField(entityName);
 
-        List<Guid> values = request.Value;
+        List<Guid> values = typeIds.Value;
 
         string cCommand = @"
           <fetch mapping='logical'>
@@ -109,7 +109,7 @@ namespace beltavia.MsCrm.MsCrmInterop
             foreach (XmlNode node in avaliable_records)
             {
               ClAddressKey key = new ClAddressKey();
-              key.m_iAddressType = request.Key;
+              key.m_iAddressType = typeIds.Key;
               key.m_oAddressId = new Guid(node.InnerText);
               oRecords.Add(key);
             }

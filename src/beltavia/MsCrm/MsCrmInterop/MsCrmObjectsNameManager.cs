@@ -78,19 +78,19 @@ namespace beltavia.MsCrm.MsCrmInterop
 				var req = new RetrieveAllEntitiesRequest {MetadataItems = MetadataItems.EntitiesOnly, RetrieveAsIfPublished = true};
 				var resp = (RetrieveAllEntitiesResponse)_oMetadataService.Execute(req);
 
-				CrmMetadata[] cmd = resp.CrmMetadata;
+				CrmMetadata[] metadata = resp.CrmMetadata;
 
 				// Both maps are cleared and rebuilt under the same lock, so readers that lock
 				// never see a half-filled state.
 				_aoEntityCodeToName.Clear();
 				_aoEntityNameToCode.Clear();
 
-				for (int i = 0; i < cmd.Length; i++)
+				for (int i = 0; i < metadata.Length; i++)
 				{
 					// Only EntityMetadata items are mapped; other metadata kinds in the response
 					// are skipped.
-					if (cmd[i].GetType() != typeof(EntityMetadata)) continue;
-					EntityMetadata item = (EntityMetadata) cmd[i];
+					if (metadata[i].GetType() != typeof(EntityMetadata)) continue;
+					EntityMetadata item = (EntityMetadata) metadata[i];
 					// If two entities share a code or name, the later one overwrites the earlier.
 					_aoEntityCodeToName[item.ObjectTypeCode.Value] = item.LogicalName;
 					_aoEntityNameToCode[item.LogicalName] = item.ObjectTypeCode.Value;
