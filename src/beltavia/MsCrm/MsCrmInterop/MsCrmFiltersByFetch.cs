@@ -45,16 +45,16 @@ namespace beltavia.MsCrm.MsCrmInterop
         types[record.Record.AddressType].Add(record.Record.AddressID);
 
       }
-      foreach (var request in types)
+      foreach (var typeIds in types)
       {
-        string odataTypeName = orgContext.ObjectsNames[request.Key];
-        string field = CrmObject.GetNameOfIdField(odataTypeName);
+        string entityName = orgContext.ObjectsNames[typeIds.Key];
+        string field = CrmObject.GetNameOfIdField(entityName);
 
-        List<Guid> values = request.Value;
+        List<Guid> values = typeIds.Value;
 
         string cCommand = @"
           <fetch mapping='logical'>
-	          <entity name='" + odataTypeName + @"'>
+	          <entity name='" + entityName + @"'>
 		          <attribute name='" + field + @"'/>
 		          <filter type='and'>
 			          <condition attribute='" + field + @"' operator='in'>";
@@ -109,7 +109,7 @@ namespace beltavia.MsCrm.MsCrmInterop
             foreach (XmlNode node in avaliable_records)
             {
               ClAddressKey key = new ClAddressKey();
-              key.m_iAddressType = request.Key;
+              key.m_iAddressType = typeIds.Key;
               key.m_oAddressId = new Guid(node.InnerText);
               oRecords.Add(key);
             }
