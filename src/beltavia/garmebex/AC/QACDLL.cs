@@ -166,7 +166,7 @@ namespace beltavia.garmebex.AC
             // The ini path is passed through as given. A null or wrong path only surfaces as a
             // nonzero result from the library.
             UInt32 u32Res = QACInitialize(v_sIniFilePath);
-            if (u32Res != 0 && u32Res != 0xC0000005)
+            if (u32Res != 0 && u32Res != (uint)EQATErrorCode.OBJECT_ALREADY_INITIALIZED)
             {
                 // Error texts are read into a 256-character buffer, and the same capacity is
                 // passed as the maximum size. Longer messages therefore arrive cut to what the

@@ -406,7 +406,7 @@ namespace beltavia.garmebex.AC
 
 		public void CreateSessionByLogin(string v_sLoginInfo, out string v_sResponseInfo, out int v_iSession)
 		{
-			throw new QATException(2281701385u, sMissingFunctionalityError);
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void CloseSession(int v_iSession)
@@ -462,7 +462,7 @@ namespace beltavia.garmebex.AC
 
 		public void CheckDialog(ref QACDIALOGINFO v_oDialogInfo, int v_iSession, QACADDRESS v_oSourceAddress, out QACADDRESS v_oResultAddress, out EQACStatus v_iResultStatus)
 		{
-			throw new QATException(2281701385u, sMissingFunctionalityError);
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}	
 		
 		public void GetExtendedData( int v_iSession, out QACEXTENDEDDATA v_pExtendedData )
@@ -593,22 +593,22 @@ namespace beltavia.garmebex.AC
 
 		public void CreateCursor(string v_sSelectFields, ref QACADDRESS v_oFilter, out int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void CloseCursor(int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 
 		public void ReadAtCursor(int v_hCursor, out QACADDRESS v_oAddress, out int v_iEndFlag)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void RestartCursor(int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 
 		public void DEUCalcLeitcode( string v_sZIP, int v_iStreetCode, int v_iHouseNo, int v_iProductCode, out string v_sLeitcode, out string v_sParity )

@@ -2371,7 +2371,7 @@ namespace beltavia.garmebex.PH
 			else if (iCount == 0)
 			{
 				throw new QATException(
-					0x80000000u,
+					EQATErrorCode.GENERAL,
 					"Invalid address index: " + v_iIndex);
 			}
 		}
@@ -2392,7 +2392,7 @@ namespace beltavia.garmebex.PH
 			if (v_iMaxCount < 0)
 			{
 				throw new QATException(
-					0x80000000u,
+					EQATErrorCode.GENERAL,
 					"Invalid value of v_iMaxCount: " + v_iMaxCount);
 			}
 
