@@ -2984,7 +2984,7 @@ namespace beltavia.garmebex.PH
 
 				QPHDBADDRESS[] addresses = new QPHDBADDRESS[v_iMaxCount];
 
-				int address = 0;
+				int readCount = 0;
 
 				// Reading starts at v_iStartIndex. Each native call then advances o_iNextIndex,
 				// which is both the position read and the position returned to the caller.
@@ -3001,9 +3001,9 @@ namespace beltavia.garmebex.PH
 					{
 						records[0] = record;
 
-						// The count read goes into 'address'; o_iNextIndex gives the position of
+						// The count read goes into readCount; o_iNextIndex gives the position of
 						// the next call.
-						ErrorCode = QPHDBReadAddressesTable(v_hSession, flags, addressTypes, records, dbRecords, o_iNextIndex, 1, ref address, ref o_iNextIndex);
+						ErrorCode = QPHDBReadAddressesTable(v_hSession, flags, addressTypes, records, dbRecords, o_iNextIndex, 1, ref readCount, ref o_iNextIndex);
 						
 						if (ErrorCode != 0)
 						{
@@ -3016,7 +3016,7 @@ namespace beltavia.garmebex.PH
 
 						// A call that reads nothing ends the table; the record is still destroyed
 						// by finally.
-						if (address == 0) break;
+						if (readCount == 0) break;
 
 						PhoneticHash.ConvertRecordToDBAddress(v_hSession, record, flags[0], addressTypes[0], dbRecords[0], out addresses[i]);
 
@@ -3045,11 +3045,11 @@ namespace beltavia.garmebex.PH
 			}
 			else
 			{
-				QPHDBADDRESS_Internal[] m_PQhdbAdresses = new QPHDBADDRESS_Internal[v_iMaxCount];
+				QPHDBADDRESS_Internal[] aInternalAddresses = new QPHDBADDRESS_Internal[v_iMaxCount];
 
 				// The direct path reads up to v_iMaxCount addresses in one native call, and the
 				// engine reports both how many were read and the next index.
-				ErrorCode = QPHDBReadAddressesTableAdr(v_hSession, (int)EQATCodePage.UTF16LE,  m_PQhdbAdresses, v_iStartIndex, v_iMaxCount, ref actualRecordSize, ref o_iNextIndex);
+				ErrorCode = QPHDBReadAddressesTableAdr(v_hSession, (int)EQATCodePage.UTF16LE,  aInternalAddresses, v_iStartIndex, v_iMaxCount, ref actualRecordSize, ref o_iNextIndex);
 
 				if (ErrorCode != 0)
 				{
@@ -3066,7 +3066,7 @@ namespace beltavia.garmebex.PH
 				{
 					for (int i = 0; i < actualRecordSize; i++) 
 					{
-						o_aoAddresses[i] = ConvertInternalAddressToDBAddress(m_PQhdbAdresses[i]);
+						o_aoAddresses[i] = ConvertInternalAddressToDBAddress(aInternalAddresses[i]);
 					}
 				}
 			}
@@ -3088,15 +3088,14 @@ namespace beltavia.garmebex.PH
 			ref HQPHDBRECORD[] o_ahDBRecords,
 			out Int32 o_iNextIndex) 
 		{
-			int[] m_aFlags = new int[v_iMaxCount];
-			int[] m_aAddressTypes = new int[v_iMaxCount];
-			int[] m_aRecords = o_ahRecords;
-			HQPHDBRECORD[] m_aDBRecords = new HQPHDBRECORD[v_iMaxCount];
+			int[] aFlags = new int[v_iMaxCount];
+			int[] aAddressTypes = new int[v_iMaxCount];
+			HQPHDBRECORD[] aDBRecords = new HQPHDBRECORD[v_iMaxCount];
 
 			int actualRecordSize = 0;
 			o_iNextIndex = -1;
 
-			UInt32 ErrorCode = QPHDBReadAddressesTable(v_hSession, m_aFlags, m_aAddressTypes, m_aRecords, m_aDBRecords, v_iStartIndex, v_iMaxCount, ref actualRecordSize, ref o_iNextIndex);
+			UInt32 ErrorCode = QPHDBReadAddressesTable(v_hSession, aFlags, aAddressTypes, o_ahRecords, aDBRecords, v_iStartIndex, v_iMaxCount, ref actualRecordSize, ref o_iNextIndex);
 
 			if (ErrorCode != 0)
 			{
@@ -3115,9 +3114,9 @@ namespace beltavia.garmebex.PH
 			{
 				for (int i = 0; i < actualRecordSize; i++) 
 				{
-					o_aiFlags[i] = m_aFlags[i];
-					o_aiAddressTypes[i] = m_aAddressTypes[i];
-					o_ahDBRecords[i] = m_aDBRecords[i];
+					o_aiFlags[i] = aFlags[i];
+					o_aiAddressTypes[i] = aAddressTypes[i];
+					o_ahDBRecords[i] = aDBRecords[i];
 				}
 			}
 
@@ -3186,9 +3185,9 @@ namespace beltavia.garmebex.PH
 			}
 			else
 			{
-				QPHDBADDRESS_Internal m_QPHDBAddresses = new QPHDBADDRESS_Internal();
+				QPHDBADDRESS_Internal oInternalAddress = new QPHDBADDRESS_Internal();
 
-				ErrorCode = QPHDBGetAddressByID(v_hSession, ref v_hDBRecord, v_iAddressType, ref m_QPHDBAddresses, ref addressFound);
+				ErrorCode = QPHDBGetAddressByID(v_hSession, ref v_hDBRecord, v_iAddressType, ref oInternalAddress, ref addressFound);
 
 				if (ErrorCode != 0)
 				{
@@ -3197,7 +3196,7 @@ namespace beltavia.garmebex.PH
 					throw new QATException(ErrorCode, oErrorMsg.ToString());
 				}
 
-				o_oAddress = ConvertInternalAddressToDBAddress(m_QPHDBAddresses);
+				o_oAddress = ConvertInternalAddressToDBAddress(oInternalAddress);
 			}
 
 			// Any non-zero native value counts as found.
@@ -3335,7 +3334,7 @@ namespace beltavia.garmebex.PH
 			}
 			else
 			{
-				QPHDBADDRESS_Internal m_iInternalAddress = new QPHDBADDRESS_Internal();
+				QPHDBADDRESS_Internal oInternalAddress = new QPHDBADDRESS_Internal();
 
 				ErrorCode = QPHDBGetCheckDataAdr(
 					v_hSession,
@@ -3343,11 +3342,11 @@ namespace beltavia.garmebex.PH
 					searchRuleName, 
 					searchRuleName.Capacity,
 					(int)codePage,
-					ref m_iInternalAddress,
+					ref oInternalAddress,
 					ref v_piSearchFlags, 
 					ref v_piResultFlags);
 
-				v_poAddress = ConvertInternalAddressToDBAddress(m_iInternalAddress);
+				v_poAddress = ConvertInternalAddressToDBAddress(oInternalAddress);
 			}
 
 			v_szSearchRuleName = searchRuleName.ToString();
