@@ -673,10 +673,7 @@ namespace beltavia.garmebex.PH
 			// telephones rely on the engine's own value for an unset count.
 			if (v_oAddress.TelephoneList.Count > 0)
 			{
-				int iTelCount = v_oAddress.TelephoneList.Count;
-				string szTelCount = iTelCount.ToString();
-
-				SetFieldValue(v_hSession, v_hRecord, -1, "TelGroup.Count", szTelCount);
+				SetFieldValue(v_hSession, v_hRecord, -1, "TelGroup.Count", v_oAddress.TelephoneList.Count.ToString());
 
 				for (int i = 0; i < v_oAddress.TelephoneList.Count; i++)
 				{
@@ -3200,7 +3197,7 @@ namespace beltavia.garmebex.PH
 			}
 
 			// Any non-zero native value counts as found.
-			o_bAddressFound = (addressFound != 0) ? true : false;
+			o_bAddressFound = addressFound != 0;
 		}
 
 		static public void DBGetRecordByID(
@@ -3223,7 +3220,7 @@ namespace beltavia.garmebex.PH
 				throw new QATException(ErrorCode, oErrorMsg.ToString());
 			}
 
-			o_bAddressFound = (addressFound != 0) ? true : false;
+			o_bAddressFound = addressFound != 0;
 		}
 
 		/// <summary>
