@@ -231,7 +231,7 @@ namespace beltavia.garmebex.AC
 		/// </summary>
 		private bool CheckWebservices()
 		{
-			bool bCS=false;
+			bool bAccessibleFound=false;
 			int iNextPriority=1;
 			
 			// Lock service priority list since it is going to be changed
@@ -241,7 +241,7 @@ namespace beltavia.garmebex.AC
 			{
 				bool bInaccessible=false;
 				
-				if (!bCS) 					// First accessible web service will be 
+				if (!bAccessibleFound) 					// First accessible web service will be 
 				{							// the "preferred" server
 					try 
 					{
@@ -261,9 +261,9 @@ namespace beltavia.garmebex.AC
 						continue;
 					}
 					m_aiWSPriority[0]=i;		// Web service accessible move to first priority
-						// bCS stays false when the server was the last one and did not answer, so
-						// the caller can tell that no server is reachable.
-						bCS=!bInaccessible;
+						// bAccessibleFound stays false when the server was the last one and did not
+						// answer, so the caller can tell that no server is reachable.
+						bAccessibleFound=!bInaccessible;
 						continue;
 				}
 				
@@ -272,7 +272,7 @@ namespace beltavia.garmebex.AC
 			
 			m_oWSPriorityRWLock.ReleaseWriterLock();
 			
-			return bCS;
+			return bAccessibleFound;
 		}
 		
 		// Thread procedure for checking web services
