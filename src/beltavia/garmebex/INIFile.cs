@@ -66,13 +66,13 @@ namespace beltavia.garmebex
         /// </summary>
         /// <param name="sSection">Секция</param>
         /// <param name="sKey">Параметр</param>
-        /// <param name="sDefaultValue">Значение по-умолчанию</param>
+        /// <param name="iDefaultValue">Значение по-умолчанию</param>
         /// <returns>Прочитанное значение параметра</returns>
-        public int ReadInteger(string sSection,string sKey,int sDefaultValue)
+        public int ReadInteger(string sSection,string sKey,int iDefaultValue)
         {
             // The API returns the default when the key is missing; non-numeric text is not
             // reported as an error here.
-            return GetPrivateProfileInt(sSection, sKey, sDefaultValue, m_Filename);
+            return GetPrivateProfileInt(sSection, sKey, iDefaultValue, m_Filename);
         }
         /// <summary>
         /// Чтение целочисленного параметра
@@ -89,13 +89,13 @@ namespace beltavia.garmebex
         /// </summary>
         /// <param name="sSection">Секция</param>
         /// <param name="sKey">Параметр</param>
-        /// <param name="sDefaultValue">Значение по-умолчанию</param>
+        /// <param name="bDefaultValue">Значение по-умолчанию</param>
         /// <returns>Прочитанное значение параметра</returns>
-        public bool ReadBoolean(string sSection,string sKey,bool sDefaultValue)
+        public bool ReadBoolean(string sSection,string sKey,bool bDefaultValue)
         {
             // "True" as written by WriteBoolean, or a hand-written 1, yes, on and the like, reads as
             // true; any other value as false.
-            return Common.Convert.ObjectToBool(ReadString(sSection,sKey,sDefaultValue.ToString()));
+            return Common.Convert.ObjectToBool(ReadString(sSection,sKey,bDefaultValue.ToString()));
         }
         /// <summary>
         /// Чтение булевского параметра
