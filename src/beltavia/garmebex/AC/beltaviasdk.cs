@@ -231,7 +231,7 @@ namespace beltavia.garmebex.AC
 		/// </summary>
 		private bool CheckWebservices()
 		{
-			bool bCS=false;
+			bool bAccessibleFound=false;
 			int iNextPriority=1;
 			
 			// Lock service priority list since it is going to be changed
@@ -241,7 +241,7 @@ namespace beltavia.garmebex.AC
 			{
 				bool bInaccessible=false;
 				
-				if (!bCS) 					// First accessible web service will be 
+				if (!bAccessibleFound) 					// First accessible web service will be 
 				{							// the "preferred" server
 					try 
 					{
@@ -261,9 +261,9 @@ namespace beltavia.garmebex.AC
 						continue;
 					}
 					m_aiWSPriority[0]=i;		// Web service accessible move to first priority
-						// bCS stays false when the server was the last one and did not answer, so
-						// the caller can tell that no server is reachable.
-						bCS=!bInaccessible;
+						// bAccessibleFound stays false when the server was the last one and did not
+						// answer, so the caller can tell that no server is reachable.
+						bAccessibleFound=!bInaccessible;
 						continue;
 				}
 				
@@ -272,7 +272,7 @@ namespace beltavia.garmebex.AC
 			
 			m_oWSPriorityRWLock.ReleaseWriterLock();
 			
-			return bCS;
+			return bAccessibleFound;
 		}
 		
 		// Thread procedure for checking web services
@@ -406,7 +406,7 @@ namespace beltavia.garmebex.AC
 
 		public void CreateSessionByLogin(string v_sLoginInfo, out string v_sResponseInfo, out int v_iSession)
 		{
-			throw new QATException(2281701385u, sMissingFunctionalityError);
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void CloseSession(int v_iSession)
@@ -462,7 +462,7 @@ namespace beltavia.garmebex.AC
 
 		public void CheckDialog(ref QACDIALOGINFO v_oDialogInfo, int v_iSession, QACADDRESS v_oSourceAddress, out QACADDRESS v_oResultAddress, out EQACStatus v_iResultStatus)
 		{
-			throw new QATException(2281701385u, sMissingFunctionalityError);
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}	
 		
 		public void GetExtendedData( int v_iSession, out QACEXTENDEDDATA v_pExtendedData )
@@ -593,22 +593,22 @@ namespace beltavia.garmebex.AC
 
 		public void CreateCursor(string v_sSelectFields, ref QACADDRESS v_oFilter, out int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void CloseCursor(int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 
 		public void ReadAtCursor(int v_hCursor, out QACADDRESS v_oAddress, out int v_iEndFlag)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 		
 		public void RestartCursor(int v_hCursor)
 		{
-			throw new QATException(2281701385u, "missing functionality");
+			throw new QATException(EQATErrorCode.QAC_MISSING_FUNCTIONALITY, sMissingFunctionalityError);
 		}
 
 		public void DEUCalcLeitcode( string v_sZIP, int v_iStreetCode, int v_iHouseNo, int v_iProductCode, out string v_sLeitcode, out string v_sParity )
