@@ -136,9 +136,7 @@ namespace Microsoft.Crm.Workflow
                 throw new ArgumentException("Value of argument 'entityName' must be a non-empty string");
             }
 
-            DynamicEntity entity = new DynamicEntity(entityName);
-
-            return entity;
+            return new DynamicEntity(entityName);
         }
 
         /// <summary>
